@@ -1,0 +1,33 @@
+using System;
+
+namespace GarreTor.Registration.ViewModels
+{
+    /// <summary>
+    /// Passes status text to whoever subscribes to UpdateMessage, wrapped in
+    /// ParameterizedEventArgs&lt;string&gt;.
+    /// </summary>
+    internal class BusyRegisteringViewModel : ViewModelBase
+    {
+        public event EventHandler UpdateMessage;
+
+        public bool CanUpdateMessage()
+        {
+            return UpdateMessage != null;
+        }
+
+        public void Execute_UpdateMessage(string message)
+        {
+            if (CanUpdateMessage())
+            {
+                // Copied to a local so a handler removed after CanUpdateMessage cannot cause a
+                // null call.
+                var um = UpdateMessage;
+                if (um != null)
+                {
+                    var pea = new ParameterizedEventArgs<string>(message);
+                    um(this, pea);
+                }
+            }
+        }
+    }
+}
