@@ -10,8 +10,8 @@ namespace GarreTor.UpConvert
 {
     class Program
     {
-        private static IOutputWriter _output;
-        private static ConvertSettings _settings;
+        internal static IOutputWriter _output;
+        internal static ConvertSettings _settings;
 
         static int Main(string[] args)
         {
@@ -100,7 +100,7 @@ namespace GarreTor.UpConvert
             _output.WriteLine( "garretor.upconvert //it c:\\mypath\\input1.trends //it c:\\mypath\\input2.trends //ot c:\\mypath\\output.trends");
         }
 
-        private int Process()
+        internal int Process()
         {
             var errors = false;
             if ( _settings.InputTrends.Count == 0 )
