@@ -64,7 +64,7 @@ namespace AdminBootstrapper
                 // elevate_garretor takes the same arguments as mimic_garretor with the exception
                 // that the 1...n args are surounded by quotes
 
-                if (args.Length < 3)
+                if (args.Length < 4)
                     return ERROR_MISSINGANARG;
 
                 // launch garretor process via an ncoverproxy process
