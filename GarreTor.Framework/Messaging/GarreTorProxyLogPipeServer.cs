@@ -67,9 +67,9 @@ namespace GarreTor.Framework.Messaging
                     _pipe.Disconnect();
                 }
             }
-            catch (Exception ex) when (_stopped)
+            catch (Exception)
             {
-                // StopListening closed the pipe while it waited.
+                // StopListening closed the pipe while it waited, or the tool had already exited.
             }
         }
     }

@@ -57,7 +57,7 @@ namespace GarreTor.Tests.Bootstrapper
         }
 
         [Fact]
-        public void MimicRunsTheToolAndSendsItsLinesAndExitCodeToTheViewer()
+        public async Task MimicRunsTheToolAndSendsItsLinesAndExitCodeToTheViewer()
         {
             var output = new List<string>();
             var errors = new List<string>();
@@ -68,14 +68,14 @@ namespace GarreTor.Tests.Bootstrapper
                 var received = Task.Run(() => viewer.ReceiveOutput());
 
                 Assert.Equal(3, Main("mimic_garretor", ViewerId, "4", "/bin/sh", "-c", "echo out one; echo err one >&2; echo two; exit 3"));
-                Assert.Equal(3, received.Result);
+                Assert.Equal(3, await received);
             }
             Assert.Equal(new[] { "out ", "one", "two" }, output);
             Assert.Equal(new[] { "err ", "one" }, errors);
         }
 
         [Fact]
-        public void ElevateStartsAProxyThatAShutdownCommandStops()
+        public async Task ElevateStartsAProxyThatAShutdownCommandStops()
         {
             using (var viewer = new GarreTorOutputServerPipe(int.Parse(ViewerId)))
             {
@@ -85,9 +85,9 @@ namespace GarreTor.Tests.Bootstrapper
                 {
                     Assert.False(proxy.HasExited);
                     new GarreTorProxyLogPipeClient(proxy.Id).SendShutdown();
-                    Assert.True(received.Wait(5000));
+                    Assert.Same(received, await Task.WhenAny(received, Task.Delay(5000)));
                     Assert.True(proxy.WaitForExit(5000));
-                    Assert.Equal(received.Result, proxy.ExitCode);
+                    Assert.Equal(await received, proxy.ExitCode);
                 }
                 finally
                 {
