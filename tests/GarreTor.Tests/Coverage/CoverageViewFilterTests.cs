@@ -1,0 +1,45 @@
+using System.Linq;
+using GarreTor.Framework.Utilities;
+using GarreTor.Interfaces.Enumerations;
+using GarreTor.Interfaces.View;
+using Xunit;
+
+namespace GarreTor.Tests.Coverage
+{
+    public class CoverageViewFilterTests
+    {
+        [Theory]
+        [InlineData(CoverageFilterType.Class, "*Tests", false, false, "CalculatorTests", 7, 5, 4)]
+        [InlineData(CoverageFilterType.Namespace, "Sample.Core", false, true, "Sample.Tests", 7, 5, 4)]
+        [InlineData(CoverageFilterType.Method, @"Calculator\.Div", true, false, "Divide", 5, 4, 4)]
+        [InlineData(CoverageFilterType.Document, "*TESTS.cs", false, false, "AddsNumbers", 7, 5, 4)]
+        [InlineData(CoverageFilterType.Class, "Sample.Core.Calculator", false, false, "Cache", 1, 1, 1)]
+        [InlineData(CoverageFilterType.Assembly, "Sample", false, false, "Sample.dll", 0, 0, 0)]
+        public void AFilterExcludesWhatItNamesAndTheStatisticsFollow(CoverageFilterType type, string rule, bool regex, bool include,
+            string excludedElement, int sequencePoints, int visitedSequencePoints, int methods)
+        {
+            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            var before = view.StatisticsNested;
+
+            view.ViewSetting.AddFilter(type, rule, regex, include);
+
+            var elements = view.Modules.Cast<ICoverageViewElement>().Concat(view.Namespaces).Concat(view.Classes).Concat(view.Methods);
+            Assert.True(elements.Single(e => e.DisplayName == excludedElement).IsExcluded);
+            Assert.Equal(new[] { sequencePoints, visitedSequencePoints, methods },
+                new[] { view.StatisticsNested.TotalSequencePoints, view.StatisticsNested.VisitedSequencePoints, view.StatisticsNested.TotalMethods });
+            Assert.DoesNotContain(Descendants(view.HeadNode), n => n.IsExcluded);
+
+            view.ViewSetting.RemoveFilter(type, rule, regex);
+
+            Assert.Equal(new[] { before.TotalSequencePoints, before.VisitedSequencePoints, before.TotalMethods, 8, 6, 5 },
+                new[] { view.StatisticsNested.TotalSequencePoints, view.StatisticsNested.VisitedSequencePoints, view.StatisticsNested.TotalMethods,
+                    before.TotalSequencePoints, before.VisitedSequencePoints, before.TotalMethods });
+            Assert.False(elements.Single(e => e.DisplayName == excludedElement).IsExcluded);
+        }
+
+        private static System.Collections.Generic.IEnumerable<ICoverageViewNode> Descendants(ICoverageViewNode node)
+        {
+            return node.Children.SelectMany(c => new[] { c }.Concat(Descendants(c)));
+        }
+    }
+}
