@@ -82,7 +82,7 @@ namespace GarreTor.Framework.Views
             {
                 return SourceFileState.NotFound;
             }
-            return File.GetLastWriteTime(url) > View.Date ? SourceFileState.Outofdate : SourceFileState.Available;
+            return File.GetLastWriteTimeUtc(url) > View.Date.ToUniversalTime() ? SourceFileState.Outofdate : SourceFileState.Available;
         }
 
         internal override IEnumerable<CoverageViewMethod> AllMethods()

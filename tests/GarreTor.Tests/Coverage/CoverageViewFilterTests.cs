@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GarreTor.Framework.Utilities;
 using GarreTor.Interfaces.Enumerations;
@@ -19,8 +20,6 @@ namespace GarreTor.Tests.Coverage
             string excludedElement, int sequencePoints, int visitedSequencePoints, int methods)
         {
             var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
-            var before = view.StatisticsNested;
-
             view.ViewSetting.AddFilter(type, rule, regex, include);
 
             var elements = view.Modules.Cast<ICoverageViewElement>().Concat(view.Namespaces).Concat(view.Classes).Concat(view.Methods);
@@ -31,13 +30,28 @@ namespace GarreTor.Tests.Coverage
 
             view.ViewSetting.RemoveFilter(type, rule, regex);
 
-            Assert.Equal(new[] { before.TotalSequencePoints, before.VisitedSequencePoints, before.TotalMethods, 8, 6, 5 },
-                new[] { view.StatisticsNested.TotalSequencePoints, view.StatisticsNested.VisitedSequencePoints, view.StatisticsNested.TotalMethods,
-                    before.TotalSequencePoints, before.VisitedSequencePoints, before.TotalMethods });
+            Assert.Equal(new[] { 8, 6, 5 },
+                new[] { view.StatisticsNested.TotalSequencePoints, view.StatisticsNested.VisitedSequencePoints, view.StatisticsNested.TotalMethods });
             Assert.False(elements.Single(e => e.DisplayName == excludedElement).IsExcluded);
         }
 
-        private static System.Collections.Generic.IEnumerable<ICoverageViewNode> Descendants(ICoverageViewNode node)
+        [Fact]
+        public void DelayedFiltersApplyWhenReleasedAndTheTreeShowsExcludedNodesOnRequest()
+        {
+            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            view.ViewSetting.DelayFilters = true;
+            view.ViewSetting.AddFilter(CoverageFilterType.Class, "*Tests");
+
+            Assert.Equal(8, view.StatisticsNested.TotalSequencePoints);
+            view.ViewSetting.DelayFilters = false;
+            Assert.Equal(7, view.StatisticsNested.TotalSequencePoints);
+
+            Assert.DoesNotContain(Descendants(view.HeadNode), n => n.DisplayName == "CalculatorTests");
+            view.HeadNode.ShowExcludedNodes = true;
+            Assert.Contains(Descendants(view.HeadNode), n => n.DisplayName == "CalculatorTests" && n.NodeCoverageState == NodeCoverageState.Excluded);
+        }
+
+        private static IEnumerable<ICoverageViewNode> Descendants(ICoverageViewNode node)
         {
             return node.Children.SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
