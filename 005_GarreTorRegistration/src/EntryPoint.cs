@@ -32,14 +32,14 @@ namespace GarreTor.Registration
             }
 
             RegistrationActionState formActionState;
-            // Unlike the silent check, a trial key hides the form here until it expires.
+            // Unlike the silent check, a trial key preselects the existing licence until it expires.
             if (GarreTorKey.IsValid && GarreTorKey.ForCurrentGarreTorVersion && !GarreTorKey.HasTrialExpired())
             {
-                formActionState = RegistrationActionState.Hide;
+                formActionState = RegistrationActionState.UseExisting;
             }
             else
             {
-                formActionState = RegistrationActionState.Show;
+                formActionState = RegistrationActionState.UseLicenseKey;
             }
 
             var proxyViewModel = new ProxyInfoViewModel(proxyInfo);

@@ -357,6 +357,49 @@ namespace GarreTor.Registration
                     errorDescription = "The registration program was unable to locate the bootstrapper program that installs the license key. " +
                         "Make sure that '"+licensePath+"' exists, and email the GarreTor support team if it does not.";
                     break;
+                case RegistrationResult.KeyIsSample:
+                    errorDescription = "The license is a sample license and cannot be registered. Please register a purchased license.";
+                    break;
+                case RegistrationResult.KeyExpired:
+                    errorDescription = "Failed to register GarreTor because the license has expired. " +
+                                       "Please purchase GarreTor at http://www.vendor.example to continue using GarreTor.";
+                    break;
+                case RegistrationResult.KeyChecksumFail:
+                    errorDescription = "Failed to register GarreTor because the license did not pass the license check. " +
+                                       "Please download the license again, or contact " + SupportEmail + " for further assistance.";
+                    break;
+                case RegistrationResult.DataPacketTooShort:
+                case RegistrationResult.DataPacketTooLong:
+                    errorDescription = "The license data is too " + (result.Value1 == RegistrationResult.DataPacketTooShort ? "short" : "long") +
+                                       ". Please download the license again and try again.";
+                    break;
+                case RegistrationResult.GeneralFailure:
+                    errorDescription = "The license data could not be read." + (String.IsNullOrEmpty(result.Value2)
+                                                                                    ? String.Empty
+                                                                                    : " Message: " + result.Value2);
+                    break;
+                case RegistrationResult.ServerErrorLicenseNotFound:
+                    errorDescription = "The registration server could not find the license key you entered. " +
+                                       "Please make sure that it matches the key you received in your email, and try again.";
+                    break;
+                case RegistrationResult.ServerErrorGivenLicenseInvalid:
+                    errorDescription = "The registration server reports that the license key you entered is not valid.";
+                    break;
+                case RegistrationResult.ServerErrorLicenseExpired:
+                    errorDescription = "The registration server reports that the license key you entered has expired.";
+                    break;
+                case RegistrationResult.ServerErrorReplacementCodeMissing:
+                    errorDescription = "The registration server needs the license key that this key replaces, but none was sent.";
+                    break;
+                case RegistrationResult.ServerErrorReplacementLicenseInvalid:
+                    errorDescription = "The registration server reports that the installed license key cannot be replaced by the key you entered.";
+                    break;
+                case RegistrationResult.ServerErrorMaximumReplacementsUsed:
+                    errorDescription = "The license key you entered has already been registered the maximum number of times.";
+                    break;
+                case RegistrationResult.ServerErrorLicenseNotEligible:
+                    errorDescription = "The registration server reports that the license key you entered is not eligible for this version of GarreTor.";
+                    break;
                 default:
                     throw new ArgumentOutOfRangeException("result.Value1",
                                                           "Unexpected RegistrationResult: " + result.Value1.ToString());

@@ -251,7 +251,7 @@ namespace GarreTor.Registration
                 UpdateProgress(75, "Registering license key...");
                 //save the validated pd to our persisted config file
                 validationResult = _provider.ExecuteRegistrationAction("registerkey", pd.ToString());
-                if (validationResult.Value1 == RegistrationResult.DataParsedSuccess)
+                if (validationResult.Value1 == RegistrationResult.Success)
                 {
                     UpdateProgress(90, "Confirming license key registration...");
                     GarreTorKey.Refresh();

@@ -1,0 +1,36 @@
+using System.Windows.Forms;
+
+namespace GarreTor.Registration.Forms
+{
+    /// <summary>
+    /// Places the forms' controls and binds them to their view models.
+    /// </summary>
+    internal static class FormLayout
+    {
+        public static T Place<T>(Control parent, T control, int x, int y, int width, string text = null) where T : Control
+        {
+            control.SetBounds(x, y, width, control.Height);
+            if (text != null)
+            {
+                control.Text = text;
+            }
+            parent.Controls.Add(control);
+            return control;
+        }
+
+        /// <summary>
+        /// Shows the view model's property on the control; a two-way binding also writes every
+        /// change of the control back.
+        /// </summary>
+        public static void Bind(Control control, string property, object source, string member, bool twoWay = false)
+        {
+            control.DataBindings.Add(property, source, member, false,
+                                     twoWay ? DataSourceUpdateMode.OnPropertyChanged : DataSourceUpdateMode.Never);
+        }
+
+        public static Button AddButton(Form form, string text, int x, int y)
+        {
+            return Place(form, new Button(), x, y, 90, text);
+        }
+    }
+}
