@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace GarreTor.Registration.Forms
@@ -24,8 +25,20 @@ namespace GarreTor.Registration.Forms
         /// </summary>
         public static void Bind(Control control, string property, object source, string member, bool twoWay = false)
         {
-            control.DataBindings.Add(property, source, member, false,
-                                     twoWay ? DataSourceUpdateMode.OnPropertyChanged : DataSourceUpdateMode.Never);
+            var binding = control.DataBindings.Add(property, source, member, false,
+                                                   twoWay ? DataSourceUpdateMode.OnPropertyChanged : DataSourceUpdateMode.Never);
+            // Mono's bindings do not follow INotifyPropertyChanged, so a shown value is read again
+            // when its property changes.
+            if (!twoWay)
+            {
+                ((INotifyPropertyChanged)source).PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == member)
+                    {
+                        binding.ReadValue();
+                    }
+                };
+            }
         }
 
         public static Button AddButton(Form form, string text, int x, int y)
