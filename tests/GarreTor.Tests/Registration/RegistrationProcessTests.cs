@@ -11,6 +11,7 @@ using Xunit;
 
 namespace GarreTor.Tests.Registration
 {
+    [Collection("Licence store")]
     public class RegistrationProcessTests
     {
         private static RegistrationResult Register(RegistrationActionState state, string key = null, string file = null)
@@ -50,11 +51,23 @@ namespace GarreTor.Tests.Registration
         [Fact]
         public void UnregisterRunsAdminBootstrapperAndRemovesTheStoredKey()
         {
-            FileUtilities.EnsureDirectoryExists(GarreTorKey.LicenseFilePath);
-            File.WriteAllBytes(GarreTorKey.LicenseFilePath, new byte[56]);
-
-            Assert.Equal(RegistrationResult.Success, Register(RegistrationActionState.Unregister));
-            Assert.False(File.Exists(GarreTorKey.LicenseFilePath));
+            string path = GarreTorKey.LicenseFilePath;
+            byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
+            FileUtilities.EnsureDirectoryExists(path);
+            File.WriteAllBytes(path, new byte[56]);
+            try
+            {
+                Assert.Equal(RegistrationResult.Success, Register(RegistrationActionState.Unregister));
+                Assert.False(File.Exists(path));
+            }
+            finally
+            {
+                if (before != null)
+                {
+                    File.WriteAllBytes(path, before);
+                }
+                GarreTorKey.Refresh();
+            }
         }
     }
 }
