@@ -10,6 +10,7 @@ using Xunit;
 
 namespace GarreTor.Tests.Bootstrapper
 {
+    [Collection("Licence store")]
     public class AdminBootstrapperTests
     {
         private static readonly string ViewerId = Process.GetCurrentProcess().Id.ToString();
