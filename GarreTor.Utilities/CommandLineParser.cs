@@ -35,5 +35,13 @@ namespace GarreTor.Utilities
             LastValueWasKey = token.StartsWith(KeyPrefix, StringComparison.Ordinal);
             return LastValueWasKey ? token.Substring(KeyPrefix.Length) : token;
         }
+
+        /// <summary>
+        /// The next token as it was given, without reading it; null at the end of the arguments.
+        /// </summary>
+        public string PeekNext()
+        {
+            return EndOfArgs ? null : _args[_position] ?? string.Empty;
+        }
     }
 }

@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using GarreTor.Framework.Models.Trends;
+using GarreTor.Interfaces.Enumerations;
+using GarreTor.Interfaces.Reporting;
+
+namespace GarreTor.Framework.Reports
+{
+    /// <summary>
+    /// One reporting configuration: the coverage files to merge, how to filter, hide and sort
+    /// them, the thresholds, the trend files and the reports to write.
+    /// </summary>
+    public class CoverageReportSettings : ICoverageReportSettings
+    {
+        public const string DefaultMergeFileName = "CoverageMerge.xml";
+        public const int DefaultShowMaxFailed = 50;
+
+        private readonly List<IReportOutputData> _reports = new List<IReportOutputData>();
+
+        public CoverageReportSettings()
+        {
+            CoverageFiles = new List<string>();
+            CoverageFilters = new List<CoverageFilterData>();
+            MinimumCoverage = new List<CoverageThreshold>();
+            SatisfactoryCoverage = new List<CoverageThreshold> { CoverageThreshold.DefaultSatisfactory };
+            ShowMaxFailed = DefaultShowMaxFailed;
+            SettingsFileName = string.Empty;
+        }
+
+        /// <summary>The settings file this configuration was read from; "" for the command line.</summary>
+        public string SettingsFileName { get; set; }
+        public string SaveSettingsTo { get; set; }
+
+        public List<string> CoverageFiles { get; private set; }
+        public MergeFilterMode MergeFilterMode { get; set; }
+        public string BuildId { get; set; }
+        public string SaveMergedTo { get; set; }
+        public bool ReportInvalidFiles { get; set; }
+
+        public bool ClearCoverageFilters { get; set; }
+        public List<CoverageFilterData> CoverageFilters { get; private set; }
+        public ViewFilterStyle FilterStyle { get; set; }
+        public ViewSortStyle SortStyle { get; set; }
+
+        public List<CoverageThreshold> MinimumCoverage { get; private set; }
+        public bool MinimumCoverageIsSatisfactory { get; set; }
+        public List<CoverageThreshold> SatisfactoryCoverage { get; private set; }
+        public int ShowMaxFailed { get; set; }
+
+        public string AppendTrendTo { get; set; }
+        public string LoadTrendFrom { get; set; }
+        public bool IgnoreFailedBuilds { get; set; }
+
+        public string OutputPath { get; set; }
+        public string ProjectName { get; set; }
+        public int TopUncovered { get; set; }
+        public CoverageFilterType ReportDataFilter { get; set; }
+        public string XsltPath { get; set; }
+        public bool Quiet { get; set; }
+        public bool ShowExcludedFooter { get; set; }
+
+        public IEnumerable<IReportOutputData> Reports
+        {
+            get { return _reports; }
+        }
+
+        public void AddReportOutput(IReportOutputData report)
+        {
+            _reports.Add(report);
+        }
+
+        public void ClearReports()
+        {
+            _reports.Clear();
+        }
+    }
+
+    /// <summary>
+    /// A //cf filter: the pattern, the kind of element it matches, whether the pattern is a
+    /// regular expression (else a wildcard) and whether matches are kept (else excluded).
+    /// </summary>
+    public class CoverageFilterData
+    {
+        public string Pattern { get; set; }
+        public CoverageFilterType FilterType { get; set; }
+        public bool IsRegex { get; set; }
+        public bool IsInclude { get; set; }
+    }
+
+    /// <summary>
+    /// The item kinds a threshold rule applies to; View is the whole merged coverage.
+    /// </summary>
+    public enum ThresholdItemType
+    {
+        View,
+        Assembly,
+        Namespace,
+        Class,
+        Method,
+        Document
+    }
+
+    /// <summary>
+    /// A //mc or //sct rule: items of ItemType whose name matches Pattern (all when empty) need
+    /// at least Value of Metric; for CyclomaticComplexity, Value is the most allowed.
+    /// </summary>
+    public class CoverageThreshold
+    {
+        public static CoverageThreshold DefaultSatisfactory
+        {
+            get { return new CoverageThreshold { Metric = TrendCoverageMetric.SymbolCoverage, Value = 95 }; }
+        }
+
+        public TrendCoverageMetric Metric { get; set; }
+        public double Value { get; set; }
+        public ThresholdItemType ItemType { get; set; }
+        public string Pattern { get; set; }
+    }
+}

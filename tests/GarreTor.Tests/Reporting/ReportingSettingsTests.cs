@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Linq;
+using GarreTor.Framework.Models.Trends;
+using GarreTor.Framework.Reports;
+using GarreTor.Interfaces.Enumerations;
+using GarreTor.Reporting;
+using Xunit;
+
+namespace GarreTor.Tests.Reporting
+{
+    public class ReportingSettingsTests
+    {
+        private static int RunMain(StringWriter console, params string[] args)
+        {
+            var main = typeof(ReportingSettings).Assembly.EntryPoint;
+            Console.SetOut(console);
+            try
+            {
+                return (int)main.Invoke(null, new object[] { args });
+            }
+            finally
+            {
+                Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+            }
+        }
+
+        [Fact]
+        public void MainStopsAtTheLicenceGateOrOnABadSwitch()
+        {
+            var console = new StringWriter();
+            Assert.Equal((int)ReportingExitCodes.BadLicense, RunMain(console, "coverage.xml", "//or", "Summary"));
+            Assert.Contains("Merging and Reporting for GarreTor", console.ToString());
+            Assert.Contains("license key", console.ToString());
+
+            console = new StringWriter();
+            Assert.Equal((int)ReportingExitCodes.Exception, RunMain(console, "coverage.xml", "//zz"));
+            Assert.Contains("Exception while parsing command line options:" + Environment.NewLine + "//zz is not a recognized", console.ToString());
+        }
+
+        [Fact]
+        public void HelpSwitchShowsTheHelpAfterProcessing()
+        {
+            var settings = new ReportingSettings(new[] { "//?" });
+            Assert.True(settings.ShowHelp);
+            var result = new ReportingProcessor(settings).Process().Single();
+            Assert.Equal(0, result.Value1);
+
+            var output = new RecordingOutputWriter();
+            ReportMain._output = output;
+            ReportMain._ShowHelp();
+            Assert.Contains("//or[outputreport]", output.Out.ToString());
+            Assert.Contains("3 - Failed minimum coverage threshold check.", output.Out.ToString());
+        }
+
+        [Fact]
+        public void ParsesEverySwitchIntoItsConfiguration()
+        {
+            string folder = TestFiles.NewFolder();
+            File.WriteAllText(Path.Combine(folder, "b.coverage.xml"), "");
+            File.WriteAllText(Path.Combine(folder, "a.coverage.xml"), "");
+            File.WriteAllText(Path.Combine(folder, "other.xml"), "");
+
+            var settings = new ReportingSettings(new[]
+            {
+                Path.Combine(folder, "*.coverage.xml"), "first.xml",
+                "//OR", "Summary", "//or", "Trends:Xml:C:\\out\\t.xml", "params", "(", "TrendCoverageMetric", "=", "BranchCoverage,", "Level=Class", ",", "showallitems", ")",
+                "//s", "//op", "out", "//p", "MyApp", "//hi", "hideunvisited", "//so", "Name", "//tu", "7", "//rdf", "Class",
+                "//mfm", "Destructive", "//bi", "b-42", "//rif", "//ccf", "//cf", "^a:b$:Class:true:true", "//cf", "System.*",
+                "//mc", "SequencePoints:80", "//mc", "CyclomaticComplexity:20:Namespace:Ergo.Unit.Tests", "//mcsc", "//sct", "BranchCoverage:50:Class",
+                "//smf", "5", "//at", "a.trends", "//lt", "l.trends", "//ifb", "//xslt", "my.xslt", "//cs", "saved.settings",
+                "//cr", "second.settings", "//s", "m.xml", "//q", "//help", "//pause"
+            });
+
+            Assert.True(settings.ArgumentsPassedIn && settings.ShowHelp && settings.PauseBeforeExit && settings.NoLog);
+            Assert.Equal(2, settings.ConsoleSettings.Count);
+            var first = (CoverageReportSettings)settings.ConsoleSettings[0];
+            Assert.Equal(new[] { "a.coverage.xml", "b.coverage.xml", "first.xml" }, first.CoverageFiles.Select(Path.GetFileName));
+            var reports = first.Reports.Cast<ReportOutputData>().ToList();
+            Assert.Equal(CoverageReportType.Summary, reports[0].ReportType);
+            Assert.Equal(ReportFormat.Html, reports[0].Format);
+            Assert.Null(reports[0].OutputPath);
+            Assert.Equal(ReportFormat.Xml, reports[1].Format);
+            Assert.Equal("C:\\out\\t.xml", reports[1].OutputPath);
+            Assert.Equal("BranchCoverage", reports[1].Params["trendcoveragemetric"]);
+            Assert.Equal("Class", reports[1].Params["Level"]);
+            Assert.Equal("", reports[1].Params["showallitems"]);
+            Assert.Equal(CoverageReportSettings.DefaultMergeFileName, first.SaveMergedTo);
+            Assert.Equal("out", first.OutputPath);
+            Assert.Equal("MyApp", first.ProjectName);
+            Assert.Equal(ViewFilterStyle.HideUnvisited, first.FilterStyle);
+            Assert.Equal(ViewSortStyle.Name, first.SortStyle);
+            Assert.Equal(7, first.TopUncovered);
+            Assert.Equal(CoverageFilterType.Class, first.ReportDataFilter);
+            Assert.Equal(MergeFilterMode.Destructive, first.MergeFilterMode);
+            Assert.Equal("b-42", first.BuildId);
+            Assert.True(first.ReportInvalidFiles && first.ClearCoverageFilters && first.MinimumCoverageIsSatisfactory && first.IgnoreFailedBuilds);
+            Assert.Equal("^a:b$", first.CoverageFilters[0].Pattern);
+            Assert.True(first.CoverageFilters[0].IsRegex && first.CoverageFilters[0].IsInclude);
+            Assert.Equal(CoverageFilterType.Class, first.CoverageFilters[0].FilterType);
+            Assert.Equal("System.*", first.CoverageFilters[1].Pattern);
+            Assert.False(first.CoverageFilters[1].IsRegex || first.CoverageFilters[1].IsInclude);
+            Assert.Equal(TrendCoverageMetric.SymbolCoverage, first.MinimumCoverage[0].Metric);
+            Assert.Equal(80, first.MinimumCoverage[0].Value);
+            Assert.Equal(ThresholdItemType.View, first.MinimumCoverage[0].ItemType);
+            Assert.Equal(ThresholdItemType.Namespace, first.MinimumCoverage[1].ItemType);
+            Assert.Equal("Ergo.Unit.Tests", first.MinimumCoverage[1].Pattern);
+            Assert.Equal(TrendCoverageMetric.BranchCoverage, first.SatisfactoryCoverage.Single().Metric);
+            Assert.Equal(5, first.ShowMaxFailed);
+            Assert.Equal("a.trends", first.AppendTrendTo);
+            Assert.Equal("l.trends", first.LoadTrendFrom);
+            Assert.Equal("my.xslt", first.XsltPath);
+            Assert.Equal("saved.settings", first.SaveSettingsTo);
+            Assert.Equal("", first.SettingsFileName);
+            Assert.False(first.Quiet);
+
+            var second = (CoverageReportSettings)settings.ConsoleSettings[1];
+            Assert.Equal("second.settings", second.SettingsFileName);
+            Assert.Equal("m.xml", second.SaveMergedTo);
+            Assert.True(second.Quiet);
+            Assert.Equal(95, second.SatisfactoryCoverage.Single().Value);
+            Assert.Empty(second.CoverageFiles);
+
+            var leading = new ReportingSettings(new[] { "//cr", "one.settings", "//cr", "two.settings" });
+            Assert.Equal(new[] { "one.settings", "two.settings" }, leading.ConsoleSettings.Cast<CoverageReportSettings>().Select(c => c.SettingsFileName));
+            Assert.False(new ReportingSettings(new[] { " " }).ArgumentsPassedIn);
+        }
+
+        [Theory]
+        [InlineData("//xx is not a recognized", "//xx")]
+        [InlineData("//op requires a value.", "//op")]
+        [InlineData("//p requires a value.", "//p", "//q")]
+        [InlineData("'Fancy' is not valid for //or; use one of: FullCoverageReport", "//or", "Fancy")]
+        [InlineData("'Pdf' is not valid for //or", "//or", "Summary:Pdf")]
+        [InlineData("missing a closing ')'", "//or", "Trends", "params", "(", "Level=Class")]
+        [InlineData("must read 'params", "//or", "Trends", "params", ")", "(")]
+        [InlineData("'Everything' is not valid for //hi", "//hi", "Everything")]
+        [InlineData("'7' is not valid for //so", "//so", "7")]
+        [InlineData("'Lines' is not valid for //mc", "//mc", "Lines:80")]
+        [InlineData("'eighty' is not a number in //mc", "//mc", "SymbolCoverage:eighty")]
+        [InlineData("'Module' is not valid for //sct", "//sct", "SymbolCoverage:80:Module")]
+        [InlineData("//smf requires a whole number, not 'many'.", "//smf", "many")]
+        [InlineData("//tu requires a whole number, not '-1'.", "//tu", "-1")]
+        [InlineData("//cf :Class has no filter data.", "//cf", ":Class")]
+        [InlineData("'Fast' is not valid for //mfm", "//mfm", "Fast")]
+        public void RefusesBadSwitchesWithAReadableMessage(string message, params string[] args)
+        {
+            var e = Assert.Throws<ApplicationException>(() => new ReportingSettings(args));
+            Assert.Contains(message, e.Message);
+        }
+    }
+}
