@@ -20,7 +20,6 @@ namespace GarreTor.Reporting
     {
         private readonly List<string> _messages = new List<string>();
         private readonly List<ICoverageReportSettings> _consoleSettings = new List<ICoverageReportSettings>();
-        private readonly HashSet<CoverageReportSettings> _sctGiven = new HashSet<CoverageReportSettings>();
         private CoverageReportSettings _current;
 
         public ReportingSettings(string[] args)
@@ -105,12 +104,6 @@ namespace GarreTor.Reporting
                         _current.MinimumCoverageIsSatisfactory = true;
                         break;
                     case "sct":
-                        // The first //sct of a configuration replaces the default rule.
-                        if (!_sctGiven.Contains(_current))
-                        {
-                            _current.SatisfactoryCoverage.Clear();
-                            _sctGiven.Add(_current);
-                        }
                         _current.SatisfactoryCoverage.Add(ParseThreshold(ReadValue(parser, token), token));
                         break;
                     case "smf":
@@ -244,14 +237,7 @@ namespace GarreTor.Reporting
             {
                 throw new ApplicationException("The params of //or " + value + " must read 'params ( name=value, ..., name )'.");
             }
-            foreach (string pair in text.Substring(open + 1, close - open - 1).Split(','))
-            {
-                string[] nameValue = pair.Split(new[] { '=' }, 2);
-                if (nameValue[0].Trim().Length > 0)
-                {
-                    report.Params[nameValue[0].Trim()] = nameValue.Length > 1 ? nameValue[1].Trim() : string.Empty;
-                }
-            }
+            report.ParamsText = text.Substring(open + 1, close - open - 1);
             return report;
         }
 

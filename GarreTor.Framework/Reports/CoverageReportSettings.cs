@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
 using GarreTor.Framework.Models.Trends;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Reporting;
@@ -14,19 +16,19 @@ namespace GarreTor.Framework.Reports
         public const string DefaultMergeFileName = "CoverageMerge.xml";
         public const int DefaultShowMaxFailed = 50;
 
-        private readonly List<IReportOutputData> _reports = new List<IReportOutputData>();
-
         public CoverageReportSettings()
         {
             CoverageFiles = new List<string>();
             CoverageFilters = new List<CoverageFilterData>();
             MinimumCoverage = new List<CoverageThreshold>();
-            SatisfactoryCoverage = new List<CoverageThreshold> { CoverageThreshold.DefaultSatisfactory };
+            SatisfactoryCoverage = new List<CoverageThreshold>();
+            ReportOutputs = new List<ReportOutputData>();
             ShowMaxFailed = DefaultShowMaxFailed;
             SettingsFileName = string.Empty;
         }
 
         /// <summary>The settings file this configuration was read from; "" for the command line.</summary>
+        [XmlIgnore]
         public string SettingsFileName { get; set; }
         public string SaveSettingsTo { get; set; }
 
@@ -43,7 +45,19 @@ namespace GarreTor.Framework.Reports
 
         public List<CoverageThreshold> MinimumCoverage { get; private set; }
         public bool MinimumCoverageIsSatisfactory { get; set; }
+
+        /// <summary>The //sct rules; without any, the default SequencePoints:95.</summary>
         public List<CoverageThreshold> SatisfactoryCoverage { get; private set; }
+
+        [XmlIgnore]
+        public IEnumerable<CoverageThreshold> SatisfactoryRules
+        {
+            get
+            {
+                return SatisfactoryCoverage.Count > 0 ? SatisfactoryCoverage
+                    : new[] { new CoverageThreshold { Metric = TrendCoverageMetric.SymbolCoverage, Value = 95 } };
+            }
+        }
         public int ShowMaxFailed { get; set; }
 
         public string AppendTrendTo { get; set; }
@@ -58,19 +72,22 @@ namespace GarreTor.Framework.Reports
         public bool Quiet { get; set; }
         public bool ShowExcludedFooter { get; set; }
 
+        public List<ReportOutputData> ReportOutputs { get; private set; }
+
+        [XmlIgnore]
         public IEnumerable<IReportOutputData> Reports
         {
-            get { return _reports; }
+            get { return ReportOutputs.Cast<IReportOutputData>(); }
         }
 
-        public void AddReportOutput(IReportOutputData report)
+        public void AddReportOutput(ReportOutputData report)
         {
-            _reports.Add(report);
+            ReportOutputs.Add(report);
         }
 
         public void ClearReports()
         {
-            _reports.Clear();
+            ReportOutputs.Clear();
         }
     }
 
@@ -105,11 +122,6 @@ namespace GarreTor.Framework.Reports
     /// </summary>
     public class CoverageThreshold
     {
-        public static CoverageThreshold DefaultSatisfactory
-        {
-            get { return new CoverageThreshold { Metric = TrendCoverageMetric.SymbolCoverage, Value = 95 }; }
-        }
-
         public TrendCoverageMetric Metric { get; set; }
         public double Value { get; set; }
         public ThresholdItemType ItemType { get; set; }

@@ -118,7 +118,7 @@ namespace GarreTor.Tests.Reporting
             Assert.Equal("second.settings", second.SettingsFileName);
             Assert.Equal("m.xml", second.SaveMergedTo);
             Assert.True(second.Quiet);
-            Assert.Equal(95, second.SatisfactoryCoverage.Single().Value);
+            Assert.Equal(95, second.SatisfactoryRules.Single().Value);
             Assert.Empty(second.CoverageFiles);
 
             var leading = new ReportingSettings(new[] { "//cr", "one.settings", "//cr", "two.settings" });
