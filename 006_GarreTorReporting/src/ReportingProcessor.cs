@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GarreTor.Framework.Reports;
+using GarreTor.Framework.Utilities;
+using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Reporting;
+using GarreTor.Interfaces.View;
+using GarreTor.Utilities;
 
 namespace GarreTor.Reporting
 {
@@ -49,12 +54,95 @@ namespace GarreTor.Reporting
 
         private int ProcessConfiguration(CoverageReportSettings settings)
         {
-            // With no coverage file there is nothing to do: a run for the help only.
-            if (settings.CoverageFiles.Count == 0)
+            // With no coverage file and nothing to write it is a run for the help only.
+            List<string> files = ValidFiles(settings);
+            if (files.Count == 0)
             {
+                if (settings.Reports.Any() || settings.SaveMergedTo != null)
+                {
+                    throw new ApplicationException("No coverage files to report on.");
+                }
                 return (int)ReportingExitCodes.OK;
             }
-            throw new NotImplementedException();
+
+            Say(settings, "Loading " + string.Join(", ", files.ToArray()));
+            ICoverageView view = files.Count == 1
+                ? CoverageLoader.Load(files[0])[0]
+                : CoverageLoader.Merge(files, settings.MergeFilterMode);
+            ApplyFilters(view, settings);
+            if (!StringUtilities.IsStringMissing(settings.BuildId))
+            {
+                view.BuildId = settings.BuildId;
+            }
+            view.ViewSetting.FilterStyle = settings.FilterStyle;
+            view.ViewSetting.SortStyle = settings.SortStyle;
+
+            if (settings.SaveMergedTo != null)
+            {
+                FileUtilities.EnsureDirectoryExists(settings.SaveMergedTo);
+                CoverageLoader.Save(view, settings.SaveMergedTo, GarreTorCoverageFileFormat.Xml, false);
+                Say(settings, "Merged coverage saved to '" + settings.SaveMergedTo + "'.");
+            }
+
+            // Trends (//at, //lt), the //mc and //sct thresholds and //cs come with their own support.
+
+            ReportBuilder.CreateReports(view, settings, settings.Quiet ? null : Output);
+            return (int)ReportingExitCodes.OK;
+        }
+
+        /// <summary>
+        /// The coverage files to use. With //rif, files that do not load are reported and left out;
+        /// without it, a bad file stops the configuration.
+        /// </summary>
+        private List<string> ValidFiles(CoverageReportSettings settings)
+        {
+            if (!settings.ReportInvalidFiles)
+            {
+                return settings.CoverageFiles;
+            }
+            var files = new List<string>();
+            foreach (string file in settings.CoverageFiles)
+            {
+                try
+                {
+                    CoverageLoader.Load(file);
+                    files.Add(file);
+                }
+                catch (Exception e)
+                {
+                    Output.WriteLine("Invalid coverage file '{0}': {1}", file, e.Message);
+                }
+            }
+            return files;
+        }
+
+        /// <summary>
+        /// //ccf drops the filters the coverage files brought; each //cf is added to the view.
+        /// </summary>
+        private static void ApplyFilters(ICoverageView view, CoverageReportSettings settings)
+        {
+            IViewSetting viewSetting = view.ViewSetting;
+            viewSetting.DelayFilters = true;
+            if (settings.ClearCoverageFilters)
+            {
+                foreach (ICoverageViewFilter filter in viewSetting.Filters.ToList())
+                {
+                    viewSetting.RemoveFilter(filter.FilterType, filter.FilterRuleData, filter.RegexRule);
+                }
+            }
+            foreach (CoverageFilterData filter in settings.CoverageFilters)
+            {
+                viewSetting.AddFilter(filter.FilterType, filter.Pattern, filter.IsRegex, filter.IsInclude);
+            }
+            viewSetting.DelayFilters = false;
+        }
+
+        private void Say(CoverageReportSettings settings, string text)
+        {
+            if (!settings.Quiet)
+            {
+                Output.WriteLine(text);
+            }
         }
     }
 }

@@ -1,0 +1,343 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using System.Xml.Xsl;
+using GarreTor.Interfaces.Enumerations;
+using GarreTor.Interfaces.Reporting;
+using GarreTor.Interfaces.View;
+using GarreTor.Utilities;
+
+namespace GarreTor.Framework.Reports
+{
+    /// <summary>
+    /// Writes the reports of a configuration from a coverage view. Every report is made as XML;
+    /// an Html report is that XML through an XSLT (the one shipped in this assembly, or the
+    /// settings' XsltPath). Hidden, excluded and sorted items follow the settings' styles.
+    /// </summary>
+    public static class ReportBuilder
+    {
+        private const string DefaultXslt = "GarreTor.Framework.Reports.CoverageReport.xslt";
+        private const int DefaultTop = 10;
+
+        /// <summary>
+        /// Writes every report of the settings; the result holds whether all were written and
+        /// their paths.
+        /// </summary>
+        public static GarreTor.Interfaces.Tuple<bool, List<string>> CreateReports(ICoverageView view, CoverageReportSettings settings, TextWriter output)
+        {
+            var paths = new List<string>();
+            foreach (IReportOutputData report in settings.Reports)
+            {
+                string path = WriteReport(view, settings, report);
+                paths.Add(path);
+                if (output != null)
+                {
+                    output.WriteLine("{0} report written to '{1}'.", report.ReportType, path);
+                }
+            }
+            return new GarreTor.Interfaces.Tuple<bool, List<string>>(true, paths);
+        }
+
+        private static string WriteReport(ICoverageView view, CoverageReportSettings settings, IReportOutputData report)
+        {
+            XDocument xml = CreateXml(view, settings, report);
+            string path;
+            if (report.ReportType == CoverageReportType.FullCoverageReport)
+            {
+                // A folder: the output path of the report, else //op.
+                string folder = !StringUtilities.IsStringMissing(report.OutputPath) ? report.OutputPath
+                    : !StringUtilities.IsStringMissing(settings.OutputPath) ? settings.OutputPath : ".";
+                Directory.CreateDirectory(folder);
+                path = Path.Combine(folder, "index.html");
+                Transform(xml, settings.XsltPath, path);
+                return path;
+            }
+            path = OutputFile(settings, report);
+            FileUtilities.EnsureDirectoryExists(path);
+            if (report.Format == ReportFormat.Xml)
+            {
+                StripData(xml.Root, settings.ReportDataFilter);
+                xml.Save(path);
+            }
+            else
+            {
+                Transform(xml, settings.XsltPath, path);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// The report's own path, else the report type's name in the //op folder; an //op with a
+        /// file extension names the file itself.
+        /// </summary>
+        private static string OutputFile(CoverageReportSettings settings, IReportOutputData report)
+        {
+            if (!StringUtilities.IsStringMissing(report.OutputPath))
+            {
+                return report.OutputPath;
+            }
+            string name = report.ReportType + (report.Format == ReportFormat.Xml ? ".xml" : ".html");
+            string folder = settings.OutputPath;
+            if (StringUtilities.IsStringMissing(folder))
+            {
+                return name;
+            }
+            return Path.HasExtension(folder) && !Directory.Exists(folder) ? folder : Path.Combine(folder, name);
+        }
+
+        private static void Transform(XDocument xml, string xsltPath, string path)
+        {
+            var xslt = new XslCompiledTransform();
+            using (XmlReader reader = StringUtilities.IsStringMissing(xsltPath)
+                ? XmlReader.Create(typeof(ReportBuilder).Assembly.GetManifestResourceStream(DefaultXslt))
+                : XmlReader.Create(xsltPath))
+            {
+                xslt.Load(reader);
+            }
+            using (XmlReader input = xml.CreateReader())
+            using (var writer = new StreamWriter(path))
+            {
+                xslt.Transform(input, null, writer);
+            }
+        }
+
+        /// <summary>
+        /// The report's data: the totals of the view on the root, and beneath it the items the
+        /// report type names (modules, namespaces, classes, methods, documents, sections).
+        /// </summary>
+        internal static XDocument CreateXml(ICoverageView view, CoverageReportSettings settings, IReportOutputData report)
+        {
+            string type = report.ReportType.ToString();
+            var context = new Context
+            {
+                Settings = settings,
+                ByMethods = type.StartsWith("Method", StringComparison.Ordinal),
+                Threshold = view.ViewSetting.SatisfactoryCoverageThreshold
+            };
+            string kind = report.ReportType == CoverageReportType.Summary ? "Summary"
+                : type.Contains("CC") ? "Complexity"
+                : context.ByMethods ? "Method" : "Symbol";
+            var root = Item("CoverageReport", view, view.DisplayName);
+            root.Add(new XAttribute("type", type), new XAttribute("kind", kind),
+                new XAttribute("project", settings.ProjectName ?? string.Empty),
+                new XAttribute("buildId", view.BuildId ?? string.Empty),
+                new XAttribute("date", view.Date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)),
+                new XAttribute("threshold", Number(context.Threshold)));
+
+            switch (report.ReportType)
+            {
+                case CoverageReportType.Summary:
+                    break;
+                case CoverageReportType.FullCoverageReport:
+                    root.Add(Modules(view, context, 4));
+                    root.Add(context.Arrange(view.Documents.Where(d => !d.IsNoneDocument)).Select(Source));
+                    break;
+                case CoverageReportType.UncoveredCodeSections:
+                    root.Add(context.Arrange(view.Documents).Select(d => Item("Document", d, d.Url,
+                        context.Arrange(d.Methods).Select(m => Item("Method", m, m.FullName,
+                            m.SequencePoints.Where(p => p.Document == d && p.VisitCount == 0).Select(Section)))
+                            .Where(m => m.HasElements)))
+                        .Where(d => d.HasElements));
+                    break;
+                case CoverageReportType.SymbolCCModuleClassCoverageTop:
+                case CoverageReportType.MethodCCModuleClassCoverageTop:
+                case CoverageReportType.SymbolCCModuleClassFailedCoverageTop:
+                case CoverageReportType.MethodCCModuleClassFailedCoverageTop:
+                    bool failedOnly = type.Contains("Failed");
+                    int top = settings.TopUncovered > 0 ? settings.TopUncovered : DefaultTop;
+                    root.Add(context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName,
+                        m.Classes.Where(c => !c.IsExcluded && (!failedOnly || context.Coverage(c) < context.Threshold))
+                            .OrderByDescending(c => c.StatisticsNested.CyclomaticComplexity.Maximum)
+                            .Take(top)
+                            .Select(c => Item("Class", c, c.FullName)))));
+                    break;
+                case CoverageReportType.Trends:
+                case CoverageReportType.Diff:
+                    // Trend reports are written from the trend data loaded with //lt.
+                    throw new ApplicationException("The " + type + " report needs trend data, which this version does not report on.");
+                default:
+                    if (type.Contains("SourceCode"))
+                    {
+                        int depth = type.EndsWith("ClassMethod", StringComparison.Ordinal) ? 3 : type.EndsWith("Class", StringComparison.Ordinal) ? 2 : 1;
+                        root.Add(Documents(view, context, depth));
+                    }
+                    else
+                    {
+                        int depth = type.EndsWith("Method", StringComparison.Ordinal) ? 4
+                            : type.EndsWith("Class", StringComparison.Ordinal) ? 3
+                            : type.EndsWith("Namespace", StringComparison.Ordinal) ? 2 : 1;
+                        root.Add(Modules(view, context, depth));
+                    }
+                    break;
+            }
+            return new XDocument(root);
+        }
+
+        private static IEnumerable<XElement> Modules(ICoverageView view, Context context, int depth)
+        {
+            return context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName, depth < 2 ? null
+                : context.Arrange(m.Namespaces).Select(n => Item("Namespace", n, n.DisplayName, depth < 3 ? null
+                    : context.Arrange(n.Classes).Select(c => Item("Class", c, c.FullName, depth < 4 ? null
+                        : context.Arrange(c.Methods).Select(f => Item("Method", f, f.DisplayName))))))));
+        }
+
+        private static IEnumerable<XElement> Documents(ICoverageView view, Context context, int depth)
+        {
+            return context.Arrange(view.Documents).Select(d => Item("Document", d, d.Url, depth < 2 ? null
+                : context.Arrange(view.Classes.Where(c => c.Documents.Contains(d))).Select(c => Item("Class", c, c.FullName, depth < 3 ? null
+                    : context.Arrange(c.Methods.Where(f => f.Documents.Contains(d))).Select(f => Item("Method", f, f.DisplayName))))));
+        }
+
+        private static XElement Item(string name, ICoverageViewElement element, string displayName, IEnumerable<XElement> children = null)
+        {
+            ICoverageStatistics s = element.StatisticsNested;
+            return new XElement(name,
+                new XAttribute("name", displayName ?? string.Empty),
+                new XAttribute("state", element.NodeCoverageState),
+                new XAttribute("sequencePoints", s.TotalSequencePoints),
+                new XAttribute("visitedSequencePoints", s.VisitedSequencePoints),
+                new XAttribute("symbolCoverage", Number(s.VisitedSequencePointPercentage)),
+                new XAttribute("branchPoints", s.TotalBranchPoints),
+                new XAttribute("visitedBranchPoints", s.VisitedBranchPoints),
+                new XAttribute("branchCoverage", Number(s.VisitedBranchPointPercentage)),
+                new XAttribute("methods", s.TotalMethods),
+                new XAttribute("visitedMethods", s.VisitedMethods),
+                new XAttribute("methodCoverage", Number(s.VisitedMethodPercentage)),
+                new XAttribute("lines", s.TotalLines),
+                new XAttribute("visitedLines", s.VisitedLines),
+                new XAttribute("lineCoverage", Number(s.VisitedLinePercentage)),
+                new XAttribute("visitCount", s.VisitedCount),
+                new XAttribute("maxComplexity", s.CyclomaticComplexity.Maximum),
+                new XAttribute("averageComplexity", Number(s.CyclomaticComplexity.Average)),
+                children);
+        }
+
+        private static XElement Section(ICoverageViewInstrumentedPoint point)
+        {
+            return new XElement("Section",
+                new XAttribute("startLine", point.StartLine), new XAttribute("startColumn", point.StartColumn),
+                new XAttribute("endLine", point.EndLine), new XAttribute("endColumn", point.EndColumn));
+        }
+
+        /// <summary>
+        /// A source file with the visits of each line; the text only when the file is found.
+        /// </summary>
+        private static XElement Source(ICoverageViewDocument document)
+        {
+            string[] text = File.Exists(document.Url) ? File.ReadAllLines(document.Url) : new string[0];
+            int count = Math.Max(text.Length, document.CodeLines.Select(l => l.LineNumber).DefaultIfEmpty(0).Max());
+            var source = new XElement("Source", new XAttribute("name", document.Url));
+            for (int number = 1; number <= count; number++)
+            {
+                ICoverageViewCodeLine line = document.CodeLineForLine(number);
+                var element = new XElement("Line", new XAttribute("number", number),
+                    number <= text.Length ? text[number - 1] : string.Empty);
+                if (line != null)
+                {
+                    element.Add(new XAttribute("visits", line.MinimumVisits));
+                }
+                source.Add(element);
+            }
+            return source;
+        }
+
+        /// <summary>
+        /// //rdf: keeps only the items of one kind in an xml report, directly under the root, without
+        /// their children.
+        /// </summary>
+        private static void StripData(XElement root, CoverageFilterType keep)
+        {
+            if (keep == CoverageFilterType.None)
+            {
+                return;
+            }
+            string name = keep == CoverageFilterType.Assembly ? "Module" : keep.ToString();
+            var items = root.Descendants(name).Select(e => new XElement(e.Name, e.Attributes())).ToList();
+            root.RemoveNodes();
+            root.Add(items);
+        }
+
+        private static string Number(double value)
+        {
+            return value.ToString("0.##", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// What one report grades, hides and sorts by.
+        /// </summary>
+        private class Context
+        {
+            public CoverageReportSettings Settings;
+            public bool ByMethods;
+            public double Threshold;
+
+            public double Coverage(ICoverageViewElement element)
+            {
+                return ByMethods ? element.StatisticsNested.VisitedMethodPercentage : element.StatisticsNested.VisitedSequencePointPercentage;
+            }
+
+            /// <summary>
+            /// The items that are neither excluded nor hidden, in the sort style's order.
+            /// </summary>
+            public IEnumerable<T> Arrange<T>(IEnumerable<T> items) where T : ICoverageViewElement
+            {
+                var shown = items.Where(e => !e.IsExcluded && !Hidden(e));
+                switch (Settings.SortStyle)
+                {
+                    case ViewSortStyle.Name:
+                        return shown.OrderBy(e => e.DisplayName, StringComparer.OrdinalIgnoreCase);
+                    case ViewSortStyle.ClassLine:
+                        return shown.OrderBy(e => FirstLine(e)).ThenBy(e => e.DisplayName, StringComparer.OrdinalIgnoreCase);
+                    case ViewSortStyle.CoveragePercentageAscending:
+                        return shown.OrderBy(e => Coverage(e));
+                    case ViewSortStyle.CoveragePercentageDescending:
+                        return shown.OrderByDescending(e => Coverage(e));
+                    case ViewSortStyle.UnvisitedSequencePointsAscending:
+                        return shown.OrderBy(e => Unvisited(e));
+                    case ViewSortStyle.UnvisitedSequencePointsDescending:
+                        return shown.OrderByDescending(e => Unvisited(e));
+                    case ViewSortStyle.VisitCountAscending:
+                        return shown.OrderBy(e => e.StatisticsNested.VisitedCount);
+                    case ViewSortStyle.VisitCountDescending:
+                        return shown.OrderByDescending(e => e.StatisticsNested.VisitedCount);
+                    case ViewSortStyle.FunctionCoverageAscending:
+                        return shown.OrderBy(e => e.StatisticsNested.VisitedMethodPercentage);
+                    case ViewSortStyle.FunctionCoverageDescending:
+                        return shown.OrderByDescending(e => e.StatisticsNested.VisitedMethodPercentage);
+                    default:
+                        return shown;
+                }
+            }
+
+            private bool Hidden(ICoverageViewElement element)
+            {
+                switch (Settings.FilterStyle)
+                {
+                    case ViewFilterStyle.HideUnvisited:
+                        return !element.StatisticsNested.Visited;
+                    case ViewFilterStyle.HideFullyCovered:
+                        return Coverage(element) >= 100;
+                    case ViewFilterStyle.HideThresholdCovered:
+                        return Coverage(element) >= Threshold;
+                    default:
+                        return false;
+                }
+            }
+
+            private static int Unvisited(ICoverageViewElement element)
+            {
+                return element.StatisticsNested.TotalSequencePoints - element.StatisticsNested.VisitedSequencePoints;
+            }
+
+            private static int FirstLine(ICoverageViewElement element)
+            {
+                var method = element as ICoverageViewMethod;
+                return method != null ? method.CoverageStartLine : 0;
+            }
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using GarreTor.Framework.Utilities;
+using GarreTor.Interfaces.Enumerations;
+using GarreTor.Reporting;
+using Xunit;
+
+namespace GarreTor.Tests.Reporting
+{
+    public class ReportingProcessorTests
+    {
+        private static List<GarreTor.Interfaces.Tuple<int, string>> Process(StringWriter output, params string[] args)
+        {
+            return new ReportingProcessor(new ReportingSettings(args)) { Output = output }.Process();
+        }
+
+        /// <summary>
+        /// The two sample coverage files, written by CoverageLoader.Save into a new folder.
+        /// </summary>
+        private static string SavedCoverageFiles()
+        {
+            string folder = TestFiles.NewFolder();
+            foreach (string name in new[] { "report-a.coverage.xml", "report-b.coverage.xml" })
+            {
+                CoverageLoader.Save(CoverageLoader.Load(TestFiles.Data(name))[0], Path.Combine(folder, name), GarreTorCoverageFileFormat.Xml, false);
+            }
+            return folder;
+        }
+
+        private static XElement Item(XElement root, string type, string name)
+        {
+            return root.Descendants(type).Single(e => (string)e.Attribute("name") == name);
+        }
+
+        [Fact]
+        public void MergesTheInputsAndSavesAMergeThatLoadsBack()
+        {
+            string folder = SavedCoverageFiles();
+            string merged = Path.Combine(folder, "out", "merged.xml");
+
+            var result = Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//s", merged, "//bi", "b-7").Single();
+
+            Assert.Equal(0, result.Value1);
+            Assert.Equal("", result.Value2);
+            var view = CoverageLoader.Load(merged)[0];
+            Assert.Equal("b-7", view.BuildId);
+            Assert.Equal(4, view.StatisticsNested.VisitedSequencePoints);
+            Assert.Equal(7, view.StatisticsNested.TotalSequencePoints);
+            Assert.Equal(3, view.StatisticsNested.VisitedMethods);
+        }
+
+        [Fact]
+        public void WritesTheRequestedReportsAsXmlAndHtml()
+        {
+            string folder = SavedCoverageFiles();
+            string reports = Path.Combine(folder, "reports");
+            var output = new StringWriter();
+
+            var result = Process(output, Path.Combine(folder, "report-a.coverage.xml"), Path.Combine(folder, "report-b.coverage.xml"), "//op", reports, "//p", "MyApp",
+                "//or", "SymbolModuleNamespaceClassMethod:Xml", "//or", "SymbolModuleNamespaceClass", "//or", "MethodModule:Xml",
+                "//or", "SymbolSourceCodeClass:Xml", "//or", "SymbolCCModuleClassFailedCoverageTop:Xml", "//or", "UncoveredCodeSections:Xml",
+                "//or", "Summary", "//or", "FullCoverageReport:Html:" + Path.Combine(folder, "full"), "//so", "CoveragePercentageAscending").Single();
+
+            Assert.Equal(0, result.Value1);
+            Assert.Contains("Summary report written to", output.ToString());
+
+            var tree = XElement.Load(Path.Combine(reports, "SymbolModuleNamespaceClassMethod.xml"));
+            Assert.Equal("MyApp", (string)tree.Attribute("project"));
+            Assert.Equal("4", (string)tree.Attribute("visitedSequencePoints"));
+            Assert.Equal(new[] { "Sample.Ui.dll", "Sample.Core.dll" }, tree.Elements("Module").Select(m => (string)m.Attribute("name")));
+            Assert.Equal("75", (string)Item(tree, "Class", "Sample.Core.Parser").Attribute("symbolCoverage"));
+            Assert.Equal("50", (string)Item(tree, "Method", "Parse").Attribute("branchCoverage"));
+
+            string html = File.ReadAllText(Path.Combine(reports, "SymbolModuleNamespaceClass.html"));
+            Assert.Contains("<table>", html);
+            Assert.Contains("Class: Sample.Core.Util.Text", html);
+            Assert.DoesNotContain("Method: Parse", html);
+
+            var methods = XElement.Load(Path.Combine(reports, "MethodModule.xml"));
+            Assert.Equal("Method", (string)methods.Attribute("kind"));
+            Assert.Empty(methods.Descendants("Namespace"));
+            Assert.Equal("75", (string)methods.Attribute("methodCoverage"));
+
+            var sources = XElement.Load(Path.Combine(reports, "SymbolSourceCodeClass.xml"));
+            Assert.Equal(new[] { "Sample.Core.Parser", "Sample.Core.Util.Text" }.OrderBy(n => n),
+                Item(sources, "Document", "src/Parser.cs").Elements("Class").Select(c => (string)c.Attribute("name")).OrderBy(n => n));
+
+            var failing = XElement.Load(Path.Combine(reports, "SymbolCCModuleClassFailedCoverageTop.xml"));
+            Assert.Equal(new[] { "Sample.Core.Parser", "Sample.Ui.Form" }, failing.Descendants("Class").Select(c => (string)c.Attribute("name")).OrderBy(n => n));
+
+            var uncovered = XElement.Load(Path.Combine(reports, "UncoveredCodeSections.xml"));
+            Assert.Equal(new[] { "12", "5", "6" }, uncovered.Descendants("Section").Select(s => (string)s.Attribute("startLine")).OrderBy(n => n));
+
+            Assert.Contains("Line coverage", File.ReadAllText(Path.Combine(reports, "Summary.html")));
+            Assert.Contains("src/Form.cs", File.ReadAllText(Path.Combine(folder, "full", "index.html")));
+        }
+
+        [Fact]
+        public void AppliesFiltersHideStyleDataFilterAndXsltOverride()
+        {
+            string folder = SavedCoverageFiles();
+            string xslt = Path.Combine(folder, "names.xslt");
+            File.WriteAllText(xslt, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='text'/>"
+                + "<xsl:template match='/'><xsl:for-each select='//Class'><xsl:value-of select='@name'/>;</xsl:for-each></xsl:template></xsl:stylesheet>");
+
+            var result = Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//op", folder, "//cf", "Sample.Ui:Assembly", "//hi", "HideUnvisited",
+                "//or", "SymbolModuleNamespaceClass:Html:" + Path.Combine(folder, "names.txt"), "//xslt", xslt,
+                "//or", "SymbolModuleNamespaceClassMethod:Xml", "//rdf", "Method").Single();
+
+            Assert.Equal(0, result.Value1);
+            Assert.Equal("Sample.Core.Parser;Sample.Core.Util.Text;", File.ReadAllText(Path.Combine(folder, "names.txt")));
+            var methods = XElement.Load(Path.Combine(folder, "SymbolModuleNamespaceClassMethod.xml"));
+            Assert.Equal(new[] { "Parse", "Trim" }, methods.Elements().Select(m => (string)m.Attribute("name")).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void ABadConfigurationGivesCodeTwoAndInvalidFilesCanBeReported()
+        {
+            string folder = SavedCoverageFiles();
+            string bad = Path.Combine(folder, "bad.xml");
+            File.WriteAllText(bad, "<not-coverage/>");
+
+            var output = new StringWriter();
+            Assert.Equal(2, Process(output, bad, "//or", "Summary").Single().Value1);
+            Assert.Contains("is not a GarreTor coverage file", output.ToString());
+
+            output = new StringWriter();
+            var result = Process(output, bad, Path.Combine(folder, "report-a.coverage.xml"), "//rif", "//op", folder, "//or", "Summary:Xml").Single();
+            Assert.Equal(0, result.Value1);
+            Assert.Contains("Invalid coverage file '" + bad + "'", output.ToString());
+            Assert.True(File.Exists(Path.Combine(folder, "Summary.xml")));
+        }
+    }
+}
