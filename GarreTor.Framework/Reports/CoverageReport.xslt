@@ -12,7 +12,7 @@
         <style>
           body { font-family: sans-serif; font-size: 13px; margin: 20px; }
           table { border-collapse: collapse; }
-          th, td { border: 1px solid #ccc; padding: 3px 8px; text-align: right; }
+          th, td { border: 1px solid #ccc; padding: 3px 8px; text-align: right; white-space: nowrap; }
           th { background: #456; color: #fff; }
           td.name { text-align: left; }
           .Complete td.name { color: #070; }
