@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using GarreTor.Framework.Models.Trends;
 using GarreTor.Framework.Reports;
 using GarreTor.Framework.Utilities;
+using GarreTor.Framework.Views;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Reporting;
 using GarreTor.Interfaces.View;
@@ -54,6 +58,14 @@ namespace GarreTor.Reporting
 
         private int ProcessConfiguration(CoverageReportSettings settings)
         {
+            // //cs is ignored when more than one //cr is given.
+            if (!StringUtilities.IsStringMissing(settings.SaveSettingsTo)
+                && _settings.ConsoleSettings.Count(c => ((CoverageReportSettings)c).SettingsFileName.Length > 0) < 2)
+            {
+                settings.Save(settings.SaveSettingsTo);
+                Say(settings, "Settings saved to '" + settings.SaveSettingsTo + "'.");
+            }
+
             // With no coverage file and nothing to write it is a run for the help only.
             List<string> files = ValidFiles(settings);
             if (files.Count == 0)
@@ -76,6 +88,7 @@ namespace GarreTor.Reporting
             }
             view.ViewSetting.FilterStyle = settings.FilterStyle;
             view.ViewSetting.SortStyle = settings.SortStyle;
+            ApplySatisfactoryCoverage(view, settings);
 
             if (settings.SaveMergedTo != null)
             {
@@ -84,10 +97,125 @@ namespace GarreTor.Reporting
                 Say(settings, "Merged coverage saved to '" + settings.SaveMergedTo + "'.");
             }
 
-            // Trends (//at, //lt), the //mc and //sct thresholds and //cs come with their own support.
+            if (!StringUtilities.IsStringMissing(settings.AppendTrendTo))
+            {
+                AppendTrend(view, settings.AppendTrendTo);
+                Say(settings, "Build '" + view.BuildId + "' appended to the trend file '" + settings.AppendTrendTo + "'.");
+            }
+            if (!StringUtilities.IsStringMissing(settings.LoadTrendFrom))
+            {
+                view.AddTrends(settings.LoadTrendFrom, settings.IgnoreFailedBuilds);
+            }
 
             ReportBuilder.CreateReports(view, settings, settings.Quiet ? null : Output);
-            return (int)ReportingExitCodes.OK;
+            return CheckMinimumCoverage(view, settings);
+        }
+
+        /// <summary>
+        /// //at: the view becomes one more build of the trend database, which is made when missing.
+        /// </summary>
+        private static void AppendTrend(ICoverageView view, string path)
+        {
+            FileUtilities.EnsureDirectoryExists(path);
+            using (TrendCoverageData trend = TrendCoverageData.Load(path))
+            {
+                var database = trend as TrendCoverageDataSqLite;
+                if (database == null)
+                {
+                    throw new ApplicationException("The trend file '" + path + "' must be a database and not Xml; GarreTor.UpConvert converts it.");
+                }
+                database.Append(new ViewTrend(CoverageViewTrends.CreateBuild(view, false)));
+            }
+        }
+
+        /// <summary>
+        /// One build to append to a trend file.
+        /// </summary>
+        private class ViewTrend : TrendCoverageData
+        {
+            public ViewTrend(TrendBuild build)
+            {
+                Builds.Add(build);
+            }
+        }
+
+        /// <summary>
+        /// //sct (with //mcsc, the //mc rules too) grades the view: its first coverage rule sets the
+        /// figure and the threshold the reports and hide styles judge by.
+        /// </summary>
+        private static void ApplySatisfactoryCoverage(ICoverageView view, CoverageReportSettings settings)
+        {
+            var rules = settings.SatisfactoryRules.ToList();
+            if (settings.MinimumCoverageIsSatisfactory)
+            {
+                rules.AddRange(settings.MinimumCoverage);
+            }
+            CoverageThreshold rule = rules.FirstOrDefault(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity);
+            if (rule == null)
+            {
+                return;
+            }
+            view.ViewSetting.SatisfactoryCoverageThreshold = rule.Value;
+            view.ViewSetting.ReportStyle = rule.Metric == TrendCoverageMetric.BranchCoverage ? ViewReportStyle.BranchPointCoverage
+                : rule.Metric == TrendCoverageMetric.MethodCoverage ? ViewReportStyle.MethodCoverage
+                : ViewReportStyle.SequencePointCoverage;
+        }
+
+        /// <summary>
+        /// //mc: the items under a rule's minimum (above its maximum, for CyclomaticComplexity) fail
+        /// the configuration; up to //smf of them are printed.
+        /// </summary>
+        private int CheckMinimumCoverage(ICoverageView view, CoverageReportSettings settings)
+        {
+            var failures = settings.MinimumCoverage.SelectMany(rule => Failures(view, rule)).ToList();
+            if (failures.Count == 0)
+            {
+                return (int)ReportingExitCodes.OK;
+            }
+            Output.WriteLine("{0} item(s) failed the minimum coverage rules:", failures.Count);
+            failures.Take(settings.ShowMaxFailed).ToList().ForEach(f => Output.WriteLine("  " + f));
+            return (int)ReportingExitCodes.FailedMinimumCoverage;
+        }
+
+        private static IEnumerable<string> Failures(ICoverageView view, CoverageThreshold rule)
+        {
+            Regex pattern = StringUtilities.IsStringMissing(rule.Pattern) ? null
+                : new Regex("^" + Regex.Escape(rule.Pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
+            bool maximum = rule.Metric == TrendCoverageMetric.CyclomaticComplexity;
+            foreach (ICoverageViewElement item in Items(view, rule.ItemType))
+            {
+                // Items with nothing instrumented have nothing to fail.
+                if (item.IsExcluded || item.StatisticsNested.TotalSequencePoints == 0
+                    || (pattern != null && !pattern.IsMatch(item.ElementName ?? string.Empty)))
+                {
+                    continue;
+                }
+                double value = ReportBuilder.MetricValue(item.StatisticsNested, rule.Metric);
+                if (maximum ? value > rule.Value : value < rule.Value)
+                {
+                    yield return string.Format(CultureInfo.InvariantCulture, "{0} '{1}': {2} {3:0.##} is {4} the {5} {6:0.##}.",
+                        rule.ItemType, item.ElementName, rule.Metric, value, maximum ? "above" : "below", maximum ? "maximum" : "minimum", rule.Value);
+                }
+            }
+        }
+
+        private static IEnumerable<ICoverageViewElement> Items(ICoverageView view, ThresholdItemType type)
+        {
+            switch (type)
+            {
+                case ThresholdItemType.Assembly:
+                    return view.Modules;
+                case ThresholdItemType.Namespace:
+                    return view.Namespaces;
+                case ThresholdItemType.Class:
+                    return view.Classes;
+                case ThresholdItemType.Method:
+                    return view.Methods;
+                case ThresholdItemType.Document:
+                    return view.Documents;
+                default:
+                    return new ICoverageViewElement[] { view };
+            }
         }
 
         /// <summary>

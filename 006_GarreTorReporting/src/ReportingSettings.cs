@@ -63,13 +63,15 @@ namespace GarreTor.Reporting
                     case "cr":
                     case "configread":
                         // Every //cr is an isolated configuration; a leading one is the first.
-                        // Reading the file into it belongs to the settings file support.
-                        if (!first)
+                        _current = ReadSettingsFile(ReadValue(parser, token));
+                        if (first)
                         {
-                            _current = new CoverageReportSettings();
+                            _consoleSettings[0] = _current;
+                        }
+                        else
+                        {
                             _consoleSettings.Add(_current);
                         }
-                        _current.SettingsFileName = ReadValue(parser, token);
                         break;
                     case "cs":
                     case "configsave":
@@ -164,6 +166,19 @@ namespace GarreTor.Reporting
                         throw new ApplicationException("//" + token + " is not a recognized command line argument.");
                 }
                 first = false;
+            }
+        }
+
+        private CoverageReportSettings ReadSettingsFile(string path)
+        {
+            try
+            {
+                return CoverageReportSettings.Load(path, _messages);
+            }
+            catch (Exception e)
+            {
+                throw new ApplicationException("The settings file '" + path + "' could not be read: "
+                    + (e.InnerException ?? e).Message, e);
             }
         }
 

@@ -28,17 +28,50 @@
       <body>
         <h1><xsl:value-of select="@type"/> report<xsl:if test="@project != ''">: <xsl:value-of select="@project"/></xsl:if></h1>
         <p>Build <xsl:value-of select="@buildId"/>, <xsl:value-of select="@date"/>; satisfactory coverage <xsl:value-of select="@threshold"/>%</p>
-        <table>
-          <tr>
-            <th>Name</th>
-            <xsl:call-template name="headers"/>
-          </tr>
-          <tr class="total">
-            <td class="name">Total</td>
-            <xsl:call-template name="cells"/>
-          </tr>
-          <xsl:apply-templates select="descendant::*[self::Module or self::Namespace or self::Class or self::Method or self::Document or self::Section]"/>
-        </table>
+        <xsl:choose>
+          <xsl:when test="$kind = 'Trends'">
+            <p><xsl:value-of select="@metric"/> by <xsl:value-of select="@level"/></p>
+            <table>
+              <tr>
+                <th>Name</th>
+                <xsl:for-each select="Build"><th><xsl:value-of select="@id"/><br/><xsl:value-of select="@date"/></th></xsl:for-each>
+              </tr>
+              <xsl:for-each select="TrendItem">
+                <tr>
+                  <td class="name"><xsl:value-of select="@name"/></td>
+                  <xsl:for-each select="Value"><td title="{@build}"><xsl:value-of select="@value"/></td></xsl:for-each>
+                </tr>
+              </xsl:for-each>
+            </table>
+          </xsl:when>
+          <xsl:when test="$kind = 'Diff'">
+            <p><xsl:value-of select="@metric"/> by <xsl:value-of select="@level"/>, against the last build of the trend file</p>
+            <table>
+              <tr><th>Name</th><th>Last build</th><th>Now</th><th>Difference</th></tr>
+              <xsl:for-each select="DiffItem">
+                <tr>
+                  <td class="name"><xsl:value-of select="@name"/></td>
+                  <td><xsl:value-of select="@previous"/></td>
+                  <td><xsl:value-of select="@current"/></td>
+                  <td><xsl:value-of select="@difference"/></td>
+                </tr>
+              </xsl:for-each>
+            </table>
+          </xsl:when>
+          <xsl:otherwise>
+            <table>
+              <tr>
+                <th>Name</th>
+                <xsl:call-template name="headers"/>
+              </tr>
+              <tr class="total">
+                <td class="name">Total</td>
+                <xsl:call-template name="cells"/>
+              </tr>
+              <xsl:apply-templates select="descendant::*[self::Module or self::Namespace or self::Class or self::Method or self::Document or self::Section]"/>
+            </table>
+          </xsl:otherwise>
+        </xsl:choose>
         <xsl:apply-templates select="Source"/>
       </body>
     </html>

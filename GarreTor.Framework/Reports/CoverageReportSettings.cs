@@ -1,9 +1,11 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using GarreTor.Framework.Models.Trends;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Reporting;
+using GarreTor.Utilities;
 
 namespace GarreTor.Framework.Reports
 {
@@ -30,6 +32,9 @@ namespace GarreTor.Framework.Reports
         /// <summary>The settings file this configuration was read from; "" for the command line.</summary>
         [XmlIgnore]
         public string SettingsFileName { get; set; }
+
+        /// <summary>//cs: where to save this configuration; not itself saved.</summary>
+        [XmlIgnore]
         public string SaveSettingsTo { get; set; }
 
         public List<string> CoverageFiles { get; private set; }
@@ -88,6 +93,35 @@ namespace GarreTor.Framework.Reports
         public void ClearReports()
         {
             ReportOutputs.Clear();
+        }
+
+        /// <summary>
+        /// Writes the configuration as a settings file (//cs).
+        /// </summary>
+        public void Save(string path)
+        {
+            FileUtilities.EnsureDirectoryExists(path);
+            using (var writer = new StreamWriter(path))
+            {
+                new XmlSerializer(typeof(CoverageReportSettings)).Serialize(writer, this);
+            }
+        }
+
+        /// <summary>
+        /// Reads a settings file (//cr); what the file holds that no setting knows is left out with
+        /// a warning in messages.
+        /// </summary>
+        public static CoverageReportSettings Load(string path, List<string> messages)
+        {
+            var serializer = new XmlSerializer(typeof(CoverageReportSettings));
+            serializer.UnknownNode += (sender, e) => messages.Add(string.Format(
+                "Warning: '{0}' line {1}: the setting '{2}' is unknown and was ignored.", path, e.LineNumber, e.Name));
+            using (var reader = new StreamReader(path))
+            {
+                var settings = (CoverageReportSettings)serializer.Deserialize(reader);
+                settings.SettingsFileName = path;
+                return settings;
+            }
         }
     }
 

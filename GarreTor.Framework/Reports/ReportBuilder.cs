@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Xsl;
+using GarreTor.Framework.Models.Trends;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Reporting;
 using GarreTor.Interfaces.View;
@@ -118,7 +119,8 @@ namespace GarreTor.Framework.Reports
                 ByMethods = type.StartsWith("Method", StringComparison.Ordinal),
                 Threshold = view.ViewSetting.SatisfactoryCoverageThreshold
             };
-            string kind = report.ReportType == CoverageReportType.Summary ? "Summary"
+            string kind = report.ReportType == CoverageReportType.Summary || report.ReportType == CoverageReportType.Trends
+                || report.ReportType == CoverageReportType.Diff ? type
                 : type.Contains("CC") ? "Complexity"
                 : context.ByMethods ? "Method" : "Symbol";
             var root = Item("CoverageReport", view, view.DisplayName);
@@ -157,8 +159,8 @@ namespace GarreTor.Framework.Reports
                     break;
                 case CoverageReportType.Trends:
                 case CoverageReportType.Diff:
-                    // Trend reports are written from the trend data loaded with //lt.
-                    throw new ApplicationException("The " + type + " report needs trend data, which this version does not report on.");
+                    root.Add(TrendItems(view, report, root));
+                    break;
                 default:
                     if (type.Contains("SourceCode"))
                     {
@@ -214,6 +216,93 @@ namespace GarreTor.Framework.Reports
                 new XAttribute("maxComplexity", s.CyclomaticComplexity.Maximum),
                 new XAttribute("averageComplexity", Number(s.CyclomaticComplexity.Average)),
                 children);
+        }
+
+        /// <summary>
+        /// Trends: each item of the Level with the metric's value in every build of the trend file
+        /// the view was given (//lt). Diff: the item's value now against the last build, where it
+        /// changed by at least diffatleast (every item with showallitems).
+        /// </summary>
+        private static IEnumerable<XElement> TrendItems(ICoverageView view, IReportOutputData report, XElement root)
+        {
+            var data = report as ReportOutputData;
+            string metricName, levelName;
+            if (data == null || !data.Params.TryGetValue("TrendCoverageMetric", out metricName) || !data.Params.TryGetValue("Level", out levelName))
+            {
+                throw new ApplicationException("The " + report.ReportType + " report requires the params TrendCoverageMetric and Level.");
+            }
+            if (view.Trends == null || !view.Trends.FilteredStatistics.Any())
+            {
+                throw new ApplicationException("The " + report.ReportType + " report needs a trend file with builds (//lt).");
+            }
+            var metric = ParseParam<TrendCoverageMetric>(metricName, "TrendCoverageMetric");
+            var level = ParseParam<TrendLevel>(levelName, "Level");
+            root.Add(new XAttribute("metric", metric), new XAttribute("level", level));
+            IEnumerable<ICoverageViewElement> items = level == TrendLevel.Assembly ? view.Modules.Cast<ICoverageViewElement>()
+                : level == TrendLevel.Namespace ? view.Namespaces.Cast<ICoverageViewElement>()
+                : level == TrendLevel.Class ? view.Classes.Cast<ICoverageViewElement>()
+                : view.Methods;
+            var result = new List<XElement>();
+            if (report.ReportType == CoverageReportType.Trends)
+            {
+                result.AddRange(view.Trends.FilteredStatistics.Select(b => new XElement("Build", new XAttribute("id", b.BuildId ?? string.Empty),
+                    new XAttribute("date", b.Date.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)), new XAttribute("testsFailed", b.TestsFailed))));
+                result.AddRange(items.Where(i => !i.IsExcluded).Select(i => new XElement("TrendItem", new XAttribute("name", i.ElementName),
+                    i.Trends.FilteredStatistics.Select(b => new XElement("Value", new XAttribute("build", b.BuildId ?? string.Empty),
+                        new XAttribute("value", b.Values.ContainsKey(metric.ToString()) ? Number(b.Values[metric.ToString()]) : string.Empty))))));
+                return result;
+            }
+            string text;
+            bool showAll = data.Params.TryGetValue("showallitems", out text) && (text.Length == 0 || text.Equals("true", StringComparison.OrdinalIgnoreCase));
+            double atLeast = data.Params.TryGetValue("diffatleast", out text) ? Math.Abs(double.Parse(text, CultureInfo.InvariantCulture)) : 0;
+            foreach (ICoverageViewElement item in items.Where(i => !i.IsExcluded))
+            {
+                double current = MetricValue(item.StatisticsNested, metric);
+                ICoverageTrendStatistic last = item.Trends.FilteredStatistics.LastOrDefault();
+                double previous;
+                if (last == null || !last.Values.TryGetValue(metric.ToString(), out previous))
+                {
+                    previous = double.NaN;
+                }
+                double difference = current - previous;
+                if (showAll || (!double.IsNaN(difference) && difference != 0 && Math.Abs(difference) >= atLeast))
+                {
+                    result.Add(new XElement("DiffItem", new XAttribute("name", item.ElementName), new XAttribute("current", Number(current)),
+                        new XAttribute("previous", double.IsNaN(previous) ? string.Empty : Number(previous)),
+                        new XAttribute("difference", double.IsNaN(difference) ? string.Empty : Number(difference))));
+                }
+            }
+            return result;
+        }
+
+        private static T ParseParam<T>(string value, string name) where T : struct
+        {
+            T result;
+            if (!Enum.TryParse(value, true, out result))
+            {
+                throw new ApplicationException("'" + value + "' is not valid for the param " + name + "; use one of: " + string.Join(", ", Enum.GetNames(typeof(T))) + ".");
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// An element's figure for a trend metric, as trend files record it.
+        /// </summary>
+        public static double MetricValue(ICoverageStatistics statistics, TrendCoverageMetric metric)
+        {
+            switch (metric)
+            {
+                case TrendCoverageMetric.BranchCoverage:
+                    return statistics.VisitedBranchPointPercentage;
+                case TrendCoverageMetric.MethodCoverage:
+                    return statistics.VisitedMethodPercentage;
+                case TrendCoverageMetric.LineCoverage:
+                    return statistics.VisitedLinePercentage;
+                case TrendCoverageMetric.CyclomaticComplexity:
+                    return statistics.CyclomaticComplexity.Maximum;
+                default:
+                    return statistics.VisitedSequencePointPercentage;
+            }
         }
 
         private static XElement Section(ICoverageViewInstrumentedPoint point)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using GarreTor.Framework.Models.Trends;
 using GarreTor.Framework.Utilities;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Reporting;
@@ -131,6 +132,90 @@ namespace GarreTor.Tests.Reporting
             Assert.Equal(0, result.Value1);
             Assert.Contains("Invalid coverage file '" + bad + "'", output.ToString());
             Assert.True(File.Exists(Path.Combine(folder, "Summary.xml")));
+        }
+    
+        [Theory]
+        [InlineData(0, "SymbolCoverage:50")]
+        [InlineData(3, "SequencePoints:60", "View 'build-a': SymbolCoverage 57.14 is below the minimum 60.")]
+        [InlineData(3, "SymbolCoverage:90:Class", "Class 'Sample.Core.Parser': SymbolCoverage 75 is below", "Class 'Sample.Ui.Form'")]
+        [InlineData(3, "CyclomaticComplexity:5:Assembly:sample.ui", "Assembly 'Sample.Ui': CyclomaticComplexity 7 is above the maximum 5.")]
+        [InlineData(0, "CyclomaticComplexity:5:Assembly:Sample.Core")]
+        public void MinimumCoverageRulesFailTheItemsUnderThem(int code, string rule, params string[] failures)
+        {
+            string folder = SavedCoverageFiles();
+            var output = new StringWriter();
+
+            var result = Process(output, Path.Combine(folder, "*.coverage.xml"), "//mc", rule).Single();
+
+            Assert.Equal(code, result.Value1);
+            Assert.All(failures, f => Assert.Contains(f, output.ToString()));
+            Assert.Equal(code == 0, !output.ToString().Contains("failed the minimum coverage rules"));
+        }
+
+        [Fact]
+        public void ShowsAtMostTheMaximumFailedItemsAndGradesBySatisfactoryRules()
+        {
+            string folder = SavedCoverageFiles();
+            var output = new StringWriter();
+
+            var result = Process(output, Path.Combine(folder, "*.coverage.xml"), "//mc", "SymbolCoverage:90:Method", "//smf", "1",
+                "//sct", "SymbolCoverage:70", "//op", folder, "//or", "SymbolModuleNamespaceClass:Xml", "//hi", "HideThresholdCovered").Single();
+
+            Assert.Equal(3, result.Value1);
+            Assert.Contains("2 item(s) failed", output.ToString());
+            Assert.DoesNotContain("Sample.Ui.Form.Show", output.ToString());
+            var report = XElement.Load(Path.Combine(folder, "SymbolModuleNamespaceClass.xml"));
+            Assert.Equal("70", (string)report.Attribute("threshold"));
+            Assert.Equal(new[] { "Sample.Ui.Form" }, report.Descendants("Class").Select(c => (string)c.Attribute("name")));
+        }
+
+        [Fact]
+        public void AppendsEachBuildToTheTrendFileAndReportsTheTrends()
+        {
+            string folder = SavedCoverageFiles();
+            string trends = Path.Combine(folder, "trends", "coverage.trends");
+
+            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//at", trends).Single().Value1);
+            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//bi", "merged", "//at", trends, "//lt", trends, "//op", folder,
+                "//or", "Trends:Xml", "params", "(", "TrendCoverageMetric=SymbolCoverage,", "Level=Class", ")",
+                "//or", "Diff:Html", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Assembly,showallitems)").Single().Value1);
+
+            using (var data = TrendCoverageData.Load(trends))
+            {
+                Assert.Equal(new[] { "build-a", "merged" }, data.Builds.Select(b => b.BuildId));
+            }
+            var report = XElement.Load(Path.Combine(folder, "Trends.xml"));
+            Assert.Equal(new[] { "build-a", "merged" }, report.Elements("Build").Select(b => (string)b.Attribute("id")));
+            Assert.Equal(new[] { "50", "75" }, report.Elements("TrendItem").Single(i => (string)i.Attribute("name") == "Sample.Core.Parser")
+                .Elements("Value").Select(v => (string)v.Attribute("value")));
+            Assert.Contains("Sample.Ui", File.ReadAllText(Path.Combine(folder, "Diff.html")));
+
+            Assert.Equal(2, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//or", "Trends", "params", "(Level=Class)").Single().Value1);
+        }
+
+        [Fact]
+        public void SettingsFilesReproduceTheirConfigurations()
+        {
+            string folder = SavedCoverageFiles();
+            string first = Path.Combine(folder, "first.settings");
+            string second = Path.Combine(folder, "second.settings");
+            Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//op", Path.Combine(folder, "one"), "//so", "Name",
+                "//or", "SymbolModuleNamespaceClass:Xml", "//mc", "SymbolCoverage:90", "//cs", first);
+            Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//op", Path.Combine(folder, "two"), "//or", "MethodModule:Xml", "//cs", second);
+            string expected = File.ReadAllText(Path.Combine(folder, "one", "SymbolModuleNamespaceClass.xml"));
+            File.Delete(Path.Combine(folder, "one", "SymbolModuleNamespaceClass.xml"));
+
+            var settings = new ReportingSettings(new[] { "//cr", first, "//cr", second, "//op", Path.Combine(folder, "three") });
+            var results = new ReportingProcessor(settings) { Output = new StringWriter() }.Process();
+
+            Assert.Equal(new[] { 3, 0 }, results.Select(r => r.Value1));
+            Assert.Equal(new[] { first, second }, results.Select(r => r.Value2));
+            Assert.Equal(expected, File.ReadAllText(Path.Combine(folder, "one", "SymbolModuleNamespaceClass.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "three", "MethodModule.xml")));
+
+            File.WriteAllText(second, File.ReadAllText(second).Replace("<OutputPath>", "<Colour>red</Colour><OutputPath>"));
+            var warned = new ReportingSettings(new[] { "//cr", second });
+            Assert.Contains("the setting 'Colour' is unknown", warned.Messages.Single());
         }
     }
 }

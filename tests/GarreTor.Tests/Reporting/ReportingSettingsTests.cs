@@ -60,6 +60,8 @@ namespace GarreTor.Tests.Reporting
             File.WriteAllText(Path.Combine(folder, "b.coverage.xml"), "");
             File.WriteAllText(Path.Combine(folder, "a.coverage.xml"), "");
             File.WriteAllText(Path.Combine(folder, "other.xml"), "");
+            string secondFile = Path.Combine(folder, "second.settings");
+            new CoverageReportSettings().Save(secondFile);
 
             var settings = new ReportingSettings(new[]
             {
@@ -69,7 +71,7 @@ namespace GarreTor.Tests.Reporting
                 "//mfm", "Destructive", "//bi", "b-42", "//rif", "//ccf", "//cf", "^a:b$:Class:true:true", "//cf", "System.*",
                 "//mc", "SequencePoints:80", "//mc", "CyclomaticComplexity:20:Namespace:Ergo.Unit.Tests", "//mcsc", "//sct", "BranchCoverage:50:Class",
                 "//smf", "5", "//at", "a.trends", "//lt", "l.trends", "//ifb", "//xslt", "my.xslt", "//cs", "saved.settings",
-                "//cr", "second.settings", "//s", "m.xml", "//q", "//help", "//pause"
+                "//cr", secondFile, "//s", "m.xml", "//q", "//help", "//pause"
             });
 
             Assert.True(settings.ArgumentsPassedIn && settings.ShowHelp && settings.PauseBeforeExit && settings.NoLog);
@@ -115,14 +117,14 @@ namespace GarreTor.Tests.Reporting
             Assert.False(first.Quiet);
 
             var second = (CoverageReportSettings)settings.ConsoleSettings[1];
-            Assert.Equal("second.settings", second.SettingsFileName);
+            Assert.Equal(secondFile, second.SettingsFileName);
             Assert.Equal("m.xml", second.SaveMergedTo);
             Assert.True(second.Quiet);
             Assert.Equal(95, second.SatisfactoryRules.Single().Value);
             Assert.Empty(second.CoverageFiles);
 
-            var leading = new ReportingSettings(new[] { "//cr", "one.settings", "//cr", "two.settings" });
-            Assert.Equal(new[] { "one.settings", "two.settings" }, leading.ConsoleSettings.Cast<CoverageReportSettings>().Select(c => c.SettingsFileName));
+            var leading = new ReportingSettings(new[] { "//cr", secondFile, "//cr", secondFile });
+            Assert.Equal(new[] { secondFile, secondFile }, leading.ConsoleSettings.Cast<CoverageReportSettings>().Select(c => c.SettingsFileName));
             Assert.False(new ReportingSettings(new[] { " " }).ArgumentsPassedIn);
         }
 
@@ -130,6 +132,7 @@ namespace GarreTor.Tests.Reporting
         [InlineData("//xx is not a recognized", "//xx")]
         [InlineData("//op requires a value.", "//op")]
         [InlineData("//p requires a value.", "//p", "//q")]
+        [InlineData("The settings file 'missing.settings' could not be read", "//cr", "missing.settings")]
         [InlineData("'Fancy' is not valid for //or; use one of: FullCoverageReport", "//or", "Fancy")]
         [InlineData("'Pdf' is not valid for //or", "//or", "Summary:Pdf")]
         [InlineData("missing a closing ')'", "//or", "Trends", "params", "(", "Level=Class")]
