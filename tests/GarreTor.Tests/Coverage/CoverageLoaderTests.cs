@@ -66,7 +66,7 @@ namespace GarreTor.Tests.Coverage
             Assert.Equal(testVisits, Method(merged, "Sample.Tests.CalculatorTests.AddsNumbers").SequencePoints.Single().VisitCount);
             Assert.Equal(filters, merged.ViewSetting.Filters.Count());
             Assert.Equal(keepsFileExcludedMethod, merged.Methods.Any(m => m.FullName == "Sample.Tests.CalculatorTests.Generated"));
-            Assert.Equal(1, merged.Modules.Count());
+            Assert.Single(merged.Modules);
             Assert.Equal(2, merged.Documents.Count());
         }
 
