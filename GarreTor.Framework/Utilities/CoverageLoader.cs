@@ -71,19 +71,24 @@ namespace GarreTor.Framework.Utilities
         /// </summary>
         public static ICoverageView Merge(ICoverageView view, IEnumerable<string> paths, MergeFilterMode mode)
         {
+            return Merge(view, paths.SelectMany(Load), mode);
+        }
+
+        /// <summary>
+        /// As the merge of files, with the other views already loaded.
+        /// </summary>
+        public static ICoverageView Merge(ICoverageView view, IEnumerable<ICoverageView> others, MergeFilterMode mode)
+        {
             var result = Copy(view, mode == MergeFilterMode.Destructive);
             result.ViewSetting.DelayFilters = true;
-            foreach (var path in paths)
+            foreach (CoverageView other in others)
             {
-                foreach (CoverageView other in Load(path))
+                MergeInto(result, other, mode == MergeFilterMode.Default || mode == MergeFilterMode.Destructive);
+                if (mode == MergeFilterMode.AppendFilters || mode == MergeFilterMode.UnionAll)
                 {
-                    MergeInto(result, other, mode == MergeFilterMode.Default || mode == MergeFilterMode.Destructive);
-                    if (mode == MergeFilterMode.AppendFilters || mode == MergeFilterMode.UnionAll)
+                    foreach (var filter in other.ViewSetting.Filters)
                     {
-                        foreach (var filter in other.ViewSetting.Filters)
-                        {
-                            result.ViewSetting.AddFilter(filter.FilterType, filter.FilterRuleData, filter.RegexRule, filter.Include);
-                        }
+                        result.ViewSetting.AddFilter(filter.FilterType, filter.FilterRuleData, filter.RegexRule, filter.Include);
                     }
                 }
             }
@@ -94,8 +99,13 @@ namespace GarreTor.Framework.Utilities
                     result.ViewSetting.RemoveFilter(filter.FilterType, filter.FilterRuleData, filter.RegexRule);
                 }
             }
+            // Ending the delay applies changed filters; else the merged elements are counted here.
+            bool pending = ((ViewSetting)result.ViewSetting).FiltersPending;
             result.ViewSetting.DelayFilters = false;
-            result.ApplyFilters();
+            if (!pending)
+            {
+                result.ApplyFilters();
+            }
             return result;
         }
 
@@ -131,7 +141,17 @@ namespace GarreTor.Framework.Utilities
             }
             var document = new XmlDocument();
             document.LoadXml(buffer.ToString());
-            return Read(document.DocumentElement);
+            var copy = Read(document.DocumentElement);
+            IViewSetting from = view.ViewSetting, to = copy.ViewSetting;
+            to.ReportStyle = from.ReportStyle;
+            to.FilterStyle = from.FilterStyle;
+            to.SortStyle = from.SortStyle;
+            to.SatisfactoryCoverageThreshold = from.SatisfactoryCoverageThreshold;
+            foreach (var path in ((CoverageView)view).RebasedPaths)
+            {
+                copy.AddRebasedPath(path.SourcePath, path.RebasedPath);
+            }
+            return copy;
         }
 
         private static CoverageView Read(XmlElement root)
@@ -145,7 +165,7 @@ namespace GarreTor.Framework.Utilities
                 BuildId = root.GetAttribute("buildId"),
                 Date = root.HasAttribute("date") ? XmlConvert.ToDateTime(root.GetAttribute("date"), XmlDateTimeSerializationMode.RoundtripKind) : DateTime.Now
             };
-            view.ViewSetting.DelayFilters = true;
+            // The filters come before the elements, so each applies to an empty view.
             foreach (XmlElement filter in root.SelectNodes("filters/filter"))
             {
                 view.ViewSetting.AddFilter(
@@ -190,7 +210,6 @@ namespace GarreTor.Framework.Utilities
                     }
                 }
             }
-            view.ViewSetting.DelayFilters = false;
             view.ApplyFilters();
             return view;
         }
@@ -244,7 +263,7 @@ namespace GarreTor.Framework.Utilities
                 ids[document] = ids.Count + 1;
                 writer.WriteStartElement("document");
                 writer.WriteAttributeString("id", ids[document].ToString(CultureInfo.InvariantCulture));
-                writer.WriteAttributeString("url", document.Url);
+                writer.WriteAttributeString("url", document.OriginalUrl);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -313,10 +332,11 @@ namespace GarreTor.Framework.Utilities
                         var method = cls.GetMethod(otherMethod.Name, otherMethod.MethodSignature);
                         method.CyclomaticComplexity = Math.Max(method.CyclomaticComplexity, otherMethod.CyclomaticComplexity);
                         method.ExcludedInFile |= otherMethod.ExcludedInFile;
+                        var matched = new HashSet<CoverageViewPoint>();
                         foreach (var otherPoint in otherMethod.SequencePointList)
                         {
-                            var document = result.GetDocument(otherPoint.Doc.Url);
-                            var point = method.SequencePointList.FirstOrDefault(p => p.Doc == document
+                            var document = result.GetDocument(otherPoint.Doc.OriginalUrl);
+                            var point = method.SequencePointList.FirstOrDefault(p => p.Doc == document && !matched.Contains(p)
                                 && p.StartLine == otherPoint.StartLine && p.StartColumn == otherPoint.StartColumn
                                 && p.EndLine == otherPoint.EndLine && p.EndColumn == otherPoint.EndColumn);
                             if (point == null)
@@ -331,6 +351,7 @@ namespace GarreTor.Framework.Utilities
                                 method.SequencePointList.Add(point);
                                 document.SequencePointList.Add(point);
                             }
+                            matched.Add(point);
                             point.VisitCount += otherPoint.VisitCount;
                         }
                         for (int i = 0; i < otherMethod.BranchPointList.Count; i++)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.ComponentModel;
 using System.Linq;
 using GarreTor.Interfaces.Enumerations;
@@ -47,11 +48,6 @@ namespace GarreTor.Framework.Views
         }
 
         public IViewSetting ViewSetting
-        {
-            get { return _viewSetting; }
-        }
-
-        internal ViewSetting Setting
         {
             get { return _viewSetting; }
         }
@@ -266,7 +262,8 @@ namespace GarreTor.Framework.Views
         }
 
         /// <summary>
-        /// The url under the first rebased path whose source path starts it.
+        /// The url under the first rebased path whose source path starts it, with this system's
+        /// separators.
         /// </summary>
         internal string Rebase(string url)
         {
@@ -274,7 +271,8 @@ namespace GarreTor.Framework.Views
             {
                 if (!string.IsNullOrEmpty(path.SourcePath) && url.StartsWith(path.SourcePath, StringComparison.OrdinalIgnoreCase))
                 {
-                    return (path.RebasedPath ?? string.Empty) + url.Substring(path.SourcePath.Length);
+                    return ((path.RebasedPath ?? string.Empty) + url.Substring(path.SourcePath.Length))
+                        .Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
                 }
             }
             return url;

@@ -39,7 +39,7 @@ namespace GarreTor.Framework.Views
         }
 
         public override CoverageViewElementType ElementType { get { return CoverageViewElementType.File; } }
-        public override string DisplayName { get { return IsNoneDocument ? "(no source)" : Path.GetFileName(Url); } }
+        public override string DisplayName { get { return IsNoneDocument ? "(no source)" : Url.Substring(Url.LastIndexOfAny(new[] { '/', '\\' }) + 1); } }
         public override string ElementName { get { return Url; } }
         public override string Signature { get { return OriginalUrl; } }
 

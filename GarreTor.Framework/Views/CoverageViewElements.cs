@@ -112,7 +112,6 @@ namespace GarreTor.Framework.Views
             : base(module.View, (CoverageViewElement)parentClass ?? ns)
         {
             Module = module;
-            Namespace = ns;
             ParentClassElement = parentClass;
             FullName = fullName;
             NestedList = new List<CoverageViewClass>();
@@ -122,7 +121,6 @@ namespace GarreTor.Framework.Views
 
         public string FullName { get; private set; }
         internal CoverageViewModule Module { get; private set; }
-        internal CoverageViewNamespace Namespace { get; private set; }
         internal CoverageViewClass ParentClassElement { get; private set; }
         internal List<CoverageViewClass> NestedList { get; private set; }
         internal List<CoverageViewMethod> MethodList { get; private set; }

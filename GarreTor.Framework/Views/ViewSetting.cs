@@ -68,6 +68,11 @@ namespace GarreTor.Framework.Views
             }
         }
 
+        internal bool FiltersPending
+        {
+            get { return _filtersPending; }
+        }
+
         /// <summary>
         /// Adds a filter; one equal to a filter already there is left out.
         /// </summary>

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using GarreTor.Framework.Utilities;
+using GarreTor.Framework.Views;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.View;
 using Xunit;
@@ -71,16 +72,23 @@ namespace GarreTor.Tests.Coverage
         }
 
         [Fact]
-        public void MergeIntoAnOpenViewKeepsItsFiltersAndAddsTheFiles()
+        public void MergeIntoAnOpenViewKeepsItsSettingsAndMatchesEachPointOnce()
         {
-            var view = LoadSample();
-            view.ViewSetting.AddFilter(CoverageFilterType.Method, "*.Divide", false, false);
+            string path = Path.Combine(TestFiles.NewFolder(), "hidden.coverage.xml");
+            File.WriteAllText(path, "<coverage><documents><document id='1' url='C:\\src\\A.cs' /></documents><module name='M' assembly='M'><class name='C'><method name='m'>"
+                + "<seqpnt visits='1' line='1' column='1' endline='1' endcolumn='2' document='1' /><seqpnt visits='2' line='1' column='1' endline='1' endcolumn='2' document='1' />"
+                + "</method></class></module></coverage>");
+            var view = (CoverageView)CoverageLoader.Load(path)[0];
+            view.ViewSetting.SatisfactoryCoverageThreshold = 80;
+            view.AddRebasedPath("C:\\src", "/home/src");
 
-            var merged = CoverageLoader.Merge(view, new[] { TestFiles.Data("sample.coverage.xml") }.ToList(), MergeFilterMode.Default);
+            var merged = CoverageLoader.Merge(view, new[] { path }.ToList(), MergeFilterMode.Default);
 
-            Assert.Equal(new long[] { 8, 8 }, Method(merged, "Sample.Core.Calculator.Add").SequencePoints.Select(p => p.VisitCount));
-            Assert.True(Method(merged, "Sample.Core.Calculator.Divide").IsExcluded);
-            Assert.Equal(new long[] { 4, 4 }, Method(view, "Sample.Core.Calculator.Add").SequencePoints.Select(p => p.VisitCount));
+            Assert.Equal(new long[] { 2, 4 }, Method(merged, "C.m").SequencePoints.Select(p => p.VisitCount));
+            Assert.Equal(new long[] { 1, 2 }, Method(view, "C.m").SequencePoints.Select(p => p.VisitCount));
+            Assert.Equal(80, merged.ViewSetting.SatisfactoryCoverageThreshold);
+            Assert.Equal("/home/src/A.cs".Replace('/', Path.DirectorySeparatorChar), merged.Documents.Single().Url);
+            Assert.Equal("A.cs", merged.Documents.Single().DisplayName);
         }
 
         [Theory]
