@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using GarreTor.Framework.Models.Trends;
 using GarreTor.Framework.Reports;
 using GarreTor.Framework.Utilities;
@@ -67,8 +66,8 @@ namespace GarreTor.Reporting
             }
 
             // With no coverage file and nothing to write it is a run for the help only.
-            List<string> files = ValidFiles(settings);
-            if (files.Count == 0)
+            List<ICoverageView> views = LoadFiles(settings);
+            if (views.Count == 0)
             {
                 if (settings.Reports.Any() || settings.SaveMergedTo != null)
                 {
@@ -77,10 +76,8 @@ namespace GarreTor.Reporting
                 return (int)ReportingExitCodes.OK;
             }
 
-            Say(settings, "Loading " + string.Join(", ", files.ToArray()));
-            ICoverageView view = files.Count == 1
-                ? CoverageLoader.Load(files[0])[0]
-                : CoverageLoader.Merge(files, settings.MergeFilterMode);
+            Say(settings, "Loading " + string.Join(", ", settings.CoverageFiles.ToArray()));
+            ICoverageView view = views.Count == 1 ? views[0] : CoverageLoader.Merge(views[0], views.Skip(1), settings.MergeFilterMode);
             ApplyFilters(view, settings);
             if (!StringUtilities.IsStringMissing(settings.BuildId))
             {
@@ -97,14 +94,17 @@ namespace GarreTor.Reporting
                 Say(settings, "Merged coverage saved to '" + settings.SaveMergedTo + "'.");
             }
 
+            // //lt loads the builds before //at appends this one, so the reports set this build against
+            // them; a trend file that //at is about to make has no builds yet.
+            if (!StringUtilities.IsStringMissing(settings.LoadTrendFrom)
+                && (File.Exists(settings.LoadTrendFrom) || settings.LoadTrendFrom != settings.AppendTrendTo))
+            {
+                view.AddTrends(settings.LoadTrendFrom, settings.IgnoreFailedBuilds);
+            }
             if (!StringUtilities.IsStringMissing(settings.AppendTrendTo))
             {
                 AppendTrend(view, settings.AppendTrendTo);
                 Say(settings, "Build '" + view.BuildId + "' appended to the trend file '" + settings.AppendTrendTo + "'.");
-            }
-            if (!StringUtilities.IsStringMissing(settings.LoadTrendFrom))
-            {
-                view.AddTrends(settings.LoadTrendFrom, settings.IgnoreFailedBuilds);
             }
 
             ReportBuilder.CreateReports(view, settings, settings.Quiet ? null : Output);
@@ -140,17 +140,18 @@ namespace GarreTor.Reporting
         }
 
         /// <summary>
-        /// //sct (with //mcsc, the //mc rules too) grades the view: its first coverage rule sets the
-        /// figure and the threshold the reports and hide styles judge by.
+        /// //sct (with //mcsc, the //mc rules too; without either, the default rule) grades the view:
+        /// its first coverage rule sets the figure and the threshold the reports and hide styles judge
+        /// by. A view has one threshold, so a rule's item type and pattern do not apply here.
         /// </summary>
         private static void ApplySatisfactoryCoverage(ICoverageView view, CoverageReportSettings settings)
         {
-            var rules = settings.SatisfactoryRules.ToList();
+            var rules = settings.SatisfactoryCoverage.ToList();
             if (settings.MinimumCoverageIsSatisfactory)
             {
                 rules.AddRange(settings.MinimumCoverage);
             }
-            CoverageThreshold rule = rules.FirstOrDefault(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity);
+            CoverageThreshold rule = rules.Concat(settings.SatisfactoryRules).FirstOrDefault(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity);
             if (rule == null)
             {
                 return;
@@ -179,18 +180,20 @@ namespace GarreTor.Reporting
 
         private static IEnumerable<string> Failures(ICoverageView view, CoverageThreshold rule)
         {
-            Regex pattern = StringUtilities.IsStringMissing(rule.Pattern) ? null
-                : new Regex("^" + Regex.Escape(rule.Pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
             bool maximum = rule.Metric == TrendCoverageMetric.CyclomaticComplexity;
             foreach (ICoverageViewElement item in Items(view, rule.ItemType))
             {
-                // Items with nothing instrumented have nothing to fail.
-                if (item.IsExcluded || item.StatisticsNested.TotalSequencePoints == 0
-                    || (pattern != null && !pattern.IsMatch(item.ElementName ?? string.Empty)))
+                // Items with nothing of the rule's metric have nothing to fail.
+                ICoverageStatistics s = item.StatisticsNested;
+                int total = rule.Metric == TrendCoverageMetric.BranchCoverage ? s.TotalBranchPoints
+                    : rule.Metric == TrendCoverageMetric.MethodCoverage ? s.TotalMethods
+                    : rule.Metric == TrendCoverageMetric.LineCoverage ? s.TotalLines : s.TotalSequencePoints;
+                if (item.IsExcluded || total == 0
+                    || (!StringUtilities.IsStringMissing(rule.Pattern) && !StringUtilities.IsMatchingString(item.ElementName ?? string.Empty, rule.Pattern, true)))
                 {
                     continue;
                 }
-                double value = ReportBuilder.MetricValue(item.StatisticsNested, rule.Metric);
+                double value = CoverageViewTrends.MetricValue(s, rule.Metric);
                 if (maximum ? value > rule.Value : value < rule.Value)
                 {
                     yield return string.Format(CultureInfo.InvariantCulture, "{0} '{1}': {2} {3:0.##} is {4} the {5} {6:0.##}.",
@@ -219,39 +222,34 @@ namespace GarreTor.Reporting
         }
 
         /// <summary>
-        /// The coverage files to use. With //rif, files that do not load are reported and left out;
-        /// without it, a bad file stops the configuration.
+        /// The coverage files, each loaded once. With //rif, files that do not load are reported and
+        /// left out; without it, a bad file stops the configuration.
         /// </summary>
-        private List<string> ValidFiles(CoverageReportSettings settings)
+        private List<ICoverageView> LoadFiles(CoverageReportSettings settings)
         {
-            if (!settings.ReportInvalidFiles)
-            {
-                return settings.CoverageFiles;
-            }
-            var files = new List<string>();
+            var views = new List<ICoverageView>();
             foreach (string file in settings.CoverageFiles)
             {
                 try
                 {
-                    CoverageLoader.Load(file);
-                    files.Add(file);
+                    views.AddRange(CoverageLoader.Load(file));
                 }
-                catch (Exception e)
+                catch (Exception e) when (settings.ReportInvalidFiles)
                 {
                     Output.WriteLine("Invalid coverage file '{0}': {1}", file, e.Message);
                 }
             }
-            return files;
+            return views;
         }
 
         /// <summary>
-        /// //ccf drops the filters the coverage files brought; each //cf is added to the view.
+        /// //ccf, or any //cf, drops the filters the coverage files brought; each //cf is added to the view.
         /// </summary>
         private static void ApplyFilters(ICoverageView view, CoverageReportSettings settings)
         {
             IViewSetting viewSetting = view.ViewSetting;
             viewSetting.DelayFilters = true;
-            if (settings.ClearCoverageFilters)
+            if (settings.ClearCoverageFilters || settings.CoverageFilters.Count > 0)
             {
                 foreach (ICoverageViewFilter filter in viewSetting.Filters.ToList())
                 {

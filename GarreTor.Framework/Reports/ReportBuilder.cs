@@ -7,6 +7,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Xsl;
 using GarreTor.Framework.Models.Trends;
+using GarreTor.Framework.Views;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Reporting;
 using GarreTor.Interfaces.View;
@@ -115,7 +116,7 @@ namespace GarreTor.Framework.Reports
             string type = report.ReportType.ToString();
             var context = new Context
             {
-                Settings = settings,
+                Setting = view.ViewSetting,
                 ByMethods = type.StartsWith("Method", StringComparison.Ordinal),
                 Threshold = view.ViewSetting.SatisfactoryCoverageThreshold
             };
@@ -159,7 +160,7 @@ namespace GarreTor.Framework.Reports
                     break;
                 case CoverageReportType.Trends:
                 case CoverageReportType.Diff:
-                    root.Add(TrendItems(view, report, root));
+                    root.Add(TrendItems(view, settings, report, root));
                     break;
                 default:
                     if (type.Contains("SourceCode"))
@@ -220,10 +221,11 @@ namespace GarreTor.Framework.Reports
 
         /// <summary>
         /// Trends: each item of the Level with the metric's value in every build of the trend file
-        /// the view was given (//lt). Diff: the item's value now against the last build, where it
+        /// the view was given (//lt), an empty cell where a build lacks it, and its value now in the
+        /// last column. Diff: the item's value now against the trend file's last build, where it
         /// changed by at least diffatleast (every item with showallitems).
         /// </summary>
-        private static IEnumerable<XElement> TrendItems(ICoverageView view, IReportOutputData report, XElement root)
+        private static IEnumerable<XElement> TrendItems(ICoverageView view, CoverageReportSettings settings, IReportOutputData report, XElement root)
         {
             var data = report as ReportOutputData;
             string metricName, levelName;
@@ -231,9 +233,9 @@ namespace GarreTor.Framework.Reports
             {
                 throw new ApplicationException("The " + report.ReportType + " report requires the params TrendCoverageMetric and Level.");
             }
-            if (view.Trends == null || !view.Trends.FilteredStatistics.Any())
+            if (StringUtilities.IsStringMissing(settings.LoadTrendFrom))
             {
-                throw new ApplicationException("The " + report.ReportType + " report needs a trend file with builds (//lt).");
+                throw new ApplicationException("The " + report.ReportType + " report needs a trend file (//lt).");
             }
             var metric = ParseParam<TrendCoverageMetric>(metricName, "TrendCoverageMetric");
             var level = ParseParam<TrendLevel>(levelName, "Level");
@@ -242,14 +244,15 @@ namespace GarreTor.Framework.Reports
                 : level == TrendLevel.Namespace ? view.Namespaces.Cast<ICoverageViewElement>()
                 : level == TrendLevel.Class ? view.Classes.Cast<ICoverageViewElement>()
                 : view.Methods;
+            var builds = view.Trends.FilteredStatistics.ToList();
             var result = new List<XElement>();
             if (report.ReportType == CoverageReportType.Trends)
             {
-                result.AddRange(view.Trends.FilteredStatistics.Select(b => new XElement("Build", new XAttribute("id", b.BuildId ?? string.Empty),
-                    new XAttribute("date", b.Date.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)), new XAttribute("testsFailed", b.TestsFailed))));
+                result.AddRange(builds.Select(b => Build(b.BuildId, b.Date, b.TestsFailed)));
+                result.Add(Build(view.BuildId, view.Date, false));
                 result.AddRange(items.Where(i => !i.IsExcluded).Select(i => new XElement("TrendItem", new XAttribute("name", i.ElementName),
-                    i.Trends.FilteredStatistics.Select(b => new XElement("Value", new XAttribute("build", b.BuildId ?? string.Empty),
-                        new XAttribute("value", b.Values.ContainsKey(metric.ToString()) ? Number(b.Values[metric.ToString()]) : string.Empty))))));
+                    builds.Select(b => new XElement("Value", new XAttribute("build", b.BuildId ?? string.Empty), new XAttribute("value", Number(Value(i, b, metric))))),
+                    new XElement("Value", new XAttribute("build", view.BuildId), new XAttribute("value", Number(CoverageViewTrends.MetricValue(i.StatisticsNested, metric)))))));
                 return result;
             }
             string text;
@@ -257,22 +260,32 @@ namespace GarreTor.Framework.Reports
             double atLeast = data.Params.TryGetValue("diffatleast", out text) ? Math.Abs(double.Parse(text, CultureInfo.InvariantCulture)) : 0;
             foreach (ICoverageViewElement item in items.Where(i => !i.IsExcluded))
             {
-                double current = MetricValue(item.StatisticsNested, metric);
-                ICoverageTrendStatistic last = item.Trends.FilteredStatistics.LastOrDefault();
-                double previous;
-                if (last == null || !last.Values.TryGetValue(metric.ToString(), out previous))
-                {
-                    previous = double.NaN;
-                }
+                double current = CoverageViewTrends.MetricValue(item.StatisticsNested, metric);
+                double previous = builds.Count == 0 ? double.NaN : Value(item, builds[builds.Count - 1], metric);
                 double difference = current - previous;
                 if (showAll || (!double.IsNaN(difference) && difference != 0 && Math.Abs(difference) >= atLeast))
                 {
                     result.Add(new XElement("DiffItem", new XAttribute("name", item.ElementName), new XAttribute("current", Number(current)),
-                        new XAttribute("previous", double.IsNaN(previous) ? string.Empty : Number(previous)),
-                        new XAttribute("difference", double.IsNaN(difference) ? string.Empty : Number(difference))));
+                        new XAttribute("previous", Number(previous)), new XAttribute("difference", Number(difference))));
                 }
             }
             return result;
+        }
+
+        private static XElement Build(string id, DateTime date, bool testsFailed)
+        {
+            return new XElement("Build", new XAttribute("id", id ?? string.Empty),
+                new XAttribute("date", date.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)), new XAttribute("testsFailed", testsFailed));
+        }
+
+        /// <summary>
+        /// The item's metric in that build of the trend file; NaN when the build lacks the item.
+        /// </summary>
+        private static double Value(ICoverageViewElement item, ICoverageTrendStatistic build, TrendCoverageMetric metric)
+        {
+            double value;
+            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => s.BuildId == build.BuildId && s.Date == build.Date);
+            return own != null && own.Values.TryGetValue(metric.ToString(), out value) ? value : double.NaN;
         }
 
         private static T ParseParam<T>(string value, string name) where T : struct
@@ -283,26 +296,6 @@ namespace GarreTor.Framework.Reports
                 throw new ApplicationException("'" + value + "' is not valid for the param " + name + "; use one of: " + string.Join(", ", Enum.GetNames(typeof(T))) + ".");
             }
             return result;
-        }
-
-        /// <summary>
-        /// An element's figure for a trend metric, as trend files record it.
-        /// </summary>
-        public static double MetricValue(ICoverageStatistics statistics, TrendCoverageMetric metric)
-        {
-            switch (metric)
-            {
-                case TrendCoverageMetric.BranchCoverage:
-                    return statistics.VisitedBranchPointPercentage;
-                case TrendCoverageMetric.MethodCoverage:
-                    return statistics.VisitedMethodPercentage;
-                case TrendCoverageMetric.LineCoverage:
-                    return statistics.VisitedLinePercentage;
-                case TrendCoverageMetric.CyclomaticComplexity:
-                    return statistics.CyclomaticComplexity.Maximum;
-                default:
-                    return statistics.VisitedSequencePointPercentage;
-            }
         }
 
         private static XElement Section(ICoverageViewInstrumentedPoint point)
@@ -352,21 +345,22 @@ namespace GarreTor.Framework.Reports
 
         private static string Number(double value)
         {
-            return value.ToString("0.##", CultureInfo.InvariantCulture);
+            return double.IsNaN(value) ? string.Empty : value.ToString("0.##", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
-        /// What one report grades, hides and sorts by.
+        /// What one report grades, hides and sorts by: the view's styles, a Method report by method
+        /// coverage.
         /// </summary>
         private class Context
         {
-            public CoverageReportSettings Settings;
+            public IViewSetting Setting;
             public bool ByMethods;
             public double Threshold;
 
             public double Coverage(ICoverageViewElement element)
             {
-                return ByMethods ? element.StatisticsNested.VisitedMethodPercentage : element.StatisticsNested.VisitedSequencePointPercentage;
+                return ViewStyles.Percentage(element.StatisticsNested, ByMethods ? ViewReportStyle.MethodCoverage : Setting.ReportStyle);
             }
 
             /// <summary>
@@ -374,58 +368,7 @@ namespace GarreTor.Framework.Reports
             /// </summary>
             public IEnumerable<T> Arrange<T>(IEnumerable<T> items) where T : ICoverageViewElement
             {
-                var shown = items.Where(e => !e.IsExcluded && !Hidden(e));
-                switch (Settings.SortStyle)
-                {
-                    case ViewSortStyle.Name:
-                        return shown.OrderBy(e => e.DisplayName, StringComparer.OrdinalIgnoreCase);
-                    case ViewSortStyle.ClassLine:
-                        return shown.OrderBy(e => FirstLine(e)).ThenBy(e => e.DisplayName, StringComparer.OrdinalIgnoreCase);
-                    case ViewSortStyle.CoveragePercentageAscending:
-                        return shown.OrderBy(e => Coverage(e));
-                    case ViewSortStyle.CoveragePercentageDescending:
-                        return shown.OrderByDescending(e => Coverage(e));
-                    case ViewSortStyle.UnvisitedSequencePointsAscending:
-                        return shown.OrderBy(e => Unvisited(e));
-                    case ViewSortStyle.UnvisitedSequencePointsDescending:
-                        return shown.OrderByDescending(e => Unvisited(e));
-                    case ViewSortStyle.VisitCountAscending:
-                        return shown.OrderBy(e => e.StatisticsNested.VisitedCount);
-                    case ViewSortStyle.VisitCountDescending:
-                        return shown.OrderByDescending(e => e.StatisticsNested.VisitedCount);
-                    case ViewSortStyle.FunctionCoverageAscending:
-                        return shown.OrderBy(e => e.StatisticsNested.VisitedMethodPercentage);
-                    case ViewSortStyle.FunctionCoverageDescending:
-                        return shown.OrderByDescending(e => e.StatisticsNested.VisitedMethodPercentage);
-                    default:
-                        return shown;
-                }
-            }
-
-            private bool Hidden(ICoverageViewElement element)
-            {
-                switch (Settings.FilterStyle)
-                {
-                    case ViewFilterStyle.HideUnvisited:
-                        return !element.StatisticsNested.Visited;
-                    case ViewFilterStyle.HideFullyCovered:
-                        return Coverage(element) >= 100;
-                    case ViewFilterStyle.HideThresholdCovered:
-                        return Coverage(element) >= Threshold;
-                    default:
-                        return false;
-                }
-            }
-
-            private static int Unvisited(ICoverageViewElement element)
-            {
-                return element.StatisticsNested.TotalSequencePoints - element.StatisticsNested.VisitedSequencePoints;
-            }
-
-            private static int FirstLine(ICoverageViewElement element)
-            {
-                var method = element as ICoverageViewMethod;
-                return method != null ? method.CoverageStartLine : 0;
+                return ViewStyles.Arrange(items.Where(e => !e.IsExcluded), Setting);
             }
         }
     }

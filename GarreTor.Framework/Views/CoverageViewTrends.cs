@@ -56,14 +56,33 @@ namespace GarreTor.Framework.Views
             {
                 var statistics = item.Item1.StatisticsNested;
                 var trendItem = new TrendItem { Level = item.Item2, Name = item.Item1.ElementName };
-                trendItem.Values[TrendCoverageMetric.SymbolCoverage] = statistics.VisitedSequencePointPercentage;
-                trendItem.Values[TrendCoverageMetric.BranchCoverage] = statistics.VisitedBranchPointPercentage;
-                trendItem.Values[TrendCoverageMetric.MethodCoverage] = statistics.VisitedMethodPercentage;
-                trendItem.Values[TrendCoverageMetric.LineCoverage] = statistics.VisitedLinePercentage;
-                trendItem.Values[TrendCoverageMetric.CyclomaticComplexity] = statistics.CyclomaticComplexity.Maximum;
+                foreach (TrendCoverageMetric metric in Enum.GetValues(typeof(TrendCoverageMetric)))
+                {
+                    trendItem.Values[metric] = MetricValue(statistics, metric);
+                }
                 build.Items.Add(trendItem);
             }
             return build;
+        }
+
+        /// <summary>
+        /// An element's figure for a trend metric, as trend files record it.
+        /// </summary>
+        public static double MetricValue(ICoverageStatistics statistics, TrendCoverageMetric metric)
+        {
+            switch (metric)
+            {
+                case TrendCoverageMetric.BranchCoverage:
+                    return statistics.VisitedBranchPointPercentage;
+                case TrendCoverageMetric.MethodCoverage:
+                    return statistics.VisitedMethodPercentage;
+                case TrendCoverageMetric.LineCoverage:
+                    return statistics.VisitedLinePercentage;
+                case TrendCoverageMetric.CyclomaticComplexity:
+                    return statistics.CyclomaticComplexity.Maximum;
+                default:
+                    return statistics.VisitedSequencePointPercentage;
+            }
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using GarreTor.Framework.Models.Trends;
 using GarreTor.Framework.Utilities;
+using GarreTor.Framework.Views;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Reporting;
 using Xunit;
@@ -105,6 +106,9 @@ namespace GarreTor.Tests.Reporting
             string xslt = Path.Combine(folder, "names.xslt");
             File.WriteAllText(xslt, "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='text'/>"
                 + "<xsl:template match='/'><xsl:for-each select='//Class'><xsl:value-of select='@name'/>;</xsl:for-each></xsl:template></xsl:stylesheet>");
+            var filtered = CoverageLoader.Load(Path.Combine(folder, "report-a.coverage.xml"))[0];
+            filtered.ViewSetting.AddFilter(CoverageFilterType.Class, "*.Parser", false, false);
+            CoverageLoader.Save(filtered, Path.Combine(folder, "report-a.coverage.xml"), GarreTorCoverageFileFormat.Xml, false);
 
             var result = Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//op", folder, "//cf", "Sample.Ui:Assembly", "//hi", "HideUnvisited",
                 "//or", "SymbolModuleNamespaceClass:Html:" + Path.Combine(folder, "names.txt"), "//xslt", xslt,
@@ -140,6 +144,7 @@ namespace GarreTor.Tests.Reporting
         [InlineData(3, "SymbolCoverage:90:Class", "Class 'Sample.Core.Parser': SymbolCoverage 75 is below", "Class 'Sample.Ui.Form'")]
         [InlineData(3, "CyclomaticComplexity:5:Assembly:sample.ui", "Assembly 'Sample.Ui': CyclomaticComplexity 7 is above the maximum 5.")]
         [InlineData(0, "CyclomaticComplexity:5:Assembly:Sample.Core")]
+        [InlineData(0, "BranchCoverage:50:Class")]
         public void MinimumCoverageRulesFailTheItemsUnderThem(int code, string rule, params string[] failures)
         {
             string folder = SavedCoverageFiles();
@@ -158,11 +163,11 @@ namespace GarreTor.Tests.Reporting
             string folder = SavedCoverageFiles();
             var output = new StringWriter();
 
-            var result = Process(output, Path.Combine(folder, "*.coverage.xml"), "//mc", "SymbolCoverage:90:Method", "//smf", "1",
-                "//sct", "SymbolCoverage:70", "//op", folder, "//or", "SymbolModuleNamespaceClass:Xml", "//hi", "HideThresholdCovered").Single();
+            var result = Process(output, Path.Combine(folder, "*.coverage.xml"), "//mc", "SymbolCoverage:70", "//mc", "SymbolCoverage:90:Method", "//smf", "1",
+                "//mcsc", "//op", folder, "//or", "SymbolModuleNamespaceClass:Xml", "//hi", "HideThresholdCovered").Single();
 
             Assert.Equal(3, result.Value1);
-            Assert.Contains("2 item(s) failed", output.ToString());
+            Assert.Contains("3 item(s) failed", output.ToString());
             Assert.DoesNotContain("Sample.Ui.Form.Show", output.ToString());
             var report = XElement.Load(Path.Combine(folder, "SymbolModuleNamespaceClass.xml"));
             Assert.Equal("70", (string)report.Attribute("threshold"));
@@ -175,10 +180,11 @@ namespace GarreTor.Tests.Reporting
             string folder = SavedCoverageFiles();
             string trends = Path.Combine(folder, "trends", "coverage.trends");
 
-            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//at", trends).Single().Value1);
+            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//cf", "Sample.Ui:Assembly", "//at", trends, "//lt", trends).Single().Value1);
             Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//bi", "merged", "//at", trends, "//lt", trends, "//op", folder,
                 "//or", "Trends:Xml", "params", "(", "TrendCoverageMetric=SymbolCoverage,", "Level=Class", ")",
-                "//or", "Diff:Html", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Assembly,showallitems)").Single().Value1);
+                "//or", "Diff:Html", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Assembly,showallitems)",
+                "//or", "Diff:Xml", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Assembly)").Single().Value1);
 
             using (var data = TrendCoverageData.Load(trends))
             {
@@ -188,7 +194,24 @@ namespace GarreTor.Tests.Reporting
             Assert.Equal(new[] { "build-a", "merged" }, report.Elements("Build").Select(b => (string)b.Attribute("id")));
             Assert.Equal(new[] { "50", "75" }, report.Elements("TrendItem").Single(i => (string)i.Attribute("name") == "Sample.Core.Parser")
                 .Elements("Value").Select(v => (string)v.Attribute("value")));
+            Assert.Equal(new[] { "", "0" }, report.Elements("TrendItem").Single(i => (string)i.Attribute("name") == "Sample.Ui.Form")
+                .Elements("Value").Select(v => (string)v.Attribute("value")));
             Assert.Contains("Sample.Ui", File.ReadAllText(Path.Combine(folder, "Diff.html")));
+            Assert.Equal("60", (string)XElement.Load(Path.Combine(folder, "Diff.xml")).Elements("DiffItem").Single().Attribute("previous"));
+
+            // //ifb leaves out the builds whose tests failed.
+            using (var data = (TrendCoverageDataSqLite)TrendCoverageData.Load(trends))
+            {
+                var failed = new TrendCoverageDataXmlByModule();
+                failed.Builds.Add(CoverageViewTrends.CreateBuild(CoverageLoader.Load(Path.Combine(folder, "report-b.coverage.xml"))[0], true));
+                data.Append(failed);
+            }
+            foreach (bool ignore in new[] { true, false })
+            {
+                Process(new StringWriter(), Path.Combine(folder, "report-b.coverage.xml"), "//lt", trends, ignore ? "//ifb" : "//q", "//op", folder,
+                    "//or", "Trends:Xml", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Class)");
+                Assert.Equal(ignore ? 3 : 4, XElement.Load(Path.Combine(folder, "Trends.xml")).Elements("Build").Count());
+            }
 
             Assert.Equal(2, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//or", "Trends", "params", "(Level=Class)").Single().Value1);
         }
