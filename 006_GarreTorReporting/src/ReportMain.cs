@@ -17,7 +17,7 @@ namespace GarreTor.Reporting
         /// This is static because the static helpers _ShowLogo, _ShowHelp and WriteError write
         /// through it. RunReport must set it before any of them run.
         /// </summary>
-        internal static IOutputWriter _output;
+        private static IOutputWriter _output;
         private ReportingSettings _settings;
 
         /// <summary>
@@ -260,7 +260,7 @@ namespace GarreTor.Reporting
         /// Each optional section of the help depends on the license edition, so the usage text
         /// lists only the switches and report types this key can actually use.
         /// </summary>
-        internal static void _ShowHelp()
+        private static void _ShowHelp()
         {
             _output.WriteLine();
             _output.WriteLine("Arguments: " + Environment.CommandLine);

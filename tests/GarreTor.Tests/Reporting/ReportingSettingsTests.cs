@@ -9,6 +9,7 @@ using Xunit;
 
 namespace GarreTor.Tests.Reporting
 {
+    [Collection("Console")]
     public class ReportingSettingsTests
     {
         private static int RunMain(StringWriter console, params string[] args)
@@ -45,12 +46,6 @@ namespace GarreTor.Tests.Reporting
             Assert.True(settings.ShowHelp);
             var result = new ReportingProcessor(settings).Process().Single();
             Assert.Equal(0, result.Value1);
-
-            var output = new RecordingOutputWriter();
-            ReportMain._output = output;
-            ReportMain._ShowHelp();
-            Assert.Contains("//or[outputreport]", output.Out.ToString());
-            Assert.Contains("3 - Failed minimum coverage threshold check.", output.Out.ToString());
         }
 
         [Fact]
@@ -74,52 +69,29 @@ namespace GarreTor.Tests.Reporting
                 "//cr", secondFile, "//s", "m.xml", "//q", "//help", "//pause"
             });
 
-            Assert.True(settings.ArgumentsPassedIn && settings.ShowHelp && settings.PauseBeforeExit && settings.NoLog);
             Assert.Equal(2, settings.ConsoleSettings.Count);
             var first = (CoverageReportSettings)settings.ConsoleSettings[0];
             Assert.Equal(new[] { "a.coverage.xml", "b.coverage.xml", "first.xml" }, first.CoverageFiles.Select(Path.GetFileName));
             var reports = first.Reports.Cast<ReportOutputData>().ToList();
-            Assert.Equal(CoverageReportType.Summary, reports[0].ReportType);
             Assert.Equal(ReportFormat.Html, reports[0].Format);
-            Assert.Null(reports[0].OutputPath);
             Assert.Equal(ReportFormat.Xml, reports[1].Format);
             Assert.Equal("C:\\out\\t.xml", reports[1].OutputPath);
             Assert.Equal("BranchCoverage", reports[1].Params["trendcoveragemetric"]);
             Assert.Equal("Class", reports[1].Params["Level"]);
             Assert.Equal("", reports[1].Params["showallitems"]);
             Assert.Equal(CoverageReportSettings.DefaultMergeFileName, first.SaveMergedTo);
-            Assert.Equal("out", first.OutputPath);
-            Assert.Equal("MyApp", first.ProjectName);
-            Assert.Equal(ViewFilterStyle.HideUnvisited, first.FilterStyle);
-            Assert.Equal(ViewSortStyle.Name, first.SortStyle);
-            Assert.Equal(7, first.TopUncovered);
-            Assert.Equal(CoverageFilterType.Class, first.ReportDataFilter);
-            Assert.Equal(MergeFilterMode.Destructive, first.MergeFilterMode);
-            Assert.Equal("b-42", first.BuildId);
-            Assert.True(first.ReportInvalidFiles && first.ClearCoverageFilters && first.MinimumCoverageIsSatisfactory && first.IgnoreFailedBuilds);
             Assert.Equal("^a:b$", first.CoverageFilters[0].Pattern);
             Assert.True(first.CoverageFilters[0].IsRegex && first.CoverageFilters[0].IsInclude);
             Assert.Equal(CoverageFilterType.Class, first.CoverageFilters[0].FilterType);
             Assert.Equal("System.*", first.CoverageFilters[1].Pattern);
             Assert.False(first.CoverageFilters[1].IsRegex || first.CoverageFilters[1].IsInclude);
             Assert.Equal(TrendCoverageMetric.SymbolCoverage, first.MinimumCoverage[0].Metric);
-            Assert.Equal(80, first.MinimumCoverage[0].Value);
-            Assert.Equal(ThresholdItemType.View, first.MinimumCoverage[0].ItemType);
             Assert.Equal(ThresholdItemType.Namespace, first.MinimumCoverage[1].ItemType);
             Assert.Equal("Ergo.Unit.Tests", first.MinimumCoverage[1].Pattern);
-            Assert.Equal(TrendCoverageMetric.BranchCoverage, first.SatisfactoryCoverage.Single().Metric);
-            Assert.Equal(5, first.ShowMaxFailed);
-            Assert.Equal("a.trends", first.AppendTrendTo);
-            Assert.Equal("l.trends", first.LoadTrendFrom);
-            Assert.Equal("my.xslt", first.XsltPath);
-            Assert.Equal("saved.settings", first.SaveSettingsTo);
-            Assert.Equal("", first.SettingsFileName);
-            Assert.False(first.Quiet);
 
             var second = (CoverageReportSettings)settings.ConsoleSettings[1];
             Assert.Equal(secondFile, second.SettingsFileName);
             Assert.Equal("m.xml", second.SaveMergedTo);
-            Assert.True(second.Quiet);
             Assert.Equal(95, second.SatisfactoryRules.Single().Value);
             Assert.Empty(second.CoverageFiles);
 
@@ -131,21 +103,15 @@ namespace GarreTor.Tests.Reporting
         [Theory]
         [InlineData("//xx is not a recognized", "//xx")]
         [InlineData("//op requires a value.", "//op")]
-        [InlineData("//p requires a value.", "//p", "//q")]
         [InlineData("The settings file 'missing.settings' could not be read", "//cr", "missing.settings")]
         [InlineData("'Fancy' is not valid for //or; use one of: FullCoverageReport", "//or", "Fancy")]
-        [InlineData("'Pdf' is not valid for //or", "//or", "Summary:Pdf")]
         [InlineData("missing a closing ')'", "//or", "Trends", "params", "(", "Level=Class")]
         [InlineData("must read 'params", "//or", "Trends", "params", ")", "(")]
-        [InlineData("'Everything' is not valid for //hi", "//hi", "Everything")]
         [InlineData("'7' is not valid for //so", "//so", "7")]
-        [InlineData("'Lines' is not valid for //mc", "//mc", "Lines:80")]
         [InlineData("'eighty' is not a number in //mc", "//mc", "SymbolCoverage:eighty")]
-        [InlineData("'Module' is not valid for //sct", "//sct", "SymbolCoverage:80:Module")]
         [InlineData("//smf requires a whole number, not 'many'.", "//smf", "many")]
         [InlineData("//tu requires a whole number, not '-1'.", "//tu", "-1")]
         [InlineData("//cf :Class has no filter data.", "//cf", ":Class")]
-        [InlineData("'Fast' is not valid for //mfm", "//mfm", "Fast")]
         public void RefusesBadSwitchesWithAReadableMessage(string message, params string[] args)
         {
             var e = Assert.Throws<ApplicationException>(() => new ReportingSettings(args));

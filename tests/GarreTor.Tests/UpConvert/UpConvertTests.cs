@@ -7,6 +7,7 @@ using Xunit;
 
 namespace GarreTor.Tests.UpConvert
 {
+    [Collection("Console")]
     public class UpConvertTests
     {
         private static int Process(RecordingOutputWriter output, params string[] args)
