@@ -29,7 +29,6 @@ namespace GarreTor.Utilities
 
         private static bool _loaded;
         private static byte[] _data;
-        private static string _previousLicenseKey = string.Empty;
 
         /// <summary>
         /// The machine-wide licence file; any user may read it, only an administrator write it.
@@ -60,14 +59,10 @@ namespace GarreTor.Utilities
         }
 
         /// <summary>
-        /// Reads the stored key again; the key read before becomes the previous key.
+        /// Reads the stored key again.
         /// </summary>
         public static void Refresh()
         {
-            if (_loaded)
-            {
-                _previousLicenseKey = LicenseKey;
-            }
             _data = File.Exists(LicenseFilePath) ? File.ReadAllBytes(LicenseFilePath) : null;
             _loaded = true;
         }
@@ -143,9 +138,12 @@ namespace GarreTor.Utilities
             get { return ValidData == null ? string.Empty : Encoding.ASCII.GetString(ValidData, 0, KeyLength); }
         }
 
+        /// <summary>
+        /// The key loaded now, which a key about to be registered replaces.
+        /// </summary>
         public static string PreviousLicenseKey
         {
-            get { return _previousLicenseKey; }
+            get { return LicenseKey; }
         }
 
         public static string GetEditionStr()
