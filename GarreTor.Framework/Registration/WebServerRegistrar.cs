@@ -42,10 +42,12 @@ namespace GarreTor.Framework.Registration
             }
             catch (WebException ex)
             {
-                var response = ex.Response as HttpWebResponse;
-                if (response != null)
+                using (var response = ex.Response as HttpWebResponse)
                 {
-                    return Result(RegistrationResult.UnexpectedStatusCode, ((int)response.StatusCode).ToString());
+                    if (response != null)
+                    {
+                        return Result(RegistrationResult.UnexpectedStatusCode, ((int)response.StatusCode).ToString());
+                    }
                 }
                 if (ex.Status == WebExceptionStatus.ConnectFailure || ex.Status == WebExceptionStatus.NameResolutionFailure
                     || ex.Status == WebExceptionStatus.ProxyNameResolutionFailure || ex.Status == WebExceptionStatus.Timeout)
