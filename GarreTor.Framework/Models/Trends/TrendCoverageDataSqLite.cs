@@ -2,13 +2,15 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Mono.Data.Sqlite;
 
 namespace GarreTor.Framework.Models.Trends
 {
     /// <summary>
-    /// A trend file in database format: one row per build and one per item and metric.
+    /// A trend file in database format: one row per build and one per item and metric (one row
+    /// without a metric for an item without values). Items are told apart by their place in the build.
     /// </summary>
     public class TrendCoverageDataSqLite : TrendCoverageData
     {
@@ -20,7 +22,7 @@ namespace GarreTor.Framework.Models.Trends
             _connection = new SqliteConnection("Data Source=" + path);
             _connection.Open();
             Execute("CREATE TABLE IF NOT EXISTS Builds (Id INTEGER PRIMARY KEY AUTOINCREMENT, BuildId TEXT, BuildDate TEXT, TestsFailed INTEGER)");
-            Execute("CREATE TABLE IF NOT EXISTS Items (BuildRef INTEGER, Level TEXT, Name TEXT, Metric TEXT, Value REAL)");
+            Execute("CREATE TABLE IF NOT EXISTS Items (BuildRef INTEGER, Item INTEGER, Level TEXT, Name TEXT, Metric TEXT, Value REAL)");
             ReadBuilds();
         }
 
@@ -71,17 +73,20 @@ namespace GarreTor.Framework.Models.Trends
                 command.Parameters.AddWithValue("@failed", build.TestsFailed ? 1 : 0);
                 id = Convert.ToInt64(command.ExecuteScalar());
             }
-            foreach (var item in build.Items)
+            for (int i = 0; i < build.Items.Count; i++)
             {
-                foreach (var value in item.Values)
+                var item = build.Items[i];
+                var values = item.Values.Select(v => new object[] { v.Key.ToString(), v.Value }).DefaultIfEmpty(new object[] { DBNull.Value, DBNull.Value });
+                foreach (var value in values)
                 {
-                    using (var command = Command("INSERT INTO Items (BuildRef, Level, Name, Metric, Value) VALUES (@build, @level, @name, @metric, @value)"))
+                    using (var command = Command("INSERT INTO Items (BuildRef, Item, Level, Name, Metric, Value) VALUES (@build, @item, @level, @name, @metric, @value)"))
                     {
                         command.Parameters.AddWithValue("@build", id);
+                        command.Parameters.AddWithValue("@item", i);
                         command.Parameters.AddWithValue("@level", item.Level.ToString());
                         command.Parameters.AddWithValue("@name", item.Name);
-                        command.Parameters.AddWithValue("@metric", value.Key.ToString());
-                        command.Parameters.AddWithValue("@value", value.Value);
+                        command.Parameters.AddWithValue("@metric", value[0]);
+                        command.Parameters.AddWithValue("@value", value[1]);
                         command.ExecuteNonQuery();
                     }
                 }
@@ -109,22 +114,25 @@ namespace GarreTor.Framework.Models.Trends
 
         private void ReadItems(long buildRef, TrendBuild build)
         {
-            using (var command = Command("SELECT Level, Name, Metric, Value FROM Items WHERE BuildRef = @build ORDER BY rowid"))
+            using (var command = Command("SELECT Item, Level, Name, Metric, Value FROM Items WHERE BuildRef = @build ORDER BY Item, rowid"))
             {
                 command.Parameters.AddWithValue("@build", buildRef);
                 using (var reader = command.ExecuteReader())
                 {
                     TrendItem item = null;
+                    long ordinal = -1;
                     while (reader.Read())
                     {
-                        var level = (TrendLevel)Enum.Parse(typeof(TrendLevel), reader.GetString(0));
-                        string name = reader.GetString(1);
-                        if (item == null || item.Level != level || item.Name != name)
+                        if (reader.GetInt64(0) != ordinal)
                         {
-                            item = new TrendItem { Level = level, Name = name };
+                            ordinal = reader.GetInt64(0);
+                            item = new TrendItem { Level = (TrendLevel)Enum.Parse(typeof(TrendLevel), reader.GetString(1)), Name = reader.GetString(2) };
                             build.Items.Add(item);
                         }
-                        item.Values[(TrendCoverageMetric)Enum.Parse(typeof(TrendCoverageMetric), reader.GetString(2))] = reader.GetDouble(3);
+                        if (!reader.IsDBNull(3))
+                        {
+                            item.Values[(TrendCoverageMetric)Enum.Parse(typeof(TrendCoverageMetric), reader.GetString(3))] = reader.GetDouble(4);
+                        }
                     }
                 }
             }
