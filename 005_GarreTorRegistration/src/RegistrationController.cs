@@ -261,6 +261,7 @@ namespace GarreTor.Registration
             switch (result.Value1)
             {
                 case RegistrationResult.UnknownError:
+                case RegistrationResult.GeneralFailure:
                     const string unknownError = "An unknown error happened.";
                     errorDescription = unknownError + (String.IsNullOrEmpty(result.Value2)
                                                            ? String.Empty
@@ -298,6 +299,7 @@ namespace GarreTor.Registration
                         errorDescription = "The license file cannot be read.";
                     break;
                 case RegistrationResult.LicenseKeyMissing:
+                case RegistrationResult.ServerErrorLicenseNotFound:
                     errorDescription = 
                         String.Format(
                         "The license key you entered does not exist. Please make sure that it matches the key you received in your email, and try again.{0}" +
@@ -319,6 +321,7 @@ namespace GarreTor.Registration
                     errorDescription = "The key you entered is not active. Please contact support@vendor.example for further assistance.";
                     break;
                 case RegistrationResult.TrialExpired:
+                case RegistrationResult.KeyExpired:
                     errorDescription = "Failed to register GarreTor because this trial key has expired. "+
                                         "Please purchase the full edition of GarreTor at http://www.vendor.example to continue using GarreTor.";
                     break;
@@ -327,6 +330,9 @@ namespace GarreTor.Registration
                                        "Please enter your key before you press the 'Register' button.";
                     break;
                 case RegistrationResult.UnavailableLicenseFileFormat:
+                case RegistrationResult.DataPacketTooShort:
+                case RegistrationResult.DataPacketTooLong:
+                case RegistrationResult.KeyChecksumFail:
                 case RegistrationResult.LicenseFileInvalidData:
                     errorDescription = "The license file has invalid data. Please redownload it and try again.";
                     break;
@@ -339,6 +345,7 @@ namespace GarreTor.Registration
                                        " Please contact support@vendor.example for further assistance.";
                     break;
                 case RegistrationResult.InvalidKey:
+                case RegistrationResult.ServerErrorLicenseNotEligible:
                     errorDescription = "Failed to register GarreTor because the entered license key is not for the installed version of GarreTor.";
                     break;
                 case RegistrationResult.UnexpectedStatusCode:
@@ -360,45 +367,13 @@ namespace GarreTor.Registration
                 case RegistrationResult.KeyIsSample:
                     errorDescription = "The license is a sample license and cannot be registered. Please register a purchased license.";
                     break;
-                case RegistrationResult.KeyExpired:
-                    errorDescription = "Failed to register GarreTor because the license has expired. " +
-                                       "Please purchase GarreTor at http://www.vendor.example to continue using GarreTor.";
-                    break;
-                case RegistrationResult.KeyChecksumFail:
-                    errorDescription = "Failed to register GarreTor because the license did not pass the license check. " +
-                                       "Please download the license again, or contact " + SupportEmail + " for further assistance.";
-                    break;
-                case RegistrationResult.DataPacketTooShort:
-                case RegistrationResult.DataPacketTooLong:
-                    errorDescription = "The license data is too " + (result.Value1 == RegistrationResult.DataPacketTooShort ? "short" : "long") +
-                                       ". Please download the license again and try again.";
-                    break;
-                case RegistrationResult.GeneralFailure:
-                    errorDescription = "The license data could not be read." + (String.IsNullOrEmpty(result.Value2)
-                                                                                    ? String.Empty
-                                                                                    : " Message: " + result.Value2);
-                    break;
-                case RegistrationResult.ServerErrorLicenseNotFound:
-                    errorDescription = "The registration server could not find the license key you entered. " +
-                                       "Please make sure that it matches the key you received in your email, and try again.";
-                    break;
                 case RegistrationResult.ServerErrorGivenLicenseInvalid:
-                    errorDescription = "The registration server reports that the license key you entered is not valid.";
-                    break;
                 case RegistrationResult.ServerErrorLicenseExpired:
-                    errorDescription = "The registration server reports that the license key you entered has expired.";
-                    break;
                 case RegistrationResult.ServerErrorReplacementCodeMissing:
-                    errorDescription = "The registration server needs the license key that this key replaces, but none was sent.";
-                    break;
                 case RegistrationResult.ServerErrorReplacementLicenseInvalid:
-                    errorDescription = "The registration server reports that the installed license key cannot be replaced by the key you entered.";
-                    break;
                 case RegistrationResult.ServerErrorMaximumReplacementsUsed:
-                    errorDescription = "The license key you entered has already been registered the maximum number of times.";
-                    break;
-                case RegistrationResult.ServerErrorLicenseNotEligible:
-                    errorDescription = "The registration server reports that the license key you entered is not eligible for this version of GarreTor.";
+                    errorDescription = "The registration server refused the license key you entered (" + result.Value1 + "). " +
+                                       "Please contact " + SupportEmail + " for further assistance.";
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("result.Value1",
