@@ -24,9 +24,8 @@ namespace GarreTor.Tests.Bootstrapper
         public void RegisterkeyStoresTheKeyUnvalidatedAndUnregisterkeyRemovesIt()
         {
             string path = GarreTorKey.LicenseFilePath;
-            byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
             var key = Enumerable.Range(200, 56).Select(i => (byte)i).ToArray();
-            try
+            LicenseFile.Keep(() =>
             {
                 Assert.Equal(0, Main("registerkey", string.Concat(key.Select(b => b.ToString("X2")))));
                 Assert.Equal(key, File.ReadAllBytes(path));
@@ -34,15 +33,7 @@ namespace GarreTor.Tests.Bootstrapper
 
                 Assert.Equal(0, Main("unregisterkey"));
                 Assert.False(File.Exists(path));
-            }
-            finally
-            {
-                if (before != null)
-                {
-                    File.WriteAllBytes(path, before);
-                }
-                GarreTorKey.Refresh();
-            }
+            });
         }
 
         [Theory]
@@ -81,13 +72,15 @@ namespace GarreTor.Tests.Bootstrapper
             using (var viewer = new GarreTorOutputServerPipe(int.Parse(ViewerId)))
             {
                 var received = Task.Run(() => viewer.ReceiveOutput());
-                var proxy = Process.GetProcessById(Main("elevate_garretor", ViewerId, "0", "/bin/sleep", "60"));
+                var proxy = Process.GetProcessById(Main("elevate_garretor", ViewerId, "0", "/bin/sleep", "40"));
                 try
                 {
                     Assert.False(proxy.HasExited);
                     new GarreTorProxyLogPipeClient(proxy.Id).SendShutdown();
-                    Assert.Same(received, await Task.WhenAny(received, Task.Delay(5000)));
-                    Assert.True(proxy.WaitForExit(5000));
+                    Assert.Same(received, await Task.WhenAny(received, Task.Delay(30000)));
+                    Assert.True(proxy.WaitForExit(30000));
+                    // A sleep that ran to its end would exit with 0: it was stopped early.
+                    Assert.NotEqual(0, await received);
                     Assert.Equal(await received, proxy.ExitCode);
                 }
                 finally

@@ -18,16 +18,16 @@ namespace GarreTor.Tests.Registration
         {
             var model = new RegistrationDataViewModel(new RegistrationDataModel(state)) { LicenseKey = key, LicenseFileName = file };
             var registrar = new WebServerRegistrar(new ProxyInfoViewModel(new ProxyInfo()));
-            using (new GarreTor.RegistrationServer.RegistrationServer(ConfigurationManager.AppSettings["RegistrationServer"]))
-            {
-                return new RegistrationProcess(registrar, model).Register().Value1;
-            }
+            return new RegistrationProcess(registrar, model).Register().Value1;
         }
 
         [Fact]
         public void TheServerRefusesAKey()
         {
-            Assert.Equal(RegistrationResult.ServerErrorLicenseNotFound, Register(RegistrationActionState.UseLicenseKey, "ABCDEFGH12345678"));
+            using (new GarreTor.RegistrationServer.RegistrationServer(ConfigurationManager.AppSettings["RegistrationServer"]))
+            {
+                Assert.Equal(RegistrationResult.ServerErrorLicenseNotFound, Register(RegistrationActionState.UseLicenseKey, "ABCDEFGH12345678"));
+            }
         }
 
         /// <summary>
@@ -52,22 +52,13 @@ namespace GarreTor.Tests.Registration
         public void UnregisterRunsAdminBootstrapperAndRemovesTheStoredKey()
         {
             string path = GarreTorKey.LicenseFilePath;
-            byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
-            FileUtilities.EnsureDirectoryExists(path);
-            File.WriteAllBytes(path, new byte[56]);
-            try
+            LicenseFile.Keep(() =>
             {
+                FileUtilities.EnsureDirectoryExists(path);
+                File.WriteAllBytes(path, new byte[56]);
                 Assert.Equal(RegistrationResult.Success, Register(RegistrationActionState.Unregister));
                 Assert.False(File.Exists(path));
-            }
-            finally
-            {
-                if (before != null)
-                {
-                    File.WriteAllBytes(path, before);
-                }
-                GarreTorKey.Refresh();
-            }
+            });
         }
     }
 }
