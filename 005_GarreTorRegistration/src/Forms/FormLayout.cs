@@ -45,5 +45,16 @@ namespace GarreTor.Registration.Forms
         {
             return Place(form, new Button(), x, y, 90, text);
         }
+
+        /// <summary>
+        /// A link that opens its URL through the view model's LinkClicked handler.
+        /// </summary>
+        public static LinkLabel AddLink(Form form, string text, int x, int y, int width, string url, LinkLabelLinkClickedEventHandler clicked)
+        {
+            var link = Place(form, new LinkLabel(), x, y, width, text);
+            link.Tag = url;
+            link.LinkClicked += clicked;
+            return link;
+        }
     }
 }

@@ -67,12 +67,8 @@ namespace GarreTor.Registration
             var password = AddField(proxy, "Password:", 154, "LoginPassword", "EnableProxyLoginInfoEntry");
             password.PasswordChar = '*';
 
-            var buy = Place(this, new LinkLabel(), 12, 398, 120, "Buy GarreTor");
-            buy.Tag = "http://www.vendor.example";
-            buy.LinkClicked += vm.Execute_LinkClicked;
-            var keys = Place(this, new LinkLabel(), 12, 422, 120, "View your keys");
-            keys.Tag = "http://www.vendor.example/user/keys";
-            keys.LinkClicked += vm.Execute_LinkClicked;
+            AddLink(this, "Buy GarreTor", 12, 398, 120, "http://www.vendor.example", vm.Execute_LinkClicked);
+            AddLink(this, "View your keys", 12, 422, 120, "http://www.vendor.example/user/keys", vm.Execute_LinkClicked);
 
             var register = AddButton(this, "&Register", 282, 416);
             Bind(register, "Enabled", vm, "IsValid");

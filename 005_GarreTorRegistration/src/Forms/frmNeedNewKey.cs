@@ -20,12 +20,8 @@ namespace GarreTor.Registration.Forms
             var text = Place(this, new Label(), 12, 12, 376,
                              "Your license key is not valid for this version of GarreTor. Please get a new key for this version, or extend your trial.");
             text.Height = 50;
-            var keys = Place(this, new LinkLabel(), 12, 70, 376, "View your keys");
-            keys.Tag = "http://www.vendor.example/user/keys";
-            keys.LinkClicked += vm.Execute_LinkClicked;
-            var buy = Place(this, new LinkLabel(), 12, 92, 376, "Buy GarreTor or extend your trial");
-            buy.Tag = "http://www.vendor.example";
-            buy.LinkClicked += vm.Execute_LinkClicked;
+            AddLink(this, "View your keys", 12, 70, 376, "http://www.vendor.example/user/keys", vm.Execute_LinkClicked);
+            AddLink(this, "Buy GarreTor or extend your trial", 12, 92, 376, "http://www.vendor.example", vm.Execute_LinkClicked);
             var close = AddButton(this, "&Close", 298, 116);
             close.Click += vm.Execute_RequestClose;
             AcceptButton = CancelButton = close;
