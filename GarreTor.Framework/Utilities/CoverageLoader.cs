@@ -123,7 +123,7 @@ namespace GarreTor.Framework.Utilities
             }
         }
 
-        private static Stream OpenForReading(string path)
+        internal static Stream OpenForReading(string path)
         {
             var file = File.OpenRead(path);
             int first = file.ReadByte();

@@ -1,0 +1,18 @@
+using System;
+
+namespace GarreTor.Interfaces.Enumerations
+{
+    /// <summary>
+    /// What a coverage run records.
+    /// </summary>
+    [Flags]
+    public enum CoverageType
+    {
+        None = 0,
+        Symbol = 1,
+        Branch = 2,
+        MethodVisits = 4,
+        CyclomaticComplexity = 8,
+        All = Symbol | Branch | MethodVisits | CyclomaticComplexity
+    }
+}

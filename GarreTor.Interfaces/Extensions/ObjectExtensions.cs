@@ -1,0 +1,15 @@
+using System.Linq;
+
+namespace GarreTor.Interfaces.Extensions
+{
+    public static class ObjectExtensions
+    {
+        /// <summary>
+        /// True when the value equals one of the given values.
+        /// </summary>
+        public static bool In<T>(this T value, params T[] values)
+        {
+            return values.Contains(value);
+        }
+    }
+}

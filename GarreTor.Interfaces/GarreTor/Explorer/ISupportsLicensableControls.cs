@@ -1,0 +1,14 @@
+using System.Windows;
+
+namespace GarreTor.Interfaces.GarreTor.Explorer
+{
+    /// <summary>
+    /// A window, page or control that tells whether the licence's edition allows one of its
+    /// child controls.
+    /// </summary>
+    public interface ISupportsLicensableControls
+    {
+        bool IsControlEnabledForLicense(UIElement control);
+        bool IsControlDisabledForLicense(UIElement control);
+    }
+}
