@@ -86,11 +86,15 @@ namespace GarreTor.Explorer.ViewModels
                 if (_daysLeftInTrial != value)
                 {
                     _daysLeftInTrial = value;
-                    // The notification names DaysLeftInTrialText, not DaysLeftInTrial, so only
-                    // bindings to that name are refreshed.
+                    // The window shows the days left through DaysLeftInTrialText.
                     OnPropertyChanged("DaysLeftInTrialText");
                 }
             }
+        }
+
+        public string DaysLeftInTrialText
+        {
+            get { return DaysLeftInTrial == 1 ? "1 day is left in your trial." : DaysLeftInTrial + " days are left in your trial."; }
         }
 
         /// <summary>
