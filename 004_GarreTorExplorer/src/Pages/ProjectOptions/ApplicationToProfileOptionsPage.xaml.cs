@@ -57,6 +57,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
         public ApplicationToProfileOptionsPage()
 		{
 			InitializeComponent();
+			DataContextChanged += AppToProfilePage_DataContextChanged;
 		}
 
 		private void btnChooseCoverage_Click(object sender, RoutedEventArgs e)
