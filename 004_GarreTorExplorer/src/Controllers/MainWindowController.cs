@@ -1198,7 +1198,7 @@ namespace GarreTor.Explorer.Controllers {
             // The editor opens at the selected point's start line when a point is selected, and
             // otherwise at line 1.
             if(selected != null) {
-                OpenSourceCodeInVisualStudio(filename,((ICoverageViewInstrumentedPoint)selected).StartLine);
+                OpenSourceCodeInVisualStudio(filename,((ICoverageViewInstrumentedPoint)selected.Item).StartLine);
                 return;
             }
             OpenSourceCodeInVisualStudio(filename);
@@ -1606,11 +1606,12 @@ namespace GarreTor.Explorer.Controllers {
         }
 
         /// <summary>
-        /// Shutdowns the busy window.
+        /// Shutdowns the busy window. The loaders' error callbacks call this from their worker
+        /// thread, so the close goes through the window's dispatcher.
         /// </summary>
         public void ShutdownBusyWindow() {
             if (busy != null) {
-                busy.Close();
+                busy.Dispatcher.Invoke(new Action(busy.Close));
             }
         }
 
@@ -1741,9 +1742,10 @@ namespace GarreTor.Explorer.Controllers {
 
                     OutputView.OutputPanelOpen = true;                    
                     OutputView.OutputPanel.Clear();
-                    // ExecuteAsync returning false means no run was started. In that case
-                    // GarreTorFinished is not relied on here to reset the cursor.
+                    // ExecuteAsync returning false means no run was started, so GarreTorFinished
+                    // never comes and the cursor and status are reset here.
                     if (!_runner.ExecuteAsync(CurrentProject.GarreTorRunSettings)) {
+                        SetRunGarreTorWindowState(false);
                         _runner_WriteMessageFromRunner("Unable to start GarreTor.");
                     }
                 }

@@ -117,8 +117,8 @@ namespace GarreTor.Explorer.Windows
                 bugReport.ForceNewBug = true;
                 bugReport.DefaultMsg = "Thank you for alerting us about this issue. We will review the report and get back with you as soon as possible.";
 
-                // The report's e-mail is set only from CustomerEmail and is left unset when that
-                // is empty; text typed into the e-mail box is not read here.
+                // The report's e-mail is the one typed into the e-mail box, left unset when empty.
+                CustomerEmail = txtUserEmail.Text;
                 if(!string.IsNullOrEmpty(CustomerEmail)) bugReport.Email = CustomerEmail;
 
                 bugReport.AppendConfigInformation(MainWindowController.ApplicationSettings, MainWindowController.StaticCurrentProject);

@@ -264,7 +264,6 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
                 }
                 else
                 {
-                    editor.ViewMarginFactories.Add(new CustomMarginFactory(this.Document));
                     this.CustomMarginFactory.Document = this.Document;
                 }
             }
@@ -492,7 +491,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 
         void OnSyntaxEditorMouseLeave(object sender, MouseEventArgs e)
         {
-            this.UpdateHitTestInfo(null, new Point());
+            if (this.Border != null) this.Border.Visibility = Visibility.Hidden;
         }
 
         Point LastPoint { get; set; }
