@@ -171,9 +171,9 @@ namespace GarreTor.Explorer
             var resourceDictionary = (ResourceDictionary)LoadComponent(uri);
             app.Resources = resourceDictionary;
 
-            // Only a TextBox style already stored under this string key gets the
-            // select-all-on-focus handler. No style is added otherwise.
-            var textBoxKey = typeof(TextBox).ToString();
+            // Only a TextBox style already stored under this key (the type, as an implicit style
+            // is keyed) gets the select-all-on-focus handler. No style is added otherwise.
+            var textBoxKey = typeof(TextBox);
             if (app.Resources.Contains(textBoxKey))
             {
                 if (app.Resources[textBoxKey] is Style s)

@@ -918,7 +918,7 @@ namespace GarreTor.Explorer.Controllers {
                 DragDropQuestion wind = new DragDropQuestion(files, OutputView);
                 wind.ShowDialog();
                 DragDropQuestion.DragDropAction result = wind.Result;
-                if (result == DragDropQuestion.DragDropAction.Cancel) {
+                if (result == DragDropQuestion.DragDropAction.Nothing) {
                     return;
                 }
                 // Merging is the default. Any answer other than Replace or Cancel merges into the

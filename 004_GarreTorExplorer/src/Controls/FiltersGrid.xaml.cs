@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using GarreTor.Explorer.Core;
 using GarreTor.Framework.Views;
 using GarreTor.Interfaces.Common;
 using GarreTor.Interfaces.Enumerations;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using GarreTor.PAL;
 using GarreTor.Utilities;
 using GarreTor.Interfaces.Enumerations;
 

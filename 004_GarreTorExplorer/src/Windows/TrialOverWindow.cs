@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using GarreTor.Explorer.MessageBrokerMessages;
 using ActiproSoftware.Windows.Controls.Docking;
 using System.Windows.Threading;
 using GarreTor.Explorer.ViewModels;

@@ -10,7 +10,6 @@ using GarreTor.Interfaces;
 using GarreTor.Interfaces.Explorer;
 using GarreTor.Interfaces.View;
 using GarreTor.Interfaces.IEventArgs;
-using GarreTor.Explorer.Controls.SyntaxControls;
 
 namespace GarreTor.Explorer.Controls.SourceCodeViewer
 {

@@ -10,7 +10,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 	/// <summary>
     /// Advanced options
     /// </summary>
-	public partial class AdvancedOptionsPage : global::GarreTor.Explorer.Controls.NCEPage
+	public partial class AdvancedOptionsPage : global::GarreTor.Explorer.Pages.NCEPage
 	{
 		/// <summary>Ctor</summary>
 		public AdvancedOptionsPage()

@@ -15,7 +15,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 	/// <summary>
     /// Applicaiton to profile options
     /// </summary>
-	public partial class ApplicationToProfileOptionsPage : global::GarreTor.Explorer.Controls.NCEPage
+	public partial class ApplicationToProfileOptionsPage : global::GarreTor.Explorer.Pages.NCEPage
 	{
         public GarreTor3Project Project { get; private set; }
 
