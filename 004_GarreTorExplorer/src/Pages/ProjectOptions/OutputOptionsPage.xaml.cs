@@ -150,7 +150,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void coverageTrendButton_Click(object sender, RoutedEventArgs e)
         {
-            CommonSelectOutputDirLogic(coverageTrendTextBox, "Select a trend file", Dialogs.FileFilter.Xsd);
+            CommonSelectOutputDirLogic(coverageTrendTextBox, "Select a trend file", Dialogs.FileFilter.GarreTorTrend);
         }
 
         /// <summary>
