@@ -15,7 +15,6 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using GarreTor.Explorer.Controls;
 using GarreTor.Explorer.Framework.Configuration;
-using GarreTor.Explorer.Framework.Model;
 using GarreTor.Explorer.Utilities;
 using GarreTor.Explorer.Framework.Utilities;
 using GarreTor.Explorer.Windows;

@@ -201,10 +201,26 @@ namespace GarreTor.Explorer.Windows
 
         #region event handlers
 
+        /// <summary>
+        /// Text boxes refuse files by themselves; over this window files are always taken.
+        /// </summary>
+        private void MainWindow_DragOver(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                e.Effects = DragDropEffects.Copy;
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// Files dropped anywhere on the window, the text boxes included, go to the controller.
+        /// </summary>
         private void MainWindow_Drop(object sender, DragEventArgs e)
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
+                e.Handled = true;
                 Controller.OnDragDropCoverageData((string[])e.Data.GetData(DataFormats.FileDrop));
             }
         }

@@ -2,7 +2,6 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 {
     using System.Windows;
     using System.Windows.Controls;
-    using GarreTor.Interfaces.Configuration;
     using GarreTor.Explorer.Pages;
     using System.Diagnostics.CodeAnalysis;
 

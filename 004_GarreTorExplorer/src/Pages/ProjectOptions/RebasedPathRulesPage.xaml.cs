@@ -2,7 +2,6 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 {
     using System.Windows.Controls;
     using GarreTor.Explorer.Framework.Configuration;
-    using GarreTor.Interfaces.Configuration;
     using System.Diagnostics.CodeAnalysis;
 
     public partial class RebasedPathRulesPage : Page
