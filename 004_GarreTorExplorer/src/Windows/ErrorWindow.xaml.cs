@@ -102,7 +102,8 @@ namespace GarreTor.Explorer.Windows
 
             try
             {                     
-                var url = "https://bugtracker.example/scoutSubmit.asp";
+                // The tracker's scoutSubmit.asp address is the BugTracker setting of the program's .config.
+                var url = System.Configuration.ConfigurationManager.AppSettings["BugTracker"];
                 var bugReport = new BugReport(url, "Inbox Watchers");
                 bugReport.Project = "Inbox";
                 bugReport.Area = "Undecided";
