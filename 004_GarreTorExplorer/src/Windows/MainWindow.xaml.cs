@@ -121,7 +121,7 @@ namespace GarreTor.Explorer.Windows
             Job(Controller.CloseApplication, Always, miExit);
 
             Job(Controller.CreateProject, Always, miNewProject);
-            Job(Controller.OpenProject, Always, miOpenProject, tbOpenProject);
+            Job(Controller.OpenProject, IfProject, miOpenProject, tbOpenProject);
             Job(Controller.SaveProject, IfProject, miSaveProject, tbSaveProject);
             Job(Controller.SaveProjectAs, IfProject, miSaveProjectAs);
             Job(Controller.CloseProject, IfProject, miCloseProject);
