@@ -102,7 +102,8 @@ namespace GarreTor.Explorer.Windows
 
             try
             {                     
-                var url = "https://bugtracker.example/scoutSubmit.asp";
+                // The tracker's scoutSubmit.asp address is the BugTracker setting of the program's .config.
+                var url = System.Configuration.ConfigurationManager.AppSettings["BugTracker"];
                 var bugReport = new BugReport(url, "Inbox Watchers");
                 bugReport.Project = "Inbox";
                 bugReport.Area = "Undecided";
@@ -117,8 +118,8 @@ namespace GarreTor.Explorer.Windows
                 bugReport.ForceNewBug = true;
                 bugReport.DefaultMsg = "Thank you for alerting us about this issue. We will review the report and get back with you as soon as possible.";
 
-                // The report's e-mail is set only from CustomerEmail and is left unset when that
-                // is empty; text typed into the e-mail box is not read here.
+                // The report's e-mail is the one typed into the e-mail box, left unset when empty.
+                CustomerEmail = txtUserEmail.Text;
                 if(!string.IsNullOrEmpty(CustomerEmail)) bugReport.Email = CustomerEmail;
 
                 bugReport.AppendConfigInformation(MainWindowController.ApplicationSettings, MainWindowController.StaticCurrentProject);

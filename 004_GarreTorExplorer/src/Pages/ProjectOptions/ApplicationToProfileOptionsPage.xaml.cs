@@ -15,7 +15,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 	/// <summary>
     /// Applicaiton to profile options
     /// </summary>
-	public partial class ApplicationToProfileOptionsPage : global::GarreTor.Explorer.Controls.NCEPage
+	public partial class ApplicationToProfileOptionsPage : global::GarreTor.Explorer.Pages.NCEPage
 	{
         public GarreTor3Project Project { get; private set; }
 
@@ -57,6 +57,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
         public ApplicationToProfileOptionsPage()
 		{
 			InitializeComponent();
+			DataContextChanged += AppToProfilePage_DataContextChanged;
 		}
 
 		private void btnChooseCoverage_Click(object sender, RoutedEventArgs e)
