@@ -110,7 +110,8 @@ namespace GarreTor.Explorer.Utilities
         /// </summary>
         private int StartProxy()
         {
-            string arguments = GarreTorScriptWriter.CreateCommandLineArguments(_settings, false);
+            // Rooted paths: the tool writes the coverage file where the Explorer then loads it from.
+            string arguments = GarreTorScriptWriter.CreateCommandLineArguments(_settings, true);
             bool elevate = Environment.OSVersion.Platform == PlatformID.Win32NT;
             var startInfo = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, BootstrapperFile),
                 string.Format("{0} {1} 0 \"{2}\" {3}", elevate ? "elevate_garretor" : "mimic_garretor", _viewerId, _settings.GarreTorExe, arguments));
