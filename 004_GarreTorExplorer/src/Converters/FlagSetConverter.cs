@@ -6,7 +6,8 @@ namespace GarreTor.Explorer.Converters
 {
     /// <summary>
     /// True when every bit of the flag given as the parameter is set in the [Flags] value, so a
-    /// flag check box shows the state its Click handler toggles.
+    /// flag check box shows the state its Click handler toggles. A zero parameter is set only
+    /// when the value is zero, so a radio button per enum value shows the value chosen.
     /// </summary>
     public class FlagSetConverter : IValueConverter
     {
@@ -15,7 +16,8 @@ namespace GarreTor.Explorer.Converters
             if (value == null || parameter == null)
                 return false;
             long flag = System.Convert.ToInt64(parameter, culture);
-            return (System.Convert.ToInt64(value, culture) & flag) == flag;
+            long bits = System.Convert.ToInt64(value, culture);
+            return flag == 0 ? bits == 0 : (bits & flag) == flag;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
