@@ -33,7 +33,7 @@ namespace GarreTor.Explorer.Windows
             cmbFormat.SelectedItem = PersistenceHelper.IsPropertySet(PersistableName, "reportFormat")
                 ? Enum.Parse(typeof(ReportFormat), PersistenceHelper.GetPropertyValue(PersistableName, "reportFormat"))
                 : ReportFormat.Html;
-            txtFileName.Text = PersistenceHelper.GetPropertyValue(PersistableName, "fileName");
+            txtFileName.Text = PersistenceHelper.GetPropertyValue(PersistableName, "fileName") ?? string.Empty;
             chkDisplay.IsChecked = PersistenceHelper.GetPropertyAsBool(PersistableName, "display");
         }
 
