@@ -284,7 +284,7 @@ namespace GarreTor.Framework.Reports
         private static double Value(ICoverageViewElement item, ICoverageTrendStatistic build, TrendCoverageMetric metric)
         {
             double value;
-            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => s.BuildId == build.BuildId && s.Date == build.Date);
+            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => ((CoverageTrendStatistic)s).Build == ((CoverageTrendStatistic)build).Build);
             return own != null && own.Values.TryGetValue(metric.ToString(), out value) ? value : double.NaN;
         }
 

@@ -30,7 +30,11 @@ namespace GarreTor.Framework.Views
             Date = build.Date;
             TestsFailed = build.TestsFailed;
             Values = values;
+            Build = build;
         }
+
+        /// <summary>The trend file's record this statistic was read from.</summary>
+        internal TrendBuild Build { get; private set; }
 
         public string BuildId { get; private set; }
         public DateTime Date { get; private set; }

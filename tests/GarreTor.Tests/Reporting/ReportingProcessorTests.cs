@@ -175,6 +175,23 @@ namespace GarreTor.Tests.Reporting
         }
 
         [Fact]
+        public void BuildsThatShareIdAndDateStayApartInTrendsAndDiff()
+        {
+            string folder = SavedCoverageFiles();
+            string trends = Path.Combine(folder, "t.trends");
+            Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//at", trends);
+            Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//at", trends);
+
+            Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//lt", trends, "//op", folder,
+                "//or", "Trends:Xml", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Class)",
+                "//or", "Diff:Xml", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Class,showallitems)");
+
+            Assert.Equal(new[] { "50", "75", "75" }, Item(XElement.Load(Path.Combine(folder, "Trends.xml")), "TrendItem", "Sample.Core.Parser")
+                .Elements("Value").Select(v => (string)v.Attribute("value")));
+            Assert.Equal("75", (string)Item(XElement.Load(Path.Combine(folder, "Diff.xml")), "DiffItem", "Sample.Core.Parser").Attribute("previous"));
+        }
+
+        [Fact]
         public void AppendsEachBuildToTheTrendFileAndReportsTheTrends()
         {
             string folder = SavedCoverageFiles();
