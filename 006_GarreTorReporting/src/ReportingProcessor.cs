@@ -66,7 +66,8 @@ namespace GarreTor.Reporting
             }
 
             // With no coverage file and nothing to write it is a run for the help only.
-            List<ICoverageView> views = LoadFiles(settings);
+            var loaded = new List<string>();
+            List<ICoverageView> views = LoadFiles(settings, loaded);
             if (views.Count == 0)
             {
                 if (settings.Reports.Any() || settings.SaveMergedTo != null)
@@ -76,7 +77,7 @@ namespace GarreTor.Reporting
                 return (int)ReportingExitCodes.OK;
             }
 
-            Say(settings, "Loading " + string.Join(", ", settings.CoverageFiles.ToArray()));
+            Say(settings, "Loading " + string.Join(", ", loaded.ToArray()));
             ICoverageView view = views.Count == 1 ? views[0] : CoverageLoader.Merge(views[0], views.Skip(1), settings.MergeFilterMode);
             ApplyFilters(view, settings);
             if (!StringUtilities.IsStringMissing(settings.BuildId))
@@ -223,9 +224,9 @@ namespace GarreTor.Reporting
 
         /// <summary>
         /// The coverage files, each loaded once. With //rif, files that do not load are reported and
-        /// left out; without it, a bad file stops the configuration.
+        /// left out; without it, a bad file stops the configuration. Those that load are added to loaded.
         /// </summary>
-        private List<ICoverageView> LoadFiles(CoverageReportSettings settings)
+        private List<ICoverageView> LoadFiles(CoverageReportSettings settings, List<string> loaded)
         {
             var views = new List<ICoverageView>();
             foreach (string file in settings.CoverageFiles)
@@ -233,6 +234,7 @@ namespace GarreTor.Reporting
                 try
                 {
                     views.AddRange(CoverageLoader.Load(file));
+                    loaded.Add(file);
                 }
                 catch (Exception e) when (settings.ReportInvalidFiles)
                 {

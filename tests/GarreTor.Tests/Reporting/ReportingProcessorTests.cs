@@ -135,6 +135,7 @@ namespace GarreTor.Tests.Reporting
             var result = Process(output, bad, Path.Combine(folder, "report-a.coverage.xml"), "//rif", "//op", folder, "//or", "Summary:Xml").Single();
             Assert.Equal(0, result.Value1);
             Assert.Contains("Invalid coverage file '" + bad + "'", output.ToString());
+            Assert.Contains("Loading " + Path.Combine(folder, "report-a.coverage.xml") + output.NewLine, output.ToString());
             Assert.True(File.Exists(Path.Combine(folder, "Summary.xml")));
         }
     
