@@ -153,7 +153,7 @@ namespace GarreTor.Framework.Reports
                     bool failedOnly = type.Contains("Failed");
                     int top = settings.TopUncovered > 0 ? settings.TopUncovered : DefaultTop;
                     root.Add(context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName,
-                        m.Classes.Where(c => !c.IsExcluded && (!failedOnly || context.Coverage(c) < context.Threshold))
+                        context.Arrange(m.Classes).Where(c => !failedOnly || context.Coverage(c) < context.Threshold)
                             .OrderByDescending(c => c.StatisticsNested.CyclomaticComplexity.Maximum)
                             .Take(top)
                             .Select(c => Item("Class", c, c.FullName)))));

@@ -176,6 +176,16 @@ namespace GarreTor.Tests.Reporting
         }
 
         [Fact]
+        public void GradesEachItemByTheRuleThatNamesItAndMethodReportsByMethodCoverage()
+        {
+            string folder = SavedCoverageFiles();
+
+            Process(new StringWriter(), Path.Combine(folder, "report-b.coverage.xml"), "//op", folder, "//hi", "HideUnvisited", "//or", "SymbolCCModuleClassCoverageTop:Xml");
+
+            Assert.Equal(new[] { "Sample.Core.Parser" }, XElement.Load(Path.Combine(folder, "SymbolCCModuleClassCoverageTop.xml")).Descendants("Class").Select(c => (string)c.Attribute("name")));
+        }
+
+        [Fact]
         public void BuildsThatShareIdAndDateStayApartInTrendsAndDiff()
         {
             string folder = SavedCoverageFiles();
