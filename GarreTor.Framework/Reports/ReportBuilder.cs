@@ -122,8 +122,8 @@ namespace GarreTor.Framework.Reports
             };
             string kind = report.ReportType == CoverageReportType.Summary || report.ReportType == CoverageReportType.Trends
                 || report.ReportType == CoverageReportType.Diff ? type
-                : type.Contains("CC") ? "Complexity"
-                : context.ByMethods ? "Method" : "Symbol";
+                : context.ByMethods ? "Method"
+                : type.Contains("CC") ? "Complexity" : "Symbol";
             var root = Item("CoverageReport", view, view.DisplayName);
             root.Add(new XAttribute("type", type), new XAttribute("kind", kind),
                 new XAttribute("project", settings.ProjectName ?? string.Empty),

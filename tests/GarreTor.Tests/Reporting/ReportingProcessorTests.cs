@@ -180,8 +180,11 @@ namespace GarreTor.Tests.Reporting
         {
             string folder = SavedCoverageFiles();
 
+            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//op", folder,
+                "//or", "MethodCCModuleClassCoverageTop").Single().Value1);
             Process(new StringWriter(), Path.Combine(folder, "report-b.coverage.xml"), "//op", folder, "//hi", "HideUnvisited", "//or", "SymbolCCModuleClassCoverageTop:Xml");
 
+            Assert.Contains("Method coverage", File.ReadAllText(Path.Combine(folder, "MethodCCModuleClassCoverageTop.html")));
             Assert.Equal(new[] { "Sample.Core.Parser" }, XElement.Load(Path.Combine(folder, "SymbolCCModuleClassCoverageTop.xml")).Descendants("Class").Select(c => (string)c.Attribute("name")));
         }
 
