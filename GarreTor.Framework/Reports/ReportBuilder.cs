@@ -124,7 +124,7 @@ namespace GarreTor.Framework.Reports
                 || report.ReportType == CoverageReportType.Diff ? type
                 : context.ByMethods ? "Method"
                 : type.Contains("CC") ? "Complexity" : "Symbol";
-            var root = Item("CoverageReport", view, view.DisplayName);
+            var root = Item(context, "CoverageReport", view, view.DisplayName);
             root.Add(new XAttribute("type", type), new XAttribute("kind", kind),
                 new XAttribute("project", settings.ProjectName ?? string.Empty),
                 new XAttribute("buildId", view.BuildId ?? string.Empty),
@@ -140,8 +140,8 @@ namespace GarreTor.Framework.Reports
                     root.Add(context.Arrange(view.Documents.Where(d => !d.IsNoneDocument)).Select(Source));
                     break;
                 case CoverageReportType.UncoveredCodeSections:
-                    root.Add(context.Arrange(view.Documents).Select(d => Item("Document", d, d.Url,
-                        context.Arrange(d.Methods).Select(m => Item("Method", m, m.FullName,
+                    root.Add(context.Arrange(view.Documents).Select(d => Item(context, "Document", d, d.Url,
+                        context.Arrange(d.Methods).Select(m => Item(context, "Method", m, m.FullName,
                             m.SequencePoints.Where(p => p.Document == d && p.VisitCount == 0).Select(Section)))
                             .Where(m => m.HasElements)))
                         .Where(d => d.HasElements));
@@ -152,11 +152,11 @@ namespace GarreTor.Framework.Reports
                 case CoverageReportType.MethodCCModuleClassFailedCoverageTop:
                     bool failedOnly = type.Contains("Failed");
                     int top = settings.TopUncovered > 0 ? settings.TopUncovered : DefaultTop;
-                    root.Add(context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName,
+                    root.Add(context.Arrange(view.Modules).Select(m => Item(context, "Module", m, m.DisplayName,
                         context.Arrange(m.Classes).Where(c => !failedOnly || context.Coverage(c) < context.Threshold)
                             .OrderByDescending(c => c.StatisticsNested.CyclomaticComplexity.Maximum)
                             .Take(top)
-                            .Select(c => Item("Class", c, c.FullName)))));
+                            .Select(c => Item(context, "Class", c, c.FullName)))));
                     break;
                 case CoverageReportType.Trends:
                 case CoverageReportType.Diff:
@@ -182,25 +182,25 @@ namespace GarreTor.Framework.Reports
 
         private static IEnumerable<XElement> Modules(ICoverageView view, Context context, int depth)
         {
-            return context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName, depth < 2 ? null
-                : context.Arrange(m.Namespaces).Select(n => Item("Namespace", n, n.DisplayName, depth < 3 ? null
-                    : context.Arrange(n.Classes).Select(c => Item("Class", c, c.FullName, depth < 4 ? null
-                        : context.Arrange(c.Methods).Select(f => Item("Method", f, f.DisplayName))))))));
+            return context.Arrange(view.Modules).Select(m => Item(context, "Module", m, m.DisplayName, depth < 2 ? null
+                : context.Arrange(m.Namespaces).Select(n => Item(context, "Namespace", n, n.DisplayName, depth < 3 ? null
+                    : context.Arrange(n.Classes).Select(c => Item(context, "Class", c, c.FullName, depth < 4 ? null
+                        : context.Arrange(c.Methods).Select(f => Item(context, "Method", f, f.DisplayName))))))));
         }
 
         private static IEnumerable<XElement> Documents(ICoverageView view, Context context, int depth)
         {
-            return context.Arrange(view.Documents).Select(d => Item("Document", d, d.Url, depth < 2 ? null
-                : context.Arrange(view.Classes.Where(c => c.Documents.Contains(d))).Select(c => Item("Class", c, c.FullName, depth < 3 ? null
-                    : context.Arrange(c.Methods.Where(f => f.Documents.Contains(d))).Select(f => Item("Method", f, f.DisplayName))))));
+            return context.Arrange(view.Documents).Select(d => Item(context, "Document", d, d.Url, depth < 2 ? null
+                : context.Arrange(view.Classes.Where(c => c.Documents.Contains(d))).Select(c => Item(context, "Class", c, c.FullName, depth < 3 ? null
+                    : context.Arrange(c.Methods.Where(f => f.Documents.Contains(d))).Select(f => Item(context, "Method", f, f.DisplayName))))));
         }
 
-        private static XElement Item(string name, ICoverageViewElement element, string displayName, IEnumerable<XElement> children = null)
+        private static XElement Item(Context context, string name, ICoverageViewElement element, string displayName, IEnumerable<XElement> children = null)
         {
             ICoverageStatistics s = element.StatisticsNested;
             return new XElement(name,
                 new XAttribute("name", displayName ?? string.Empty),
-                new XAttribute("state", element.NodeCoverageState),
+                new XAttribute("state", context.State(element)),
                 new XAttribute("sequencePoints", s.TotalSequencePoints),
                 new XAttribute("visitedSequencePoints", s.VisitedSequencePoints),
                 new XAttribute("symbolCoverage", Number(s.VisitedSequencePointPercentage)),
@@ -361,6 +361,11 @@ namespace GarreTor.Framework.Reports
             public double Coverage(ICoverageViewElement element)
             {
                 return ViewStyles.Percentage(element.StatisticsNested, ByMethods ? ViewReportStyle.MethodCoverage : Setting.ReportStyle);
+            }
+
+            public NodeCoverageState State(ICoverageViewElement element)
+            {
+                return ((CoverageViewElement)element).Grade(ByMethods ? ViewReportStyle.MethodCoverage : Setting.ReportStyle);
             }
 
             /// <summary>

@@ -66,27 +66,32 @@ namespace GarreTor.Framework.Views
         /// </summary>
         public NodeCoverageState NodeCoverageState
         {
-            get
+            get { return Grade(View.ViewSetting.ReportStyle); }
+        }
+
+        /// <summary>
+        /// Graded by the figure of the given style (a Method report grades by method coverage)
+        /// against the satisfactory threshold.
+        /// </summary>
+        internal NodeCoverageState Grade(ViewReportStyle style)
+        {
+            if (IsExcluded)
             {
-                if (IsExcluded)
-                {
-                    return NodeCoverageState.Excluded;
-                }
-                var setting = View.ViewSetting;
-                int total, visited;
-                ViewStyles.Figures(StatisticsNested, setting.ReportStyle, out total, out visited);
-                if (total == 0 || visited == 0)
-                {
-                    return NodeCoverageState.NotApplicable;
-                }
-                if (visited == total)
-                {
-                    return NodeCoverageState.Complete;
-                }
-                return visited * 100.0 / total >= setting.SatisfactoryCoverageThreshold
-                    ? NodeCoverageState.Partial
-                    : NodeCoverageState.Unacceptable;
+                return NodeCoverageState.Excluded;
             }
+            int total, visited;
+            ViewStyles.Figures(StatisticsNested, style, out total, out visited);
+            if (total == 0 || visited == 0)
+            {
+                return NodeCoverageState.NotApplicable;
+            }
+            if (visited == total)
+            {
+                return NodeCoverageState.Complete;
+            }
+            return visited * 100.0 / total >= View.ViewSetting.SatisfactoryCoverageThreshold
+                ? NodeCoverageState.Partial
+                : NodeCoverageState.Unacceptable;
         }
 
         /// <summary>

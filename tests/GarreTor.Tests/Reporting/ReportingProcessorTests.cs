@@ -181,9 +181,10 @@ namespace GarreTor.Tests.Reporting
             string folder = SavedCoverageFiles();
 
             Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//op", folder,
-                "//or", "MethodCCModuleClassCoverageTop").Single().Value1);
+                "//or", "MethodModule:Xml", "//or", "MethodCCModuleClassCoverageTop").Single().Value1);
             Process(new StringWriter(), Path.Combine(folder, "report-b.coverage.xml"), "//op", folder, "//hi", "HideUnvisited", "//or", "SymbolCCModuleClassCoverageTop:Xml");
 
+            Assert.Equal("Complete", (string)Item(XElement.Load(Path.Combine(folder, "MethodModule.xml")), "Module", "Sample.Core.dll").Attribute("state"));
             Assert.Contains("Method coverage", File.ReadAllText(Path.Combine(folder, "MethodCCModuleClassCoverageTop.html")));
             Assert.Equal(new[] { "Sample.Core.Parser" }, XElement.Load(Path.Combine(folder, "SymbolCCModuleClassCoverageTop.xml")).Descendants("Class").Select(c => (string)c.Attribute("name")));
         }
