@@ -142,8 +142,9 @@ namespace GarreTor.Reporting
 
         /// <summary>
         /// //sct (with //mcsc, the //mc rules too; without either, the default rule) grades the view:
-        /// its first coverage rule sets the figure and the threshold the reports and hide styles judge
-        /// by. A view has one threshold, so a rule's item type and pattern do not apply here.
+        /// each coverage rule sets the figure and the threshold the reports and hide styles judge the
+        /// items of its type whose name matches its pattern by; the first rule that names an item
+        /// wins, and a View rule grades the view and every item no other rule names.
         /// </summary>
         private static void ApplySatisfactoryCoverage(ICoverageView view, CoverageReportSettings settings)
         {
@@ -152,15 +153,27 @@ namespace GarreTor.Reporting
             {
                 rules.AddRange(settings.MinimumCoverage);
             }
-            CoverageThreshold rule = rules.Concat(settings.SatisfactoryRules).FirstOrDefault(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity);
-            if (rule == null)
+            foreach (CoverageThreshold rule in rules.Concat(settings.SatisfactoryRules).Where(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity).Reverse())
             {
-                return;
+                var style = rule.Metric == TrendCoverageMetric.BranchCoverage ? ViewReportStyle.BranchPointCoverage
+                    : rule.Metric == TrendCoverageMetric.MethodCoverage ? ViewReportStyle.MethodCoverage
+                    : ViewReportStyle.SequencePointCoverage;
+                if (rule.ItemType == ThresholdItemType.View)
+                {
+                    view.ViewSetting.SatisfactoryCoverageThreshold = rule.Value;
+                    view.ViewSetting.ReportStyle = style;
+                    continue;
+                }
+                foreach (CoverageViewElement item in Items(view, rule.ItemType).Where(i => Names(rule, i)))
+                {
+                    item.SatisfactoryRule = new GarreTor.Interfaces.Tuple<ViewReportStyle, double>(style, rule.Value);
+                }
             }
-            view.ViewSetting.SatisfactoryCoverageThreshold = rule.Value;
-            view.ViewSetting.ReportStyle = rule.Metric == TrendCoverageMetric.BranchCoverage ? ViewReportStyle.BranchPointCoverage
-                : rule.Metric == TrendCoverageMetric.MethodCoverage ? ViewReportStyle.MethodCoverage
-                : ViewReportStyle.SequencePointCoverage;
+        }
+
+        private static bool Names(CoverageThreshold rule, ICoverageViewElement item)
+        {
+            return StringUtilities.IsStringMissing(rule.Pattern) || StringUtilities.IsMatchingString(item.ElementName ?? string.Empty, rule.Pattern, true);
         }
 
         /// <summary>
@@ -189,8 +202,7 @@ namespace GarreTor.Reporting
                 int total = rule.Metric == TrendCoverageMetric.BranchCoverage ? s.TotalBranchPoints
                     : rule.Metric == TrendCoverageMetric.MethodCoverage ? s.TotalMethods
                     : rule.Metric == TrendCoverageMetric.LineCoverage ? s.TotalLines : s.TotalSequencePoints;
-                if (item.IsExcluded || total == 0
-                    || (!StringUtilities.IsStringMissing(rule.Pattern) && !StringUtilities.IsMatchingString(item.ElementName ?? string.Empty, rule.Pattern, true)))
+                if (item.IsExcluded || total == 0 || !Names(rule, item))
                 {
                     continue;
                 }

@@ -153,7 +153,7 @@ namespace GarreTor.Framework.Reports
                     bool failedOnly = type.Contains("Failed");
                     int top = settings.TopUncovered > 0 ? settings.TopUncovered : DefaultTop;
                     root.Add(context.Arrange(view.Modules).Select(m => Item(context, "Module", m, m.DisplayName,
-                        context.Arrange(m.Classes).Where(c => !failedOnly || context.Coverage(c) < context.Threshold)
+                        context.Arrange(m.Classes).Where(c => !failedOnly || context.Failed(c))
                             .OrderByDescending(c => c.StatisticsNested.CyclomaticComplexity.Maximum)
                             .Take(top)
                             .Select(c => Item(context, "Class", c, c.FullName)))));
@@ -349,8 +349,8 @@ namespace GarreTor.Framework.Reports
         }
 
         /// <summary>
-        /// What one report grades, hides and sorts by: the view's styles, a Method report by method
-        /// coverage.
+        /// What one report grades, hides and sorts by: the view's styles (an item named by a //sct rule
+        /// graded by that rule), a Method report by method coverage.
         /// </summary>
         private class Context
         {
@@ -358,14 +358,19 @@ namespace GarreTor.Framework.Reports
             public bool ByMethods;
             public double Threshold;
 
-            public double Coverage(ICoverageViewElement element)
+            public bool Failed(ICoverageViewElement element)
             {
-                return ViewStyles.Percentage(element.StatisticsNested, ByMethods ? ViewReportStyle.MethodCoverage : Setting.ReportStyle);
+                return ViewStyles.Percentage(element.StatisticsNested, Style(element)) < ((CoverageViewElement)element).GradeThreshold;
             }
 
             public NodeCoverageState State(ICoverageViewElement element)
             {
-                return ((CoverageViewElement)element).Grade(ByMethods ? ViewReportStyle.MethodCoverage : Setting.ReportStyle);
+                return ((CoverageViewElement)element).Grade(Style(element));
+            }
+
+            private ViewReportStyle Style(ICoverageViewElement element)
+            {
+                return ByMethods ? ViewReportStyle.MethodCoverage : ((CoverageViewElement)element).GradeStyle;
             }
 
             /// <summary>

@@ -66,7 +66,23 @@ namespace GarreTor.Framework.Views
         /// </summary>
         public NodeCoverageState NodeCoverageState
         {
-            get { return Grade(View.ViewSetting.ReportStyle); }
+            get { return Grade(GradeStyle); }
+        }
+
+        /// <summary>
+        /// The report style and satisfactory threshold of the //sct rule that names this element;
+        /// null grades it by the view's.
+        /// </summary>
+        public GarreTor.Interfaces.Tuple<ViewReportStyle, double> SatisfactoryRule { get; set; }
+
+        internal ViewReportStyle GradeStyle
+        {
+            get { return SatisfactoryRule != null ? SatisfactoryRule.Value1 : View.ViewSetting.ReportStyle; }
+        }
+
+        internal double GradeThreshold
+        {
+            get { return SatisfactoryRule != null ? SatisfactoryRule.Value2 : View.ViewSetting.SatisfactoryCoverageThreshold; }
         }
 
         /// <summary>
@@ -89,7 +105,7 @@ namespace GarreTor.Framework.Views
             {
                 return NodeCoverageState.Complete;
             }
-            return visited * 100.0 / total >= View.ViewSetting.SatisfactoryCoverageThreshold
+            return visited * 100.0 / total >= GradeThreshold
                 ? NodeCoverageState.Partial
                 : NodeCoverageState.Unacceptable;
         }

@@ -180,10 +180,13 @@ namespace GarreTor.Tests.Reporting
         {
             string folder = SavedCoverageFiles();
 
-            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//op", folder,
-                "//or", "MethodModule:Xml", "//or", "MethodCCModuleClassCoverageTop").Single().Value1);
+            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//op", folder, "//sct", "SymbolCoverage:30:Class:*Parser*",
+                "//or", "SymbolModuleNamespaceClass:Xml", "//or", "MethodModule:Xml", "//or", "MethodCCModuleClassCoverageTop").Single().Value1);
             Process(new StringWriter(), Path.Combine(folder, "report-b.coverage.xml"), "//op", folder, "//hi", "HideUnvisited", "//or", "SymbolCCModuleClassCoverageTop:Xml");
 
+            var symbols = XElement.Load(Path.Combine(folder, "SymbolModuleNamespaceClass.xml"));
+            Assert.Equal("Unacceptable", (string)Item(symbols, "Module", "Sample.Core.dll").Attribute("state"));
+            Assert.Equal("Partial", (string)Item(symbols, "Class", "Sample.Core.Parser").Attribute("state"));
             Assert.Equal("Complete", (string)Item(XElement.Load(Path.Combine(folder, "MethodModule.xml")), "Module", "Sample.Core.dll").Attribute("state"));
             Assert.Contains("Method coverage", File.ReadAllText(Path.Combine(folder, "MethodCCModuleClassCoverageTop.html")));
             Assert.Equal(new[] { "Sample.Core.Parser" }, XElement.Load(Path.Combine(folder, "SymbolCCModuleClassCoverageTop.xml")).Descendants("Class").Select(c => (string)c.Attribute("name")));
