@@ -14,10 +14,15 @@ namespace GarreTor.Framework.Messaging
     public class GarreTorProxyLogPipeServer
     {
         internal const string ShutdownCommand = "shutdown";
+        private const int ConnectTimeout = 5000;
 
         private readonly int _toolProcessId;
+        private readonly string _name;
         private readonly NamedPipeServerStream _pipe;
+        private readonly object _lock = new object();
         private volatile bool _stopped;
+        private bool _listening;
+        private bool _closed;
 
         internal static string PipeName(int proxyProcessId)
         {
@@ -27,7 +32,8 @@ namespace GarreTor.Framework.Messaging
         public GarreTorProxyLogPipeServer(int ownProcessId, int toolProcessId)
         {
             _toolProcessId = toolProcessId;
-            _pipe = new NamedPipeServerStream(PipeName(ownProcessId), PipeDirection.In);
+            _name = PipeName(ownProcessId);
+            _pipe = new NamedPipeServerStream(_name, PipeDirection.In);
         }
 
         /// <summary>
@@ -36,6 +42,10 @@ namespace GarreTor.Framework.Messaging
         /// </summary>
         public void Listen(bool inBackground)
         {
+            lock (_lock)
+            {
+                _listening = true;
+            }
             if (inBackground)
             {
                 new Thread(ReceiveCommands) { IsBackground = true }.Start();
@@ -46,10 +56,32 @@ namespace GarreTor.Framework.Messaging
             }
         }
 
+        /// <summary>
+        /// Only the listening thread closes the pipe, once it no longer waits on it (closing it under
+        /// the wait can abort Mono): a connection of our own ends the wait, and this returns when the
+        /// pipe is closed.
+        /// </summary>
         public void StopListening()
         {
-            _stopped = true;
-            _pipe.Dispose();
+            lock (_lock)
+            {
+                _stopped = true;
+                if (!_listening)
+                {
+                    _pipe.Dispose();
+                }
+                else if (!_closed)
+                {
+                    using (var wake = new NamedPipeClientStream(".", _name, PipeDirection.Out))
+                    {
+                        wake.Connect(ConnectTimeout);
+                    }
+                    while (!_closed)
+                    {
+                        Monitor.Wait(_lock);
+                    }
+                }
+            }
         }
 
         private void ReceiveCommands()
@@ -69,7 +101,16 @@ namespace GarreTor.Framework.Messaging
             }
             catch (Exception)
             {
-                // StopListening closed the pipe while it waited, or the tool had already exited.
+                // The tool had already exited.
+            }
+            finally
+            {
+                lock (_lock)
+                {
+                    _closed = true;
+                    _pipe.Dispose();
+                    Monitor.PulseAll(_lock);
+                }
             }
         }
     }

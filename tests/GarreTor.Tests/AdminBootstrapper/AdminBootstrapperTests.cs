@@ -67,6 +67,18 @@ namespace GarreTor.Tests.Bootstrapper
         }
 
         [Fact]
+        public async Task StopListeningEndsTheWaitAndReturnsWithThePipeClosed()
+        {
+            int id = -Process.GetCurrentProcess().Id;
+            var server = new GarreTorProxyLogPipeServer(id, 0);
+            var listening = Task.Run(() => server.Listen(false));
+            server.StopListening();
+            Assert.Same(listening, await Task.WhenAny(listening, Task.Delay(30000)));
+            // The name is free again at once.
+            new GarreTorProxyLogPipeServer(id, 0).StopListening();
+        }
+
+        [Fact]
         public async Task ElevateStartsAProxyThatAShutdownCommandStops()
         {
             using (var viewer = new GarreTorOutputServerPipe(int.Parse(ViewerId)))
