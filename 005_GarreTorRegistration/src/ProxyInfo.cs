@@ -173,7 +173,7 @@ namespace GarreTor.Registration
 
         private string ValidateServerNameProperty()
         {
-            if (UseProxyInfo && StringUtilities.IsStringMissing(ServerName))
+            if (UseProxyInfo && !UseIEProxy && StringUtilities.IsStringMissing(ServerName))
             {
                 return "The server's name is missing.";
             }
@@ -183,7 +183,8 @@ namespace GarreTor.Registration
         private string ValidateLoginPasswordProperty()
         {
             // Login details are required when either the proxy flag or the Internet Explorer proxy
-            // flag is set. Server name and port are checked only when the proxy flag is set.
+            // flag is set. Server name and port are checked only when the proxy flag is set, the name
+            // only without the Internet Explorer proxy.
             if (UseIEProxy || UseProxyInfo)
             {
                 if (StringUtilities.IsStringMissing(LoginPassword))

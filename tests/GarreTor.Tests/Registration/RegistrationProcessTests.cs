@@ -49,6 +49,13 @@ namespace GarreTor.Tests.Registration
         }
 
         [Fact]
+        public void TheProxyFormIsValidWithTheIEProxyAndNoServerName()
+        {
+            var proxy = new ProxyInfoViewModel(new ProxyInfo()) { UseProxyInfo = true, UseIEProxy = true, LoginName = "me", LoginPassword = "secret" };
+            Assert.True(proxy.IsValid);
+        }
+
+        [Fact]
         public void UnregisterRunsAdminBootstrapperAndRemovesTheStoredKey()
         {
             string path = GarreTorKey.LicenseFilePath;
