@@ -77,14 +77,12 @@ namespace GarreTor.Registration
                     this._port = value;
 
                     // Blank or whitespace-only text sets the model port to null.
+                    int outValue;
                     if (this.IsStringMissing(this._port))
                     {
                         this._model.ServerPort = null;
-                        return;
                     }
-
-                    int outValue;
-                    if (Int32.TryParse(this._port, out outValue))
+                    else if (Int32.TryParse(this._port, out outValue))
                     {
                         this._model.ServerPort = outValue;
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -49,10 +50,20 @@ namespace GarreTor.Tests.Registration
         }
 
         [Fact]
-        public void TheProxyFormIsValidWithTheIEProxyAndNoServerName()
+        public void TheProxyFormIsValidWithTheIEProxyAndNoServerNameAndAgainWhenABadPortIsCleared()
         {
             var proxy = new ProxyInfoViewModel(new ProxyInfo()) { UseProxyInfo = true, UseIEProxy = true, LoginName = "me", LoginPassword = "secret" };
             Assert.True(proxy.IsValid);
+
+            proxy.UseIEProxy = false;
+            proxy.ServerName = "proxy";
+            proxy.ServerPort = "80a";
+            Assert.False(proxy.IsValid);
+            var changed = new List<string>();
+            proxy.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            proxy.ServerPort = "";
+            Assert.True(proxy.IsValid);
+            Assert.Equal(new[] { "ServerPort", "IsValid" }, changed);
         }
 
         [Fact]
