@@ -85,7 +85,8 @@ namespace GarreTor.Registration
 
         private string GetLicenseFileData()
         {
-            return File.ReadAllText(this._model.LicenseFileName);
+            // Trimmed, as WebServerRegistrar reads it.
+            return File.ReadAllText(this._model.LicenseFileName).Trim();
         }
 
         /// <summary>

@@ -67,6 +67,14 @@ namespace GarreTor.Tests.Registration
         }
 
         [Fact]
+        public void ALicenseFileEndingInANewlineHasTheRightLength()
+        {
+            string file = Path.Combine(TestFiles.NewFolder(), "license.txt");
+            File.WriteAllText(file, new string('A', 104) + Environment.NewLine);
+            Assert.True(new RegistrationDataViewModel(new RegistrationDataModel(RegistrationActionState.UseLicenseFile)) { LicenseFileName = file }.IsValid);
+        }
+
+        [Fact]
         public void UnregisterRunsAdminBootstrapperAndRemovesTheStoredKey()
         {
             string path = GarreTorKey.LicenseFilePath;
