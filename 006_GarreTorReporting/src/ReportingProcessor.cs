@@ -66,7 +66,8 @@ namespace GarreTor.Reporting
             }
 
             // With no coverage file and nothing to write it is a run for the help only.
-            List<ICoverageView> views = LoadFiles(settings);
+            var loaded = new List<string>();
+            List<ICoverageView> views = LoadFiles(settings, loaded);
             if (views.Count == 0)
             {
                 if (settings.Reports.Any() || settings.SaveMergedTo != null)
@@ -76,7 +77,7 @@ namespace GarreTor.Reporting
                 return (int)ReportingExitCodes.OK;
             }
 
-            Say(settings, "Loading " + string.Join(", ", settings.CoverageFiles.ToArray()));
+            Say(settings, "Loading " + string.Join(", ", loaded.ToArray()));
             ICoverageView view = views.Count == 1 ? views[0] : CoverageLoader.Merge(views[0], views.Skip(1), settings.MergeFilterMode);
             ApplyFilters(view, settings);
             if (!StringUtilities.IsStringMissing(settings.BuildId))
@@ -141,8 +142,9 @@ namespace GarreTor.Reporting
 
         /// <summary>
         /// //sct (with //mcsc, the //mc rules too; without either, the default rule) grades the view:
-        /// its first coverage rule sets the figure and the threshold the reports and hide styles judge
-        /// by. A view has one threshold, so a rule's item type and pattern do not apply here.
+        /// each coverage rule sets the figure and the threshold the reports and hide styles judge the
+        /// items of its type whose name matches its pattern by; the first rule that names an item
+        /// wins, and a View rule grades the view and every item no other rule names.
         /// </summary>
         private static void ApplySatisfactoryCoverage(ICoverageView view, CoverageReportSettings settings)
         {
@@ -151,15 +153,27 @@ namespace GarreTor.Reporting
             {
                 rules.AddRange(settings.MinimumCoverage);
             }
-            CoverageThreshold rule = rules.Concat(settings.SatisfactoryRules).FirstOrDefault(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity);
-            if (rule == null)
+            foreach (CoverageThreshold rule in rules.Concat(settings.SatisfactoryRules).Where(r => r.Metric != TrendCoverageMetric.CyclomaticComplexity).Reverse())
             {
-                return;
+                var style = rule.Metric == TrendCoverageMetric.BranchCoverage ? ViewReportStyle.BranchPointCoverage
+                    : rule.Metric == TrendCoverageMetric.MethodCoverage ? ViewReportStyle.MethodCoverage
+                    : ViewReportStyle.SequencePointCoverage;
+                if (rule.ItemType == ThresholdItemType.View)
+                {
+                    view.ViewSetting.SatisfactoryCoverageThreshold = rule.Value;
+                    view.ViewSetting.ReportStyle = style;
+                    continue;
+                }
+                foreach (CoverageViewElement item in Items(view, rule.ItemType).Where(i => Names(rule, i)))
+                {
+                    item.SatisfactoryRule = new GarreTor.Interfaces.Tuple<ViewReportStyle, double>(style, rule.Value);
+                }
             }
-            view.ViewSetting.SatisfactoryCoverageThreshold = rule.Value;
-            view.ViewSetting.ReportStyle = rule.Metric == TrendCoverageMetric.BranchCoverage ? ViewReportStyle.BranchPointCoverage
-                : rule.Metric == TrendCoverageMetric.MethodCoverage ? ViewReportStyle.MethodCoverage
-                : ViewReportStyle.SequencePointCoverage;
+        }
+
+        private static bool Names(CoverageThreshold rule, ICoverageViewElement item)
+        {
+            return StringUtilities.IsStringMissing(rule.Pattern) || StringUtilities.IsMatchingString(item.ElementName ?? string.Empty, rule.Pattern, true);
         }
 
         /// <summary>
@@ -188,8 +202,7 @@ namespace GarreTor.Reporting
                 int total = rule.Metric == TrendCoverageMetric.BranchCoverage ? s.TotalBranchPoints
                     : rule.Metric == TrendCoverageMetric.MethodCoverage ? s.TotalMethods
                     : rule.Metric == TrendCoverageMetric.LineCoverage ? s.TotalLines : s.TotalSequencePoints;
-                if (item.IsExcluded || total == 0
-                    || (!StringUtilities.IsStringMissing(rule.Pattern) && !StringUtilities.IsMatchingString(item.ElementName ?? string.Empty, rule.Pattern, true)))
+                if (item.IsExcluded || total == 0 || !Names(rule, item))
                 {
                     continue;
                 }
@@ -223,9 +236,9 @@ namespace GarreTor.Reporting
 
         /// <summary>
         /// The coverage files, each loaded once. With //rif, files that do not load are reported and
-        /// left out; without it, a bad file stops the configuration.
+        /// left out; without it, a bad file stops the configuration. Those that load are added to loaded.
         /// </summary>
-        private List<ICoverageView> LoadFiles(CoverageReportSettings settings)
+        private List<ICoverageView> LoadFiles(CoverageReportSettings settings, List<string> loaded)
         {
             var views = new List<ICoverageView>();
             foreach (string file in settings.CoverageFiles)
@@ -233,6 +246,7 @@ namespace GarreTor.Reporting
                 try
                 {
                     views.AddRange(CoverageLoader.Load(file));
+                    loaded.Add(file);
                 }
                 catch (Exception e) when (settings.ReportInvalidFiles)
                 {

@@ -122,9 +122,9 @@ namespace GarreTor.Framework.Reports
             };
             string kind = report.ReportType == CoverageReportType.Summary || report.ReportType == CoverageReportType.Trends
                 || report.ReportType == CoverageReportType.Diff ? type
-                : type.Contains("CC") ? "Complexity"
-                : context.ByMethods ? "Method" : "Symbol";
-            var root = Item("CoverageReport", view, view.DisplayName);
+                : context.ByMethods ? "Method"
+                : type.Contains("CC") ? "Complexity" : "Symbol";
+            var root = Item(context, "CoverageReport", view, view.DisplayName);
             root.Add(new XAttribute("type", type), new XAttribute("kind", kind),
                 new XAttribute("project", settings.ProjectName ?? string.Empty),
                 new XAttribute("buildId", view.BuildId ?? string.Empty),
@@ -140,8 +140,8 @@ namespace GarreTor.Framework.Reports
                     root.Add(context.Arrange(view.Documents.Where(d => !d.IsNoneDocument)).Select(Source));
                     break;
                 case CoverageReportType.UncoveredCodeSections:
-                    root.Add(context.Arrange(view.Documents).Select(d => Item("Document", d, d.Url,
-                        context.Arrange(d.Methods).Select(m => Item("Method", m, m.FullName,
+                    root.Add(context.Arrange(view.Documents).Select(d => Item(context, "Document", d, d.Url,
+                        context.Arrange(d.Methods).Select(m => Item(context, "Method", m, m.FullName,
                             m.SequencePoints.Where(p => p.Document == d && p.VisitCount == 0).Select(Section)))
                             .Where(m => m.HasElements)))
                         .Where(d => d.HasElements));
@@ -152,11 +152,11 @@ namespace GarreTor.Framework.Reports
                 case CoverageReportType.MethodCCModuleClassFailedCoverageTop:
                     bool failedOnly = type.Contains("Failed");
                     int top = settings.TopUncovered > 0 ? settings.TopUncovered : DefaultTop;
-                    root.Add(context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName,
-                        m.Classes.Where(c => !c.IsExcluded && (!failedOnly || context.Coverage(c) < context.Threshold))
+                    root.Add(context.Arrange(view.Modules).Select(m => Item(context, "Module", m, m.DisplayName,
+                        context.Arrange(m.Classes).Where(c => !failedOnly || context.Failed(c))
                             .OrderByDescending(c => c.StatisticsNested.CyclomaticComplexity.Maximum)
                             .Take(top)
-                            .Select(c => Item("Class", c, c.FullName)))));
+                            .Select(c => Item(context, "Class", c, c.FullName)))));
                     break;
                 case CoverageReportType.Trends:
                 case CoverageReportType.Diff:
@@ -182,25 +182,25 @@ namespace GarreTor.Framework.Reports
 
         private static IEnumerable<XElement> Modules(ICoverageView view, Context context, int depth)
         {
-            return context.Arrange(view.Modules).Select(m => Item("Module", m, m.DisplayName, depth < 2 ? null
-                : context.Arrange(m.Namespaces).Select(n => Item("Namespace", n, n.DisplayName, depth < 3 ? null
-                    : context.Arrange(n.Classes).Select(c => Item("Class", c, c.FullName, depth < 4 ? null
-                        : context.Arrange(c.Methods).Select(f => Item("Method", f, f.DisplayName))))))));
+            return context.Arrange(view.Modules).Select(m => Item(context, "Module", m, m.DisplayName, depth < 2 ? null
+                : context.Arrange(m.Namespaces).Select(n => Item(context, "Namespace", n, n.DisplayName, depth < 3 ? null
+                    : context.Arrange(n.Classes).Select(c => Item(context, "Class", c, c.FullName, depth < 4 ? null
+                        : context.Arrange(c.Methods).Select(f => Item(context, "Method", f, f.DisplayName))))))));
         }
 
         private static IEnumerable<XElement> Documents(ICoverageView view, Context context, int depth)
         {
-            return context.Arrange(view.Documents).Select(d => Item("Document", d, d.Url, depth < 2 ? null
-                : context.Arrange(view.Classes.Where(c => c.Documents.Contains(d))).Select(c => Item("Class", c, c.FullName, depth < 3 ? null
-                    : context.Arrange(c.Methods.Where(f => f.Documents.Contains(d))).Select(f => Item("Method", f, f.DisplayName))))));
+            return context.Arrange(view.Documents).Select(d => Item(context, "Document", d, d.Url, depth < 2 ? null
+                : context.Arrange(view.Classes.Where(c => c.Documents.Contains(d))).Select(c => Item(context, "Class", c, c.FullName, depth < 3 ? null
+                    : context.Arrange(c.Methods.Where(f => f.Documents.Contains(d))).Select(f => Item(context, "Method", f, f.DisplayName))))));
         }
 
-        private static XElement Item(string name, ICoverageViewElement element, string displayName, IEnumerable<XElement> children = null)
+        private static XElement Item(Context context, string name, ICoverageViewElement element, string displayName, IEnumerable<XElement> children = null)
         {
             ICoverageStatistics s = element.StatisticsNested;
             return new XElement(name,
                 new XAttribute("name", displayName ?? string.Empty),
-                new XAttribute("state", element.NodeCoverageState),
+                new XAttribute("state", context.State(element)),
                 new XAttribute("sequencePoints", s.TotalSequencePoints),
                 new XAttribute("visitedSequencePoints", s.VisitedSequencePoints),
                 new XAttribute("symbolCoverage", Number(s.VisitedSequencePointPercentage)),
@@ -284,7 +284,7 @@ namespace GarreTor.Framework.Reports
         private static double Value(ICoverageViewElement item, ICoverageTrendStatistic build, TrendCoverageMetric metric)
         {
             double value;
-            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => s.BuildId == build.BuildId && s.Date == build.Date);
+            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => ((CoverageTrendStatistic)s).Build == ((CoverageTrendStatistic)build).Build);
             return own != null && own.Values.TryGetValue(metric.ToString(), out value) ? value : double.NaN;
         }
 
@@ -349,8 +349,8 @@ namespace GarreTor.Framework.Reports
         }
 
         /// <summary>
-        /// What one report grades, hides and sorts by: the view's styles, a Method report by method
-        /// coverage.
+        /// What one report grades, hides and sorts by: the view's styles (an item named by a //sct rule
+        /// graded by that rule), a Method report by method coverage.
         /// </summary>
         private class Context
         {
@@ -358,9 +358,19 @@ namespace GarreTor.Framework.Reports
             public bool ByMethods;
             public double Threshold;
 
-            public double Coverage(ICoverageViewElement element)
+            public bool Failed(ICoverageViewElement element)
             {
-                return ViewStyles.Percentage(element.StatisticsNested, ByMethods ? ViewReportStyle.MethodCoverage : Setting.ReportStyle);
+                return ViewStyles.Percentage(element.StatisticsNested, Style(element)) < ((CoverageViewElement)element).GradeThreshold;
+            }
+
+            public NodeCoverageState State(ICoverageViewElement element)
+            {
+                return ((CoverageViewElement)element).Grade(Style(element));
+            }
+
+            private ViewReportStyle Style(ICoverageViewElement element)
+            {
+                return ByMethods ? ViewReportStyle.MethodCoverage : ((CoverageViewElement)element).GradeStyle;
             }
 
             /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -46,6 +47,31 @@ namespace GarreTor.Tests.Registration
                 File.WriteAllText(file, Convert.ToBase64String(packet).Substring(0, length));
             }
             Assert.Equal(expected, Register(RegistrationActionState.UseLicenseFile, file: file));
+        }
+
+        [Fact]
+        public void TheProxyFormIsValidWithTheIEProxyAndNoServerNameAndAgainWhenABadPortIsCleared()
+        {
+            var proxy = new ProxyInfoViewModel(new ProxyInfo()) { UseProxyInfo = true, UseIEProxy = true, LoginName = "me", LoginPassword = "secret" };
+            Assert.True(proxy.IsValid);
+
+            proxy.UseIEProxy = false;
+            proxy.ServerName = "proxy";
+            proxy.ServerPort = "80a";
+            Assert.False(proxy.IsValid);
+            var changed = new List<string>();
+            proxy.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+            proxy.ServerPort = "";
+            Assert.True(proxy.IsValid);
+            Assert.Equal(new[] { "ServerPort", "IsValid" }, changed);
+        }
+
+        [Fact]
+        public void ALicenseFileEndingInANewlineHasTheRightLength()
+        {
+            string file = Path.Combine(TestFiles.NewFolder(), "license.txt");
+            File.WriteAllText(file, new string('A', 104) + Environment.NewLine);
+            Assert.True(new RegistrationDataViewModel(new RegistrationDataModel(RegistrationActionState.UseLicenseFile)) { LicenseFileName = file }.IsValid);
         }
 
         [Fact]

@@ -135,6 +135,7 @@ namespace GarreTor.Tests.Reporting
             var result = Process(output, bad, Path.Combine(folder, "report-a.coverage.xml"), "//rif", "//op", folder, "//or", "Summary:Xml").Single();
             Assert.Equal(0, result.Value1);
             Assert.Contains("Invalid coverage file '" + bad + "'", output.ToString());
+            Assert.Contains("Loading " + Path.Combine(folder, "report-a.coverage.xml") + output.NewLine, output.ToString());
             Assert.True(File.Exists(Path.Combine(folder, "Summary.xml")));
         }
     
@@ -172,6 +173,40 @@ namespace GarreTor.Tests.Reporting
             var report = XElement.Load(Path.Combine(folder, "SymbolModuleNamespaceClass.xml"));
             Assert.Equal("70", (string)report.Attribute("threshold"));
             Assert.Equal(new[] { "Sample.Ui.Form" }, report.Descendants("Class").Select(c => (string)c.Attribute("name")));
+        }
+
+        [Fact]
+        public void GradesEachItemByTheRuleThatNamesItAndMethodReportsByMethodCoverage()
+        {
+            string folder = SavedCoverageFiles();
+
+            Assert.Equal(0, Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//op", folder, "//sct", "SymbolCoverage:30:Class:*Parser*",
+                "//or", "SymbolModuleNamespaceClass:Xml", "//or", "MethodModule:Xml", "//or", "MethodCCModuleClassCoverageTop").Single().Value1);
+            Process(new StringWriter(), Path.Combine(folder, "report-b.coverage.xml"), "//op", folder, "//hi", "HideUnvisited", "//or", "SymbolCCModuleClassCoverageTop:Xml");
+
+            var symbols = XElement.Load(Path.Combine(folder, "SymbolModuleNamespaceClass.xml"));
+            Assert.Equal("Unacceptable", (string)Item(symbols, "Module", "Sample.Core.dll").Attribute("state"));
+            Assert.Equal("Partial", (string)Item(symbols, "Class", "Sample.Core.Parser").Attribute("state"));
+            Assert.Equal("Complete", (string)Item(XElement.Load(Path.Combine(folder, "MethodModule.xml")), "Module", "Sample.Core.dll").Attribute("state"));
+            Assert.Contains("Method coverage", File.ReadAllText(Path.Combine(folder, "MethodCCModuleClassCoverageTop.html")));
+            Assert.Equal(new[] { "Sample.Core.Parser" }, XElement.Load(Path.Combine(folder, "SymbolCCModuleClassCoverageTop.xml")).Descendants("Class").Select(c => (string)c.Attribute("name")));
+        }
+
+        [Fact]
+        public void BuildsThatShareIdAndDateStayApartInTrendsAndDiff()
+        {
+            string folder = SavedCoverageFiles();
+            string trends = Path.Combine(folder, "t.trends");
+            Process(new StringWriter(), Path.Combine(folder, "report-a.coverage.xml"), "//at", trends);
+            Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//at", trends);
+
+            Process(new StringWriter(), Path.Combine(folder, "*.coverage.xml"), "//lt", trends, "//op", folder,
+                "//or", "Trends:Xml", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Class)",
+                "//or", "Diff:Xml", "params", "(TrendCoverageMetric=SymbolCoverage,Level=Class,showallitems)");
+
+            Assert.Equal(new[] { "50", "75", "75" }, Item(XElement.Load(Path.Combine(folder, "Trends.xml")), "TrendItem", "Sample.Core.Parser")
+                .Elements("Value").Select(v => (string)v.Attribute("value")));
+            Assert.Equal("75", (string)Item(XElement.Load(Path.Combine(folder, "Diff.xml")), "DiffItem", "Sample.Core.Parser").Attribute("previous"));
         }
 
         [Fact]
