@@ -686,8 +686,8 @@ namespace GarreTor.Explorer.Controllers {
                     //make sure this is enabled in case we just unloaded a trend file
                     RoutedUICommand reloadTrendCommand = Application.Current.Resources["LoadTrendFile"] as RoutedUICommand;
                     if(reloadTrendCommand != null) {
-                        // Calling CanExecute here only re-queries the command. The result is not
-                        // used.
+                        // CanExecute only asks the command, and its result is not used. The main
+                        // window asks all its commands again when IsCoverageDataOpen changes.
                         reloadTrendCommand.CanExecute(null, null);
                     }
                 }

@@ -147,6 +147,10 @@ namespace GarreTor.Explorer.Windows
             Job(Controller.ShowMSBuildReference, Always, miMSBuild);
             Job(Controller.ShowSendFeedback, Always, miFeedback);
             Job(Controller.ShowAbout, Always, miAbout);
+
+            // A run that ends or data loaded in the background changes the controller's state
+            // without any input, after which WPF would not ask the commands again.
+            Controller.PropertyChanged += (sender, e) => CommandManager.InvalidateRequerySuggested();
         }
 
         private void Job(Action run, Func<bool> canRun, params ICommandSource[] sources)
