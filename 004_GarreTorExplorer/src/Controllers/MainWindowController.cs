@@ -585,7 +585,7 @@ namespace GarreTor.Explorer.Controllers {
         /// It is assumed that prior to invoking this method that the current data has been saved if necessary.
         /// </summary>
         /// <param name="unloadCoverageData">if set to <c>true</c> [unload coverage data].</param>
-        private void ClearCoverageDataDependants(bool unloadCoverageData) {
+        internal void ClearCoverageDataDependants(bool unloadCoverageData) {
             //deselect any selected node
             OutputView.TreeViewControl.SelectedNode = null;
             //removes any viewdocuments currently open
@@ -1320,7 +1320,7 @@ namespace GarreTor.Explorer.Controllers {
         /// Prompts the check current coverage data.
         /// </summary>
         /// <returns></returns>
-        private bool PromptCheckCurrentCoverageData() {
+        internal bool PromptCheckCurrentCoverageData() {
             if(IsCoverageDataOpen && IsCoverageDataDirty) {
                 MessageBoxResult result = MessageBox.Show("The coverage data has unsaved changes. Would you like to save them?",
                                                                 "Save changes to the current coverage data?",

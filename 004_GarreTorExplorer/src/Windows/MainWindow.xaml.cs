@@ -116,7 +116,9 @@ namespace GarreTor.Explorer.Windows
             Job(Controller.OpenRefreshCoverageData, IfCoverage, miReloadCoverage);
             Job(Controller.SaveCoverageData, IfCoverage, miSaveCoverage);
             Job(Controller.SaveCoverageDataAs, IfCoverage, miSaveCoverageAs);
-            Job(Controller.CloseCoverageData, IfCoverage, miCloseCoverage);
+            // As before a replacing load: ask to save, then clear the tabs, the selection and the
+            // dirty flag along with the data.
+            Job(() => { if (Controller.PromptCheckCurrentCoverageData()) Controller.ClearCoverageDataDependants(true); }, IfCoverage, miCloseCoverage);
             Job(Controller.ExploreMainViewDirectory, IfCoverage, miExploreFolder);
             Job(Controller.CloseApplication, Always, miExit);
 
