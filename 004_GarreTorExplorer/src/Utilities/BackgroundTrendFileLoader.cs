@@ -92,7 +92,7 @@ namespace GarreTor.Explorer.Utilities
                 // Runs on the worker thread and passes only a fixed message, without the exception
                 // details.
                 if (ExceptionCallBack != null)
-                    ExceptionCallBack("Unable to open coverage file. Make sure the file exists and is valid.");
+                    ExceptionCallBack("Unable to open trend file. Make sure the file exists and is valid.");
             }
         }
     }
