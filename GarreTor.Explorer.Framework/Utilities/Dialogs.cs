@@ -45,7 +45,7 @@ namespace GarreTor.Explorer.Framework.Utilities
                     return "Coverage files (*.xml)|*.xml|All files (*.*)|*.*";
                 case FileFilter.GarreTorTrend:
                 case FileFilter.TrendData:
-                    return "Trend files (*.trend)|*.trend|All files (*.*)|*.*";
+                    return "Trend files (*.trends)|*.trends|All files (*.*)|*.*";
                 case FileFilter.Xsd:
                     return "XML schema files (*.xsd)|*.xsd|All files (*.*)|*.*";
                 case FileFilter.Log:
