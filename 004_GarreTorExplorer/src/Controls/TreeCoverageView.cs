@@ -328,7 +328,7 @@ namespace GarreTor.Explorer.Controls
         {
             // Only property nodes are tested here. A method sits under a property node, so the
             // property node must expand for the method to be reached.
-            if (!(node.Item is ICoverageViewPropertyNode))
+            if (!(node is ICoverageViewPropertyNode))
                 return false;
             foreach (ICoverageViewMethod item in elements.Where(ele => ele is ICoverageViewMethod))
             {
