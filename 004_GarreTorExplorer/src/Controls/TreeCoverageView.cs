@@ -602,8 +602,8 @@ namespace GarreTor.Explorer.Controls
                     _unvisitedNodeIter = null;
                 else if (_unvisitedNodeIter == null || curParent.Item.ElementName != _unvisitedNodeIter.CurrentNamespace.Item.ElementName)
                     _unvisitedNodeIter = new UnvisitedNodeIterator(curParent);
-                else if (!(curParent is ICoverageViewNamespaceNode))
-                    _unvisitedNodeIter.SeekToNode(curParent);
+                else if (!(SelectedNode is ICoverageViewNamespaceNode))
+                    _unvisitedNodeIter.SeekToNode(SelectedNode);
             }
         }
 

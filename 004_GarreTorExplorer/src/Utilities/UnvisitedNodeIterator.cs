@@ -81,10 +81,15 @@ namespace GarreTor.Explorer.Utilities
 
         /// <summary>
         /// Makes the first unvisited point at or beneath the node (a class, method or point) the
-        /// current one; a node without any leaves the position as it was.
+        /// current one; a node without any, or the current point's own class or method (the tree
+        /// selects it after each step), leaves the position as it was.
         /// </summary>
         public void SeekToNode(ICoverageViewNode node)
         {
+            if (node == CurrentClass || node == CurrentMethod)
+            {
+                return;
+            }
             int found = _points.FindIndex(p => p[0] == node || p[1] == node || p[2] == node);
             if (found >= 0)
             {

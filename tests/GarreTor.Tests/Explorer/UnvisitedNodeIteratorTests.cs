@@ -48,5 +48,20 @@ namespace GarreTor.Tests.Explorer
                          new[] { first, second, past, back, beforeStart, firstClass, Where(it) }.Select(w => w.Split(':').Last()));
             Assert.StartsWith("Calculator.", first);
         }
+
+        [Fact]
+        public void ANodeSelectedInTheTreeBecomesThePlaceTheNextStepStartsFrom()
+        {
+            var it = SampleCore();
+            it.MoveNextLine();
+            var divide = it.CurrentClass.Children.Single(n => n.DisplayName == "Divide");
+            it.SeekToNode(divide);
+            string sought = Where(it);
+            it.SeekToNode(it.CurrentClass);
+            string kept = Where(it);
+            it.MovePrevLine();
+
+            Assert.Equal(new[] { "16", "16", "21" }, new[] { sought, kept, Where(it) }.Select(w => w.Split(':').Last()));
+        }
     }
 }
