@@ -204,6 +204,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
                 // Setting Theme again with the value that just arrived does not raise this
                 // callback a second time, because the value is unchanged.
                 highlighter.Theme = e.NewValue as ITheme;
+                highlighter.ApplyTheme();
                 highlighter.ResetHighlightedDocument();
             }
         }
