@@ -602,7 +602,7 @@ namespace GarreTor.Explorer.Controls
                     _unvisitedNodeIter = null;
                 else if (_unvisitedNodeIter == null || curParent.Item.ElementName != _unvisitedNodeIter.CurrentNamespace.Item.ElementName)
                     _unvisitedNodeIter = new UnvisitedNodeIterator(curParent);
-                else if (!(SelectedNode is ICoverageViewNamespaceNode))
+                if (curParent != null && !(SelectedNode is ICoverageViewNamespaceNode))
                     _unvisitedNodeIter.SeekToNode(SelectedNode);
             }
         }
