@@ -95,7 +95,11 @@ namespace GarreTor.Explorer.Windows
             {
                 SendMessage(this, "Report written to '" + generator.GenerateOptions.FileName + "'");
             }
-            DialogResult = true;
+            // A window closed while the report was written can no longer take a result.
+            if (IsVisible)
+            {
+                DialogResult = true;
+            }
         }
     }
 }
