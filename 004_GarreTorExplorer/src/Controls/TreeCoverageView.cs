@@ -328,7 +328,7 @@ namespace GarreTor.Explorer.Controls
         {
             // Only property nodes are tested here. A method sits under a property node, so the
             // property node must expand for the method to be reached.
-            if (!(node.Item is ICoverageViewPropertyNode))
+            if (!(node is ICoverageViewPropertyNode))
                 return false;
             foreach (ICoverageViewMethod item in elements.Where(ele => ele is ICoverageViewMethod))
             {
@@ -602,8 +602,8 @@ namespace GarreTor.Explorer.Controls
                     _unvisitedNodeIter = null;
                 else if (_unvisitedNodeIter == null || curParent.Item.ElementName != _unvisitedNodeIter.CurrentNamespace.Item.ElementName)
                     _unvisitedNodeIter = new UnvisitedNodeIterator(curParent);
-                else if (!(curParent is ICoverageViewNamespaceNode))
-                    _unvisitedNodeIter.SeekToNode(curParent);
+                if (curParent != null && !(SelectedNode is ICoverageViewNamespaceNode))
+                    _unvisitedNodeIter.SeekToNode(SelectedNode);
             }
         }
 
