@@ -21,11 +21,6 @@ namespace GarreTor.Explorer.Framework.Scripting
         public const string CommandLineFormatToken = " ";
 
         /// <summary>
-        /// The switches the version 2 console knows.
-        /// </summary>
-        private static readonly string[] Version2Switches = { "x", "w", "l", "ia", "eat" };
-
-        /// <summary>
         /// The switches of the settings, then the program to cover and its arguments. With
         /// <paramref name="rootPaths"/> relative output paths are given from the working folder, so
         /// the line runs from any folder.
@@ -57,7 +52,7 @@ namespace GarreTor.Explorer.Framework.Scripting
         /// TestDriven: the switches TestDriven.NET gives the tool (it adds its own test runner).
         /// TestDrivenBatchFile: a batch file running the tool with those switches and the command
         /// it is given. Version2/Version3ConsoleBatchFile: a batch file going to the working folder
-        /// and running the tool on the program (version 2 with the switches it knows).
+        /// and running the tool on the program.
         /// </summary>
         public static string CreateScriptContent(ICoverageModelRunSettings settings, ScriptOutputType type)
         {
@@ -76,11 +71,7 @@ namespace GarreTor.Explorer.Framework.Scripting
                     {
                         script.Append("cd /d " + Quote(runSettings.WorkingDirectory) + "\r\n");
                     }
-                    string arguments = type == ScriptOutputType.Version3ConsoleBatchFile
-                        ? CreateCommandLineArguments(settings, false)
-                        : Format(Switches(runSettings, false).Where(s => Version2Switches.Contains(s.Key)))
-                          + " " + Quote(runSettings.CommandLineExe ?? string.Empty) + " " + runSettings.CommandLineArgs;
-                    return script.Append(exe + CommandLineFormatToken + arguments.Trim() + "\r\n").ToString();
+                    return script.Append(exe + CommandLineFormatToken + CreateCommandLineArguments(settings, false) + "\r\n").ToString();
                 default:
                     return string.Empty;
             }

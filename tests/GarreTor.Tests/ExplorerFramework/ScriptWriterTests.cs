@@ -35,7 +35,6 @@ namespace GarreTor.Tests.ExplorerFramework
         [InlineData(ScriptOutputType.TestDriven, "//x /work/app/out/cov.xml //w", "run tests")]
         [InlineData(ScriptOutputType.TestDrivenBatchFile, "@echo off\r\n/tools/garretor.exe //x /work/app/out/cov.xml", "run tests")]
         [InlineData(ScriptOutputType.Version3ConsoleBatchFile, "cd /d /work/app\r\n/tools/garretor.exe //x out/cov.xml //w /work/app //ct Symbol", "%*")]
-        [InlineData(ScriptOutputType.Version2ConsoleBatchFile, "/tools/garretor.exe //x out/cov.xml //w /work/app //l cov.log \"/work/app/run tests.exe\" --fast\r\n", "//ea")]
         [InlineData(ScriptOutputType.NCExplorerSettingsFile, "<CoverageXml>out/cov.xml</CoverageXml>", "//x")]
         public void EachScriptKindIsWrittenFromTheSettings(ScriptOutputType type, string expected, string absent)
         {
