@@ -21,7 +21,6 @@ namespace GarreTor.Explorer.Framework.Utilities
             Xml,
             GarreTorTrend,
             TrendData,
-            Xsd,
             Log,
             Project
         }
@@ -46,8 +45,6 @@ namespace GarreTor.Explorer.Framework.Utilities
                 case FileFilter.GarreTorTrend:
                 case FileFilter.TrendData:
                     return "Trend files (*.trend)|*.trend|All files (*.*)|*.*";
-                case FileFilter.Xsd:
-                    return "XML schema files (*.xsd)|*.xsd|All files (*.*)|*.*";
                 case FileFilter.Log:
                     return "Log files (*.log)|*.log|All files (*.*)|*.*";
                 case FileFilter.Project:

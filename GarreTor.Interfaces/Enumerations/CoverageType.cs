@@ -11,8 +11,6 @@ namespace GarreTor.Interfaces.Enumerations
         None = 0,
         Symbol = 1,
         Branch = 2,
-        MethodVisits = 4,
-        CyclomaticComplexity = 8,
-        All = Symbol | Branch | MethodVisits | CyclomaticComplexity
+        All = Symbol | Branch
     }
 }

@@ -12,7 +12,6 @@ namespace GarreTor.Interfaces.Enumerations
         Registry = 1,
         SymbolServer = 2,
         BuildPath = 4,
-        ExecutingDirectory = 8,
-        All = Registry | SymbolServer | BuildPath | ExecutingDirectory
+        All = Registry | SymbolServer | BuildPath
     }
 }
