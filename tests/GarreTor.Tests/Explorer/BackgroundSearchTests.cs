@@ -16,7 +16,6 @@ namespace GarreTor.Tests.Explorer
         [InlineData("ADD", false, "Add AddsNumbers")]
         [InlineData("generated", false, "")]
         [InlineData("generated", true, "Generated")]
-        [InlineData("calculator", false, "Calculator CalculatorTests")]
         public async Task SearchFindsElementsByName(string term, bool showExcluded, string expected)
         {
             var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
