@@ -11,9 +11,6 @@ namespace GarreTor.Interfaces.Exceptions
         public DisplaySequencePointException(ICoverageViewInstrumentedPoint point, Exception inner)
             : base("Unable to display the sequence point at line " + (point == null ? 0 : point.StartLine) + ".", inner)
         {
-            Point = point;
         }
-
-        public ICoverageViewInstrumentedPoint Point { get; private set; }
     }
 }

@@ -9,9 +9,6 @@ namespace GarreTor.Interfaces.IEventArgs
     {
         public TabKeyPressedEventArgs(bool rightControl)
         {
-            RightControl = rightControl;
         }
-
-        public bool RightControl { get; private set; }
     }
 }

@@ -8,7 +8,6 @@ namespace GarreTor.Interfaces.GarreTor.Explorer
     /// </summary>
     public interface ISupportsLicensableControls
     {
-        bool IsControlEnabledForLicense(UIElement control);
         bool IsControlDisabledForLicense(UIElement control);
     }
 }
