@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using GarreTor.Framework.Configuration;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Model;
+using GarreTor.Utilities;
 
 namespace GarreTor.Explorer.Framework.Configuration
 {
@@ -74,12 +75,12 @@ namespace GarreTor.Explorer.Framework.Configuration
 
         public bool HasCommandLineExe
         {
-            get { return !string.IsNullOrEmpty(CommandLineExe) && CommandLineExe.Trim().Length > 0; }
+            get { return !StringUtilities.IsStringMissing(CommandLineExe); }
         }
 
         public bool HasCoverServiceName
         {
-            get { return !string.IsNullOrEmpty(CoverServiceName) && CoverServiceName.Trim().Length > 0; }
+            get { return !StringUtilities.IsStringMissing(CoverServiceName); }
         }
 
         /// <summary>
@@ -87,7 +88,7 @@ namespace GarreTor.Explorer.Framework.Configuration
         /// </summary>
         public bool Validate()
         {
-            return !string.IsNullOrEmpty(GarreTorExe) && GarreTorExe.Trim().Length > 0
+            return !StringUtilities.IsStringMissing(GarreTorExe)
                 && (HasCommandLineExe || HasCoverServiceName || IsServiceIIS);
         }
 

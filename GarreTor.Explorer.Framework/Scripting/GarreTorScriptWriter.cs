@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using GarreTor.Explorer.Framework.Configuration;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.Model;
+using GarreTor.Utilities;
 
 namespace GarreTor.Explorer.Framework.Scripting
 {
@@ -114,7 +115,7 @@ namespace GarreTor.Explorer.Framework.Scripting
 
         private static void Add(List<KeyValuePair<string, string>> switches, string name, string value)
         {
-            if (!string.IsNullOrEmpty(value) && value.Trim().Length > 0)
+            if (!StringUtilities.IsStringMissing(value))
             {
                 switches.Add(new KeyValuePair<string, string>(name, value.Trim()));
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using GarreTor.Utilities;
 using Microsoft.Win32;
 
 namespace GarreTor.Explorer.Framework.Utilities
@@ -99,7 +100,7 @@ namespace GarreTor.Explorer.Framework.Utilities
 
         public static bool IsEmpty(string text)
         {
-            return text == null || text.Trim().Length == 0;
+            return StringUtilities.IsStringMissing(text);
         }
 
         public static bool WasOkClicked(bool? result)
