@@ -171,7 +171,7 @@ namespace GarreTor.Explorer.Framework.Configuration
 
         public void RemoveRecentProject(string path)
         {
-            RecentProjects.RemoveAll(p => string.Equals(p, path, StringComparison.OrdinalIgnoreCase));
+            RemoveRecent(RecentProjects, path);
             OnPropertyChanged("RecentProjects");
         }
 
@@ -186,7 +186,7 @@ namespace GarreTor.Explorer.Framework.Configuration
 
         public void RemoveRecentCoverageFile(string path)
         {
-            RecentCoverageFiles.RemoveAll(p => string.Equals(p, path, StringComparison.OrdinalIgnoreCase));
+            RemoveRecent(RecentCoverageFiles, path);
             OnPropertyChanged("RecentCoverageFiles");
         }
 
@@ -205,12 +205,17 @@ namespace GarreTor.Explorer.Framework.Configuration
 
         private static void AddRecent(List<string> list, string path)
         {
-            list.RemoveAll(p => string.Equals(p, path, StringComparison.OrdinalIgnoreCase));
+            RemoveRecent(list, path);
             list.Insert(0, path);
             if (list.Count > MaxRecentItems)
             {
                 list.RemoveRange(MaxRecentItems, list.Count - MaxRecentItems);
             }
+        }
+
+        private static void RemoveRecent(List<string> list, string path)
+        {
+            list.RemoveAll(p => string.Equals(p, path, StringComparison.OrdinalIgnoreCase));
         }
 
         private ObservableCollection<Theme> ReadThemes()
