@@ -139,10 +139,7 @@ namespace GarreTor.Explorer.Framework.Configuration
             if (forceProjectSettingsIntoView)
             {
                 IViewSetting target = view.ViewSetting;
-                target.ReportStyle = _defaultViewSetting.ReportStyle;
-                target.FilterStyle = _defaultViewSetting.FilterStyle;
-                target.SortStyle = _defaultViewSetting.SortStyle;
-                target.SatisfactoryCoverageThreshold = _defaultViewSetting.SatisfactoryCoverageThreshold;
+                ViewStyles.Copy(_defaultViewSetting, target);
                 target.DelayFilters = true;
                 foreach (var filter in _defaultViewSetting.Filters)
                 {

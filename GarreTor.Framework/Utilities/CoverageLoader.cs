@@ -142,11 +142,7 @@ namespace GarreTor.Framework.Utilities
             var document = new XmlDocument();
             document.LoadXml(buffer.ToString());
             var copy = Read(document.DocumentElement);
-            IViewSetting from = view.ViewSetting, to = copy.ViewSetting;
-            to.ReportStyle = from.ReportStyle;
-            to.FilterStyle = from.FilterStyle;
-            to.SortStyle = from.SortStyle;
-            to.SatisfactoryCoverageThreshold = from.SatisfactoryCoverageThreshold;
+            ViewStyles.Copy(view.ViewSetting, copy.ViewSetting);
             foreach (var path in ((CoverageView)view).RebasedPaths)
             {
                 copy.AddRebasedPath(path.SourcePath, path.RebasedPath);

@@ -12,6 +12,17 @@ namespace GarreTor.Framework.Views
     public static class ViewStyles
     {
         /// <summary>
+        /// Gives a view setting the report, filter and sort styles and the threshold of another.
+        /// </summary>
+        public static void Copy(IViewSetting from, IViewSetting to)
+        {
+            to.ReportStyle = from.ReportStyle;
+            to.FilterStyle = from.FilterStyle;
+            to.SortStyle = from.SortStyle;
+            to.SatisfactoryCoverageThreshold = from.SatisfactoryCoverageThreshold;
+        }
+
+        /// <summary>
         /// The total and visited count of the figure a report style grades by.
         /// </summary>
         public static void Figures(ICoverageStatistics statistics, ViewReportStyle style, out int total, out int visited)
