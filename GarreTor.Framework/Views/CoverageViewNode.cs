@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using GarreTor.Interfaces.Enumerations;
@@ -15,7 +16,7 @@ namespace GarreTor.Framework.Views
     {
         private readonly Dictionary<CoverageViewElement, CoverageViewNode> _nodes = new Dictionary<CoverageViewElement, CoverageViewNode>();
         private readonly CoverageViewElement _item;
-        private List<ICoverageViewNode> _children;
+        private ObservableCollection<ICoverageViewNode> _children;
 
         private CoverageViewNode(CoverageViewElement item, CoverageViewNode parent)
         {
@@ -52,12 +53,17 @@ namespace GarreTor.Framework.Views
             {
                 if (_children == null)
                 {
-                    bool showExcluded = ShowExcludedNodes;
-                    var elements = ChildElements(_item).Where(e => showExcluded || !e.IsExcluded);
-                    _children = ViewStyles.Arrange(elements, _item.View.ViewSetting).Select(NodeFor).ToList();
+                    _children = new ObservableCollection<ICoverageViewNode>(ArrangedChildren());
                 }
                 return _children;
             }
+        }
+
+        private List<ICoverageViewNode> ArrangedChildren()
+        {
+            bool showExcluded = ShowExcludedNodes;
+            var elements = ChildElements(_item).Where(e => showExcluded || !e.IsExcluded);
+            return ViewStyles.Arrange(elements, _item.View.ViewSetting).Select(NodeFor).ToList();
         }
 
         internal static CoverageViewNode Create(CoverageViewElement item, CoverageViewNode parent)
@@ -75,12 +81,25 @@ namespace GarreTor.Framework.Views
         }
 
         /// <summary>
-        /// Builds the children again on their next use and tells the tree.
+        /// Brings the shown children in line with the filters and styles in place: the nodes that
+        /// stay keep their objects, so the tree keeps their items, expansion and selection.
         /// </summary>
         internal void Refresh()
         {
-            _children = null;
-            OnPropertyChanged("Children");
+            if (_children != null)
+            {
+                var wanted = ArrangedChildren();
+                for (int i = _children.Count - 1; i >= 0; i--)
+                {
+                    if (!wanted.Contains(_children[i])) _children.RemoveAt(i);
+                }
+                for (int i = 0; i < wanted.Count; i++)
+                {
+                    int at = _children.IndexOf(wanted[i]);
+                    if (at < 0) _children.Insert(i, wanted[i]);
+                    else if (at != i) _children.Move(at, i);
+                }
+            }
             OnPropertyChanged("IsExcluded");
             OnPropertyChanged("NodeCoverageState");
             foreach (var node in _nodes.Values)

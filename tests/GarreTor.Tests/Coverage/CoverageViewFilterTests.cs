@@ -47,8 +47,14 @@ namespace GarreTor.Tests.Coverage
             Assert.Equal(7, view.StatisticsNested.TotalSequencePoints);
 
             Assert.DoesNotContain(Descendants(view.HeadNode), n => n.DisplayName == "CalculatorTests");
+            var shown = Descendants(view.HeadNode).ToList();
+            var namespaces = view.HeadNode.Children.Single().Children;
             view.HeadNode.ShowExcludedNodes = true;
             Assert.Contains(Descendants(view.HeadNode), n => n.DisplayName == "CalculatorTests" && n.NodeCoverageState == NodeCoverageState.Excluded);
+
+            // the tree keeps its items: a refresh changes the same collections and keeps the nodes that stay
+            Assert.Same(namespaces, view.HeadNode.Children.Single().Children);
+            Assert.Empty(shown.Except(Descendants(view.HeadNode)));
         }
 
         private static IEnumerable<ICoverageViewNode> Descendants(ICoverageViewNode node)
