@@ -120,12 +120,12 @@ namespace GarreTor.Explorer.Framework.Configuration
         }
 
         /// <summary>
-        /// Null when no theme of the saved name exists.
+        /// The theme of the saved name, or the first theme when none of that name exists.
         /// </summary>
         [XmlIgnore]
         public Theme CurrentTheme
         {
-            get { return ThemeFromName(_currentThemeName); }
+            get { return ThemeFromName(_currentThemeName) ?? Themes.FirstOrDefault(); }
             set { _currentThemeName = value == null ? null : value.Name; OnPropertyChanged("CurrentTheme"); }
         }
 
