@@ -26,19 +26,19 @@ namespace GarreTor.Framework.Views
         public ViewReportStyle ReportStyle
         {
             get { return _reportStyle; }
-            set { _reportStyle = value; OnPropertyChanged("ReportStyle"); }
+            set { if (_reportStyle != value) { _reportStyle = value; OnPropertyChanged("ReportStyle"); } }
         }
 
         public ViewFilterStyle FilterStyle
         {
             get { return _filterStyle; }
-            set { _filterStyle = value; OnPropertyChanged("FilterStyle"); }
+            set { if (_filterStyle != value) { _filterStyle = value; OnPropertyChanged("FilterStyle"); } }
         }
 
         public ViewSortStyle SortStyle
         {
             get { return _sortStyle; }
-            set { _sortStyle = value; OnPropertyChanged("SortStyle"); }
+            set { if (_sortStyle != value) { _sortStyle = value; OnPropertyChanged("SortStyle"); } }
         }
 
         public double SatisfactoryCoverageThreshold

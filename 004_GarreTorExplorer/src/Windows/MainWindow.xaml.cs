@@ -84,6 +84,13 @@ namespace GarreTor.Explorer.Windows
         public void OnHeadNodeProxyChanged()
         {
             TreeViewControl.HeadNode = HeadNodeProxy;
+            if (HeadNodeProxy != null)
+            {
+                var setting = Controller.CurrentProject.MainView.ViewSetting;
+                toolPanel.ReportStyleCombo.SelectedItem = setting.ReportStyle;
+                toolPanel.FilterCombo.SelectedItem = setting.FilterStyle;
+                toolPanel.SortByCombo.SelectedItem = setting.SortStyle;
+            }
             NotifyPropertyChanged("HeadNodeProxy");
             trendsGraph.UpdateGraph();
         }
