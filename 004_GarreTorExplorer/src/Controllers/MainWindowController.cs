@@ -784,7 +784,7 @@ namespace GarreTor.Explorer.Controllers {
                         GarreTorDocumentType type = GarreTor.Framework.Utilities.GarreTorXmlUtilities.FindFileType(arg);
                         if(type == GarreTorDocumentType.GarreTorPersistenceFile || 
                             type == GarreTorDocumentType.GarreTorCoverageFile) {
-                                files.Add(new KeyValuePair<GarreTorDocumentType, string>(type, arg));
+                                files.Add(new KeyValuePair<GarreTorDocumentType, string>(type, System.IO.Path.GetFullPath(arg)));
                         }
                     }
                     catch(Exception ocurred) {
