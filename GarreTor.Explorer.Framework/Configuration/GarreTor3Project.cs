@@ -179,10 +179,15 @@ namespace GarreTor.Explorer.Framework.Configuration
         }
 
         /// <summary>
-        /// Replaces the rebased path of that source path, or adds one.
+        /// Replaces the rebased path of that source path, or adds one. A path mapped to itself
+        /// rebases nothing and is not kept.
         /// </summary>
         public void ReplaceRebasedPath(string original, string replacement)
         {
+            if (string.Equals(original, replacement, StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
             var path = _rebasedPaths.FirstOrDefault(p => string.Equals(p.SourcePath, original, StringComparison.OrdinalIgnoreCase));
             if (path == null)
             {

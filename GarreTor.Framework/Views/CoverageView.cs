@@ -245,10 +245,15 @@ namespace GarreTor.Framework.Views
         }
 
         /// <summary>
-        /// Replaces the rebased path of that source path, or adds one.
+        /// Replaces the rebased path of that source path, or adds one. A path mapped to itself
+        /// rebases nothing and is not kept.
         /// </summary>
         public void ReplaceRebasedPath(string original, string replacement)
         {
+            if (string.Equals(original, replacement, StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
             var path = _rebasedPaths.FirstOrDefault(p => string.Equals(p.SourcePath, original, StringComparison.OrdinalIgnoreCase));
             if (path == null)
             {
@@ -262,12 +267,12 @@ namespace GarreTor.Framework.Views
         }
 
         /// <summary>
-        /// The url under the first rebased path whose source path starts it, with this system's
+        /// The url under the longest rebased path whose source path starts it, with this system's
         /// separators.
         /// </summary>
         internal string Rebase(string url)
         {
-            foreach (var path in _rebasedPaths)
+            foreach (var path in _rebasedPaths.OrderByDescending(p => (p.SourcePath ?? string.Empty).Length))
             {
                 if (!string.IsNullOrEmpty(path.SourcePath) && url.StartsWith(path.SourcePath, StringComparison.OrdinalIgnoreCase))
                 {

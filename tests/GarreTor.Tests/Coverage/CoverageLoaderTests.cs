@@ -4,6 +4,7 @@ using GarreTor.Framework.Utilities;
 using GarreTor.Framework.Views;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.View;
+using GarreTor.Utilities;
 using Xunit;
 
 namespace GarreTor.Tests.Coverage
@@ -89,6 +90,21 @@ namespace GarreTor.Tests.Coverage
             Assert.Equal(80, merged.ViewSetting.SatisfactoryCoverageThreshold);
             Assert.Equal("/home/src/A.cs".Replace('/', Path.DirectorySeparatorChar), merged.Documents.Single().Url);
             Assert.Equal("A.cs", merged.Documents.Single().DisplayName);
+        }
+
+        [Fact]
+        public void ARebaseOntoTheSamePathIsNotKeptAndTheLongestMatchingRuleWins()
+        {
+            var view = (CoverageView)LoadSample();
+            var same = FileUtilities.FindUncommonRootPath(@"C:\src\Sample\Calculator.cs", @"C:\src\Sample\Calculator.cs");
+            view.ReplaceRebasedPath(same.Value1, same.Value2);
+            Assert.Empty(view.RebasedPaths);
+
+            view.ReplaceRebasedPath(@"C:\src", "/old");
+            view.ReplaceRebasedPath(@"C:\src\Sample\Calculator.cs", "/home/me/Calculator.cs");
+
+            Assert.Equal(new[] { "/home/me/Calculator.cs", "/old/Sample/CalculatorTests.cs" }.Select(u => u.Replace('/', Path.DirectorySeparatorChar)),
+                view.Documents.Select(d => d.Url).OrderBy(u => u));
         }
 
         [Theory]
