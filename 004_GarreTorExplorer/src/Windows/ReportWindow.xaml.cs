@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using GarreTor.Explorer.Framework.Configuration;
 using GarreTor.Explorer.Framework.Utilities;
@@ -25,7 +26,9 @@ namespace GarreTor.Explorer.Windows
         {
             InitializeComponent();
             Owner = owner;
-            cmbReportType.ItemsSource = Enum.GetValues(typeof(CoverageReportType));
+            // Trends and Diff need params and a trend file that BackgroundReportGenerator never passes.
+            cmbReportType.ItemsSource = Enum.GetValues(typeof(CoverageReportType)).Cast<CoverageReportType>()
+                .Where(t => t != CoverageReportType.Trends && t != CoverageReportType.Diff).ToList();
             cmbFormat.ItemsSource = Enum.GetValues(typeof(ReportFormat));
             cmbReportType.SelectedItem = PersistenceHelper.IsPropertySet(PersistableName, "reportType")
                 ? Enum.Parse(typeof(CoverageReportType), PersistenceHelper.GetPropertyValue(PersistableName, "reportType"))
