@@ -94,8 +94,11 @@ namespace GarreTor.Explorer.Framework.Configuration
 
         private void Set<T>(ref T field, T value, [CallerMemberName] string name = null)
         {
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            if (!Equals(field, value))
+            {
+                field = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            }
         }
     }
 }

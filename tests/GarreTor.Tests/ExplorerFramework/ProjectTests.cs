@@ -57,6 +57,23 @@ namespace GarreTor.Tests.ExplorerFramework
             Assert.Equal("/home/me/src", project.RebasedPaths.Single().RebasedPath);
         }
 
+        [Fact]
+        public void WritingASettingsOwnValueAgainRaisesNoChange()
+        {
+            var project = NewProject();
+            var changed = new System.Collections.Generic.List<string>();
+            project.GarreTorRunSettings.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            project.DefaultViewSetting.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            project.GarreTorRunSettings.CommandLineExe = @"C:\app\run.exe";
+            project.DefaultViewSetting.SortStyle = (ViewSortStyle)1;
+            Assert.Empty(changed);
+
+            project.GarreTorRunSettings.CommandLineExe = @"C:\app\other.exe";
+            project.DefaultViewSetting.SortStyle = (ViewSortStyle)0;
+            Assert.Equal(new[] { "CommandLineExe", "SortStyle" }, changed);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
