@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Threading;
 
 namespace GarreTor.Framework.Messaging
@@ -33,7 +35,20 @@ namespace GarreTor.Framework.Messaging
         {
             _toolProcessId = toolProcessId;
             _name = PipeName(ownProcessId);
-            _pipe = new NamedPipeServerStream(_name, PipeDirection.In);
+            _pipe = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? new NamedPipeServerStream(_name, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.None, 0, 0, CurrentUserMayWrite())
+                : new NamedPipeServerStream(_name, PipeDirection.In);
+        }
+
+        /// <summary>
+        /// On Windows the proxy runs elevated, and a pipe with default security lets the viewer,
+        /// run by the same user but not elevated, only read it.
+        /// </summary>
+        private static PipeSecurity CurrentUserMayWrite()
+        {
+            var security = new PipeSecurity();
+            security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            return security;
         }
 
         /// <summary>
