@@ -681,6 +681,14 @@ namespace GarreTor.Explorer.Controls
             e.Handled = true;
         }
 
+        /// <summary>
+        /// A node's tooltip, its signature, shows unless the user hid it from the menu.
+        /// </summary>
+        private void TreeViewItem_ToolTipOpening(object sender, ToolTipEventArgs e)
+        {
+            e.Handled = MainWindowController.ApplicationSettings.HideTreeviewToolTip;
+        }
+
         private void ToggleToolTip_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             MainWindowController.ApplicationSettings.HideTreeviewToolTip = !MainWindowController.ApplicationSettings.HideTreeviewToolTip;
