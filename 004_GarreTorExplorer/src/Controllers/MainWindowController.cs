@@ -1330,6 +1330,7 @@ namespace GarreTor.Explorer.Controllers {
                 }
                 if(result == MessageBoxResult.Yes) {
                     SaveCoverageData();
+                    return !IsCoverageDataDirty;
                 }
             }
             return true;
@@ -1340,8 +1341,8 @@ namespace GarreTor.Explorer.Controllers {
         /// </summary>
         /// <returns></returns>
         private bool PromptCheckCurrentCoverageDataAndProject() {
-            // The coverage prompt runs first. Cancelling it skips the project prompt. Choosing Yes
-            // saves and then goes on.
+            // The coverage prompt runs first. Cancelling it, or a save that fails or is cancelled,
+            // skips the project prompt. Choosing Yes saves and then goes on.
             return PromptCheckCurrentCoverageData() && PromptCheckCurrentProject();
         }
 
@@ -1360,6 +1361,7 @@ namespace GarreTor.Explorer.Controllers {
                 }
                 if(result == MessageBoxResult.Yes) {
                     SaveProject();
+                    return !IsProjectDirty;
                 }
             }
             return true;
