@@ -921,9 +921,9 @@ namespace GarreTor.Explorer.Controllers {
                     return;
                 }
                 // Merging is the default. Any answer other than Replace or Cancel merges into the
-                // open data.
+                // open data; Replace first offers to save the open data.
                 bool overrideExisting = DragDropQuestion.DragDropAction.Replace == result;
-                OpenCoverageData(files, overrideExisting, appendPersistenceData);
+                OpenCoverageData(files, overrideExisting, overrideExisting);
             } else {
                 if (UtilityFunctions.KeyEditionSupportsFeature(GarreTorFeature.OpenCoverageDataFromCommandLine)) {
                     OpenCoverageData(files, true, false,false);
