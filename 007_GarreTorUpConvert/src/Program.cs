@@ -115,7 +115,7 @@ namespace GarreTor.UpConvert
             }
             foreach (var inputTrend in _settings.InputTrends)
             {
-                // Empty input paths are skipped here but still reach the load loop further down.
+                // Empty input paths are skipped here and in the load loop further down.
                 if (!string.IsNullOrEmpty(inputTrend))
                 {
                     var fullPathTrend = Path.GetFullPath(inputTrend);
@@ -163,9 +163,11 @@ namespace GarreTor.UpConvert
             }
             // The "as" cast yields null when Load returns some other kind of trend data, and the
             // Append below would then throw.
-            var destination = TrendCoverageData.Load(outputFile.FullName) as TrendCoverageDataSqLite;
+            using var destination = TrendCoverageData.Load(outputFile.FullName) as TrendCoverageDataSqLite;
             foreach (var inputTrend in _settings.InputTrends)
             {
+                if (string.IsNullOrEmpty(inputTrend))
+                    continue;
                 // Inputs are appended one at a time in command-line order, and each source is
                 // disposed before the next one is loaded.
                 using (var source = TrendCoverageDataXmlByModule.Load(inputTrend))
