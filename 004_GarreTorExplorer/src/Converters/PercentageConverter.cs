@@ -51,8 +51,9 @@ namespace GarreTor.Explorer.Converters
             if ((value == null) || (value == DependencyProperty.UnsetValue))
                 return DependencyProperty.UnsetValue;
 
-            double.TryParse(value.ToString()!.Replace("%", string.Empty), out _);
-            return value;
+            if (!double.TryParse(value.ToString()!.Replace("%", string.Empty), out var number))
+                return DependencyProperty.UnsetValue;
+            return System.Convert.ChangeType(number, targetType);
         }
     }
 }
