@@ -92,8 +92,10 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 		private void txtServiceTimeout_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			TextBox textBox = sender as TextBox;
-			// Every edit is saved at once, including the 600 or 0 written by the checkbox handler.
-			PersistenceHelper.SetPropertyValue(PersistableName, "serviceTimeout",textBox.Text);
+			// Every edit is saved at once while the timeout is on, including the 600 written by the
+			// checkbox handler; the 0 written on unchecking is not saved.
+			if (cbIISTimeout.IsChecked == true)
+				PersistenceHelper.SetPropertyValue(PersistableName, "serviceTimeout",textBox.Text);
 		}
 	}
 }
