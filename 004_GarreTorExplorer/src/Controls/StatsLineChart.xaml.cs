@@ -442,7 +442,7 @@ namespace GarreTor.Explorer.Controls
 
             // For example, 5 segments give 20 percent per band, and a 200-high graph gives bands
             // 40 high.
-            double hSegPercent = 100 / HorizontalSegments;
+            double hSegPercent = 100.0 / HorizontalSegments;
             double segHeight = height * (hSegPercent / 100);
 
             var pathLines = new Path();
@@ -509,7 +509,7 @@ namespace GarreTor.Explorer.Controls
             // A 100 maximum shows whole percentages. Any other maximum shows the scaled value with
             // one decimal.
             if (LeftMax == 100)
-                tb.Text = (segPercent * i).ToString() + '%';
+                tb.Text = (segPercent * i).ToString("0") + '%';
             else
                 tb.Text = ((segPercent * i / 100) * LeftMax).ToString("N1");
 
