@@ -279,7 +279,7 @@ namespace GarreTor.Explorer.Controls
 
         void RenderLegends()
         {
-            if (ShowLegends && area.ActualHeight > 100)
+            if (ShowLegends && area.ActualHeight >= 100)
             {
                 hashes.Children.Add(bottomLegend);
 
