@@ -145,7 +145,7 @@ namespace GarreTor.Explorer
 
         private static class NativeWin32
         {
-            public delegate int WindowProc(IntPtr hWnd, int Msg, int wParam, int lParam);
+            public delegate IntPtr WindowProc(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
             public const uint WS_EX_LAYERED = 0x00080000;
 
@@ -237,7 +237,7 @@ namespace GarreTor.Explorer
             public static extern IntPtr LoadImage(IntPtr hInstance, IntPtr lpBitmapName, UInt32 type, int cxDesired, int cyDesired, UInt32 fuLoad);
 
             [DllImport(DllNames.User32, CharSet = CharSet.Unicode, SetLastError = true)]
-            public static extern int DefWindowProc(IntPtr hWnd, int Msg, int wParam, int lParam);
+            public static extern IntPtr DefWindowProc(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
             [DllImport(DllNames.User32, SetLastError = true)]
             public static extern int GetSystemMetrics(int nIndex);
