@@ -344,8 +344,8 @@ namespace GarreTor.Explorer
                 SIZE size = new SIZE(bm.bmWidth, bm.bmHeight);
                 POINT sPoint = new POINT(0, 0);
                 POINT wPoint = new POINT(x, y);
-                // Per-pixel alpha with full constant opacity, though only the ULW_COLORKEY flag is
-                // passed below, so white pixels are the ones made transparent.
+                // Per-pixel alpha with full constant opacity, applied by the ULW_ALPHA flag passed
+                // below; the colour key is then ignored.
                 BLENDFUNCTION bFunction = new BLENDFUNCTION
                                               {
                                                   AlphaFormat = NativeWin32.AC_SRC_ALPHA,
@@ -357,7 +357,7 @@ namespace GarreTor.Explorer
 
                 BOOL b = NativeWin32.UpdateLayeredWindow(_splashScreenHwnd, hdcSrc, ref wPoint, ref size, hdcDest,
                                                          ref sPoint, 0x00FFFFFF, ref bFunction,
-                                                         NativeWin32.ULW_COLORKEY);
+                                                         NativeWin32.ULW_ALPHA);
                 if (b != BOOL.Win32True)
                 {
                     throw new Win32Exception(Marshal.GetLastWin32Error());
