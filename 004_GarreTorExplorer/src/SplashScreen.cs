@@ -149,7 +149,7 @@ namespace GarreTor.Explorer
 
             public const uint WS_EX_LAYERED = 0x00080000;
 
-            public const uint WS_EX_PALETTEWINDOW = 0x00000180;
+            public const uint WS_EX_PALETTEWINDOW = 0x00000188;
 
             public const uint WS_POPUP = 0x80000000;
 
@@ -315,7 +315,7 @@ namespace GarreTor.Explorer
                 // The layered style is required for UpdateLayeredWindow; the window is sized
                 // exactly to the bitmap.
                 _splashScreenHwnd = NativeWin32.CreateWindowEx(
-                    NativeWin32.WS_EX_LAYERED | 0x00000003,
+                    NativeWin32.WS_EX_LAYERED | NativeWin32.WS_EX_PALETTEWINDOW,
                      SplashScreenClassName, String.Empty, NativeWin32.WS_POPUP | NativeWin32.WS_VISIBLE,
                     x, y, bm.bmWidth, bm.bmHeight, IntPtr.Zero, IntPtr.Zero, hInstance, IntPtr.Zero);
 
