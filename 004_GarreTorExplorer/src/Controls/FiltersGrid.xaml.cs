@@ -270,11 +270,12 @@ namespace GarreTor.Explorer.Controls
                         this._coverageViewSetting.AddFilter(vf.FilterType, vf.FilterRuleData, vf.RegexRule, vf.Include);
                     }
 
-                    // Only the existence of an IncludeTS filter is kept; it is re-added with empty
-                    // rule data after the others, so its original rule data and position are not
-                    // preserved.
+                    // Only the existence of an IncludeTS filter is kept; it is removed and re-added
+                    // with empty rule data after the others, so its original rule data and position
+                    // are not preserved.
                     if (tsIncludeFilter != null)
                     {
+                        this._coverageViewSetting.RemoveFilter(tsIncludeFilter.FilterType, tsIncludeFilter.FilterRuleData, tsIncludeFilter.RegexRule);
                         this._coverageViewSetting.AddFilter(CoverageFilterType.IncludeTS, String.Empty);
                     }
 
