@@ -157,15 +157,22 @@ namespace GarreTor.Explorer.Controls
 
 
         /// <summary>
-        /// Regex filters use .NET regex syntax, and an invalid pattern throws ArgumentException out
-        /// of the test command. Other filters go through StringUtilities.IsMatchingString with its
+        /// Regex filters use .NET regex syntax, and an invalid pattern counts as no match, so the
+        /// test shows the fail icon. Other filters go through StringUtilities.IsMatchingString with its
         /// third argument set to true.
         /// </summary>
         private bool FilterCapturesString(CoverageViewFilterBase filter, string expression)
         {
             if (filter.RegexRule)
             {
-                return Regex.IsMatch(expression, filter.FilterRuleData);
+                try
+                {
+                    return Regex.IsMatch(expression, filter.FilterRuleData);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
             }
             else
             {
