@@ -521,17 +521,20 @@ namespace GarreTor.Explorer.Controls
                 }
 
                 // Containers for lazily expanded items may not exist yet, so the search into
-                // children waits for StatusChanged. That handler stays attached and runs the
-                // search again on every later generation of this item's containers.
+                // children waits for StatusChanged. That handler detaches itself once the
+                // containers are generated, so the search runs only once.
                 if (startingItem.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                 {
-                    startingItem.ItemContainerGenerator.StatusChanged += (o, args) =>
+                    EventHandler handler = null;
+                    handler = (o, args) =>
                     {
                         if (startingItem.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                         {
+                            startingItem.ItemContainerGenerator.StatusChanged -= handler;
                             FindAndSelectItemInChildren(startingItem, nodeToSelectSig);
                         }
                     };
+                    startingItem.ItemContainerGenerator.StatusChanged += handler;
                     return;
                 }
                 FindAndSelectItemInChildren(startingItem, nodeToSelectSig);
