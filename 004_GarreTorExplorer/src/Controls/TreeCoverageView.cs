@@ -435,18 +435,20 @@ namespace GarreTor.Explorer.Controls
         private void ExpandAllChildrenEnsuringContainersGenerated(TreeViewItem parent, bool expanded, bool recurse, Func<ICoverageViewNode, bool> condition)
         {
             // While containers are not yet generated, the expansion is deferred to the generator's
-            // StatusChanged event and this call returns without expanding anything. The handler is
-            // never unsubscribed, so each later regeneration of this item's containers runs the
-            // expansion again with the same captured arguments.
+            // StatusChanged event and this call returns without expanding anything. The handler
+            // unsubscribes itself once the containers are generated, so the expansion runs once.
             if (parent.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
-                parent.ItemContainerGenerator.StatusChanged += (o, args) =>  
+                EventHandler handler = null;
+                handler = (o, args) =>  
                 {
                     if (parent.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                     {
+                        parent.ItemContainerGenerator.StatusChanged -= handler;
                         ExpandAllChildren(parent, expanded, recurse, condition);
                     }
                 };
+                parent.ItemContainerGenerator.StatusChanged += handler;
                 return;
             } ExpandAllChildren(parent, expanded, recurse, condition);
         }
@@ -455,13 +457,16 @@ namespace GarreTor.Explorer.Controls
         {
             if (parent.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
-                parent.ItemContainerGenerator.StatusChanged += (o, args) =>
+                EventHandler handler = null;
+                handler = (o, args) =>
                 {
                     if (parent.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                     {
+                        parent.ItemContainerGenerator.StatusChanged -= handler;
                         ExpandAllChildren(parent, expanded, recurse);
                     }
                 };
+                parent.ItemContainerGenerator.StatusChanged += handler;
                 return;
             } ExpandAllChildren(parent, expanded, recurse);
         }
