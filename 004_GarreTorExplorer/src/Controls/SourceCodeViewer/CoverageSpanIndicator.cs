@@ -42,7 +42,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
                     break;
                 case CoverageSelectionType.Selected:
                     _foregroundColor = SystemColors.HighlightTextBrush;
-                    _backgroundColor = SystemColors.HighlightTextBrush;
+                    _backgroundColor = SystemColors.HighlightBrush;
                     break;
                 default:
                     if (theme.HighlightUnvisitedCodeStyle == HighlightUnvisitedCodeStyle.Background)
