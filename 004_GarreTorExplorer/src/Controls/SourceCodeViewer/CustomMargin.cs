@@ -59,8 +59,8 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
         {
             Typeface typeface = new Typeface(FontFamily, FontStyle, FontWeight, FontStretch);
             double fontSize = FontSize;
-            // Each draw pins the width to 50, which overrides the MinWidth set during layout.
-            e.Element.MinWidth = 50;
+            // Each draw pins the width to 50 and leaves MinWidth to the layout handler, so a wider
+            // MinWidth set there is kept instead of being reset on every draw.
             e.Element.Width = 50;
 
 
