@@ -106,7 +106,9 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             set
             {
                 _fileLineCount = value;
-                // Passing true redraws at once, but only if the panel already has a height.
+                // The stored mark rows are recomputed for the new scale; passing true redraws at
+                // once, but only if the panel already has a height.
+                _RecalculateLinesToDraw();
                 _UpdateScaleFactor(true);
             }
         }
