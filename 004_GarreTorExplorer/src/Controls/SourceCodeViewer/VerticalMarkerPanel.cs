@@ -257,6 +257,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             if (_hoveredSequencePoint != null)
             {
                 _hoveredSequencePoint = null;
+                _lastToolTip = null;
                 _tooltip.Visibility = Visibility.Collapsed;
             }
         }
