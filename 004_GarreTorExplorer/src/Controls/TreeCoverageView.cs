@@ -434,41 +434,37 @@ namespace GarreTor.Explorer.Controls
 
         private void ExpandAllChildrenEnsuringContainersGenerated(TreeViewItem parent, bool expanded, bool recurse, Func<ICoverageViewNode, bool> condition)
         {
-            // While containers are not yet generated, the expansion is deferred to the generator's
-            // StatusChanged event and this call returns without expanding anything. The handler
-            // unsubscribes itself once the containers are generated, so the expansion runs once.
-            if (parent.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
-            {
-                EventHandler handler = null;
-                handler = (o, args) =>  
-                {
-                    if (parent.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
-                    {
-                        parent.ItemContainerGenerator.StatusChanged -= handler;
-                        ExpandAllChildren(parent, expanded, recurse, condition);
-                    }
-                };
-                parent.ItemContainerGenerator.StatusChanged += handler;
-                return;
-            } ExpandAllChildren(parent, expanded, recurse, condition);
+            // While containers are not yet generated, the expansion is deferred until they are and
+            // this call returns without expanding anything; the expansion then runs once.
+            WhenContainersGenerated(parent, () => ExpandAllChildren(parent, expanded, recurse, condition));
         }
         
         private void ExpandAllChildrenEnsuringContainersGenerated(TreeViewItem parent, bool expanded, bool recurse)
         {
-            if (parent.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
+            WhenContainersGenerated(parent, () => ExpandAllChildren(parent, expanded, recurse));
+        }
+
+        /// <summary>
+        /// Runs the action at once when the item's containers are generated, else from a
+        /// StatusChanged handler that unsubscribes itself once they are, so the action runs once.
+        /// </summary>
+        private static void WhenContainersGenerated(ItemsControl item, Action action)
+        {
+            if (item.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
-                EventHandler handler = null;
-                handler = (o, args) =>
-                {
-                    if (parent.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
-                    {
-                        parent.ItemContainerGenerator.StatusChanged -= handler;
-                        ExpandAllChildren(parent, expanded, recurse);
-                    }
-                };
-                parent.ItemContainerGenerator.StatusChanged += handler;
+                action();
                 return;
-            } ExpandAllChildren(parent, expanded, recurse);
+            }
+            EventHandler handler = null;
+            handler = (o, args) =>
+            {
+                if (item.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
+                {
+                    item.ItemContainerGenerator.StatusChanged -= handler;
+                    action();
+                }
+            };
+            item.ItemContainerGenerator.StatusChanged += handler;
         }
 
         private void ExpandAllRecursively(TreeViewItem item, bool expanded)
@@ -526,23 +522,8 @@ namespace GarreTor.Explorer.Controls
                 }
 
                 // Containers for lazily expanded items may not exist yet, so the search into
-                // children waits for StatusChanged. That handler detaches itself once the
-                // containers are generated, so the search runs only once.
-                if (startingItem.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
-                {
-                    EventHandler handler = null;
-                    handler = (o, args) =>
-                    {
-                        if (startingItem.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
-                        {
-                            startingItem.ItemContainerGenerator.StatusChanged -= handler;
-                            FindAndSelectItemInChildren(startingItem, nodeToSelectSig);
-                        }
-                    };
-                    startingItem.ItemContainerGenerator.StatusChanged += handler;
-                    return;
-                }
-                FindAndSelectItemInChildren(startingItem, nodeToSelectSig);
+                // children waits until they are generated, and then runs only once.
+                WhenContainersGenerated(startingItem, () => FindAndSelectItemInChildren(startingItem, nodeToSelectSig));
             }
         }
 
