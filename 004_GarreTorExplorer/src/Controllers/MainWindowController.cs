@@ -913,7 +913,6 @@ namespace GarreTor.Explorer.Controllers {
             }
 
             if(IsCoverageDataOpen) {
-                bool appendPersistenceData = false;                                
                 DragDropQuestion wind = new DragDropQuestion(files, OutputView);
                 wind.ShowDialog();
                 DragDropQuestion.DragDropAction result = wind.Result;
