@@ -67,7 +67,7 @@ namespace AdminBootstrapper
                 if (args.Length < 4)
                     return ERROR_MISSINGANARG;
 
-                // launch garretor process via an ncoverproxy process
+                // launch garretor process via a proxy process
                 var sb = new StringBuilder();
                 // Arguments after the command are re-quoted one by one so they reach the restarted
                 // process unchanged.
