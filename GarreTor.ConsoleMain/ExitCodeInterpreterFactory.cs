@@ -19,8 +19,7 @@ namespace GarreTor.ConsoleMain
 		{
 			// Only MSTest and NUnit get runner-specific explanations; every other or unrecognised
 			// application falls through to the default interpreter.
-			KnownApplications kApp = RunSettingsFactory.DetermineCoveredApplication(settings);
-			switch (kApp)
+			switch (RunSettingsFactory.DetermineCoveredApplication(settings))
 			{
 				case KnownApplications.MSTest:
 					return new MSTestExitCodeInterpreter(settings);
