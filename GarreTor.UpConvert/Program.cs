@@ -31,7 +31,7 @@ namespace GarreTor.UpConvert
             catch (Exception ex)
             {
                 _output.WriteLine();
-                _ShowLogo();
+                ShowLogo();
                 ShowHelp();
                 _output.WriteLine();
                 _output.WriteLine("Exception while parsing command line options:");
@@ -41,7 +41,7 @@ namespace GarreTor.UpConvert
                 return StopReporting(2);
             }
 
-            _ShowLogo();
+            ShowLogo();
 
             // first up, check the license
             var licenseError = GarreTorKey.CheckLicenseForErrors();
@@ -178,7 +178,7 @@ namespace GarreTor.UpConvert
             return 0;
         }
 
-        private static void _ShowLogo()
+        private static void ShowLogo()
         {
             _output.WriteLine(UtilityFunctions.GetStandardApplicationTitle("GarreTor UpConvert"));
             _output.WriteLine("Data Conversion for GarreTor");
