@@ -20,8 +20,8 @@ namespace GarreTor.Explorer.Windows
             txtGarreTorExplorerVersion.Text = Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
             txtLicenseKey.Text = GarreTorKey.LicenseKey;
             Assembly assembly = Assembly.GetExecutingAssembly();
-            AssemblyCopyrightAttribute cAttribute = (AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCopyrightAttribute));
-            txtCopyright.Text = cAttribute.Copyright;
+            AssemblyCopyrightAttribute copyrightAttribute = (AssemblyCopyrightAttribute)Attribute.GetCustomAttribute(assembly, typeof(AssemblyCopyrightAttribute));
+            txtCopyright.Text = copyrightAttribute.Copyright;
         }
 
         private void GallavelLink_Click(object sender, RoutedEventArgs e)
