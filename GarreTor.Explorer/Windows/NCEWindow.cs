@@ -228,13 +228,11 @@ namespace GarreTor.Explorer.Windows
             // without its icon.
             try
             {
-                BitmapFrame windowIcon = BitmapFrame.Create(new Uri(@"pack://application:,,,/App.ico", UriKind.RelativeOrAbsolute));
-                Icon = windowIcon;
+                Icon = BitmapFrame.Create(new Uri(@"pack://application:,,,/App.ico", UriKind.RelativeOrAbsolute));
             }
             catch(Exception ex)
             {
-                string stackTrace = ExceptionWriter.GetCompleteInnerStackTrace(ex);
-                Trace.WriteLine(stackTrace);
+                Trace.WriteLine(ExceptionWriter.GetCompleteInnerStackTrace(ex));
             }
         }
 
