@@ -135,10 +135,10 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 
             // A folder picker replaces the save dialog here, so no filter index is persisted and
             // the chosen folder is stored as an absolute path.
-            FolderBrowserDialog openFileDialog = Dialogs.CreateOpenFolderDialog(initialPath, "Select a folder for the report");
-            if (Dialogs.WasOkClicked(openFileDialog.ShowDialog()))
+            FolderBrowserDialog folderDialog = Dialogs.CreateOpenFolderDialog(initialPath, "Select a folder for the report");
+            if (Dialogs.WasOkClicked(folderDialog.ShowDialog()))
             {
-                string reportPath = openFileDialog.SelectedPath;
+                string reportPath = folderDialog.SelectedPath;
                 htmlCoveragePathTextBox.Text = reportPath;
             }
         }
