@@ -138,8 +138,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
             FolderBrowserDialog folderDialog = Dialogs.CreateOpenFolderDialog(initialPath, "Select a folder for the report");
             if (Dialogs.WasOkClicked(folderDialog.ShowDialog()))
             {
-                string reportPath = folderDialog.SelectedPath;
-                htmlCoveragePathTextBox.Text = reportPath;
+                htmlCoveragePathTextBox.Text = folderDialog.SelectedPath;
             }
         }
 
