@@ -83,23 +83,23 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
 
     	private void CommonSelectOutputDirLogic(global::GarreTor.Explorer.Controls.FileSystemEditBox box, string title, Dialogs.FileFilter fi,string persistKey)
         {
-            string all = box.Text;
-        	if (Dialogs.IsEmpty(all))
+            string initialPath = box.Text;
+        	if (Dialogs.IsEmpty(initialPath))
         	{
-        		all = PersistenceHelper.GetPropertyValue(PersistableName, persistKey);
+        		initialPath = PersistenceHelper.GetPropertyValue(PersistableName, persistKey);
         	}
-        	if (Dialogs.IsEmpty(all))
+        	if (Dialogs.IsEmpty(initialPath))
         	{
-        		all = Project.GarreTorRunSettings.WorkingDirectory;
+        		initialPath = Project.GarreTorRunSettings.WorkingDirectory;
         	}
 
         	// A relative path is resolved against the working folder so the dialog opens in the
         	// right place; it stays relative when no working folder is set.
-        	if (!Dialogs.IsEmpty(all) && !Path.IsPathRooted(all) && !string.IsNullOrEmpty(Project.GarreTorRunSettings.WorkingDirectory))
+        	if (!Dialogs.IsEmpty(initialPath) && !Path.IsPathRooted(initialPath) && !string.IsNullOrEmpty(Project.GarreTorRunSettings.WorkingDirectory))
         	{
-        		all = Path.Combine(Project.GarreTorRunSettings.WorkingDirectory, all);
+        		initialPath = Path.Combine(Project.GarreTorRunSettings.WorkingDirectory, initialPath);
         	}
-        	SaveFileDialog saveFileDialog = Dialogs.CreateSaveFileDialog(all, title, fi, true, false);
+        	SaveFileDialog saveFileDialog = Dialogs.CreateSaveFileDialog(initialPath, title, fi, true, false);
             
 			// The last chosen file type is restored so the filter matches the previous choice.
 			if (PersistenceHelper.IsPropertySet(PersistableName, persistKey+".index"))
