@@ -81,7 +81,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
             if (Project != null) { Project.SyncWorkingDirectoryWithAppPath(); }
         }
 
-    	private void CommonSelectOutputDirLogic(global::GarreTor.Explorer.Controls.FileSystemEditBox box, string title, Dialogs.FileFilter fi,string persistKey)
+    	private void CommonSelectOutputDirLogic(global::GarreTor.Explorer.Controls.FileSystemEditBox box, string title, Dialogs.FileFilter filter,string persistKey)
         {
             string initialPath = box.Text;
         	if (Dialogs.IsEmpty(initialPath))
@@ -99,7 +99,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
         	{
         		initialPath = Path.Combine(Project.GarreTorRunSettings.WorkingDirectory, initialPath);
         	}
-        	SaveFileDialog saveFileDialog = Dialogs.CreateSaveFileDialog(initialPath, title, fi, true, false);
+        	SaveFileDialog saveFileDialog = Dialogs.CreateSaveFileDialog(initialPath, title, filter, true, false);
             
 			// The last chosen file type is restored so the filter matches the previous choice.
 			if (PersistenceHelper.IsPropertySet(PersistableName, persistKey+".index"))
@@ -113,7 +113,7 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
             	PersistenceHelper.SetPropertyValue(PersistableName, persistKey, saveFileDialog.FileName);
 				// The saved setting keeps the name as typed, while the box gets the name with the
 				// filter's extension added.
-				box.Text = Dialogs.MakeSurePathEndsWithFilterExtension(saveFileDialog.FileName, fi);
+				box.Text = Dialogs.MakeSurePathEndsWithFilterExtension(saveFileDialog.FileName, filter);
             }
         }
 

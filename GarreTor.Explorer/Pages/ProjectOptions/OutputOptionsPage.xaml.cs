@@ -43,10 +43,10 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
         /// </summary>
         /// <param name="box">The box.</param>
         /// <param name="title">The title.</param>
-        /// <param name="fi">The <see cref="GarreTor.Explorer.Framework.Utilities.Dialogs.FileFilter"/> instance containing the event data.</param>
-        private void CommonSelectOutputDirLogic(Controls.FileSystemEditBox box, string title, Dialogs.FileFilter fi)
+        /// <param name="filter">The <see cref="GarreTor.Explorer.Framework.Utilities.Dialogs.FileFilter"/> instance containing the event data.</param>
+        private void CommonSelectOutputDirLogic(Controls.FileSystemEditBox box, string title, Dialogs.FileFilter filter)
         {
-            CommonSelectOutputDirLogic(box, title, fi, false);
+            CommonSelectOutputDirLogic(box, title, filter, false);
         }
 
         /// <summary>
@@ -54,9 +54,9 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
         /// </summary>
         /// <param name="box">The box.</param>
         /// <param name="title">The title.</param>
-        /// <param name="fi">The <see cref="GarreTor.Explorer.Framework.Utilities.Dialogs.FileFilter"/> instance containing the event data.</param>
+        /// <param name="filter">The <see cref="GarreTor.Explorer.Framework.Utilities.Dialogs.FileFilter"/> instance containing the event data.</param>
         /// <param name="stripFileName">if set to <c>true</c> [strip file name].</param>
-        private void CommonSelectOutputDirLogic(Controls.FileSystemEditBox box, string title, Dialogs.FileFilter fi, bool stripFileName)
+        private void CommonSelectOutputDirLogic(Controls.FileSystemEditBox box, string title, Dialogs.FileFilter filter, bool stripFileName)
         {
             // Set default path to working directory (absolute path)
             string initialPath = box.Text;
@@ -75,20 +75,20 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
             }
 
             // Create Dialog
-            var selectFile = Dialogs.CreateSaveFileDialog(initialPath, title, fi, true, false);
+            var selectFile = Dialogs.CreateSaveFileDialog(initialPath, title, filter, true, false);
             // The filter index is stored per filter kind under a key such as "Xml.index", so each
             // file type remembers its own last choice.
-            if (PersistenceHelper.IsPropertySet(PersistableName, fi.ToString() + ".index"))
+            if (PersistenceHelper.IsPropertySet(PersistableName, filter.ToString() + ".index"))
             {
-                selectFile.FilterIndex = PersistenceHelper.GetPropertyAsInt(PersistableName, fi.ToString() + ".index");
+                selectFile.FilterIndex = PersistenceHelper.GetPropertyAsInt(PersistableName, filter.ToString() + ".index");
             }
             if (Dialogs.WasOkClicked(selectFile.ShowDialog(Owner)))
             {
                 // PersistFilterIndex -> persist current Filter Index so it can be restored next open
-                PersistenceHelper.SetPropertyValue(PersistableName, fi.ToString() + ".index", selectFile.FilterIndex.ToString());
+                PersistenceHelper.SetPropertyValue(PersistableName, filter.ToString() + ".index", selectFile.FilterIndex.ToString());
                 // With stripFileName the box receives only the folder of the chosen file;
                 // otherwise the name is given the filter's extension if it lacks it.
-                box.Text = stripFileName ? Path.GetDirectoryName(selectFile.FileName) : Dialogs.MakeSurePathEndsWithFilterExtension(selectFile.FileName, fi);
+                box.Text = stripFileName ? Path.GetDirectoryName(selectFile.FileName) : Dialogs.MakeSurePathEndsWithFilterExtension(selectFile.FileName, filter);
             }
         }
 
