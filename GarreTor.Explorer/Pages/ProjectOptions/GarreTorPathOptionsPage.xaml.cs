@@ -41,10 +41,10 @@ namespace GarreTor.Explorer.Pages.ProjectOptions
             if (sender is TextBox && DataContext is GarreTor3Project && ((GarreTor3Project)DataContext).GarreTorRunSettings != null)
             {
                 int iversion;
-                var garretorVersion = (TextBox)sender;
+                var versionTextBox = (TextBox)sender;
                 // Dots are removed before parsing, so "3.1.2" becomes 312; text that still fails
                 // to parse leaves the stored version unchanged.
-                if (int.TryParse(garretorVersion.Text.Replace(".", ""), out iversion))
+                if (int.TryParse(versionTextBox.Text.Replace(".", ""), out iversion))
                 {
                     ((GarreTor3Project)DataContext).GarreTorRunSettings.VersionNumber = iversion;
                 }
