@@ -33,8 +33,7 @@ namespace GarreTor.Data {
 
     internal unsafe class DocumentInfoConverter {
         public static IDocumentInfo Convert(DocumentRecord *dr, int pid) {
-            IDocumentInfo di = new MwDocumentInfo(dr, pid);
-            return di;
+            return new MwDocumentInfo(dr, pid);
         }
     }
 
@@ -63,8 +62,7 @@ namespace GarreTor.Data {
 
 	internal unsafe class SequencePointConverter {
 		public static ISequencePoint Convert(SequencePoint* sp, int pid) {
-			ISequencePoint isp = new MwSequencePoint(sp);
-			return isp;
+			return new MwSequencePoint(sp);
 		}
 	}
     internal class Int32Converter {
@@ -143,8 +141,7 @@ namespace GarreTor.Data {
 
 	internal unsafe class MethodInfoConverter {
 		public static IMethodInfo Convert(MethodInfo *mi, int pid) {
-			IMethodInfo imi = new MwMethodInfo(mi, pid);
-			return imi;
+			return new MwMethodInfo(mi, pid);
 		}
 	}
 
@@ -213,8 +210,7 @@ namespace GarreTor.Data {
 
     internal unsafe class ClassInfoConverter {
         public static IClassInfo Convert(ClassInfo *ci, int pid) {
-            IClassInfo ici = new MwClassInfo(ci, pid);
-            return ici;
+            return new MwClassInfo(ci, pid);
         }
     }
 
@@ -284,8 +280,7 @@ namespace GarreTor.Data {
     internal unsafe class ModuleInfoConverter {
         public static IModuleInfo Convert(ModuleInfo *mi, int pid)
         {
-            IModuleInfo imi = new MwModuleInfo(mi, pid);
-            return imi;
+            return new MwModuleInfo(mi, pid);
         }
     }
     
@@ -318,8 +313,7 @@ namespace GarreTor.Data {
 
     internal unsafe class AppDomainInfoConverter {
         public static IAppDomainInfo Convert(AppDomainInfo *adi, int pid) {
-            IAppDomainInfo idi = new MwAppDomainInfo(adi, pid);
-            return idi;
+            return new MwAppDomainInfo(adi, pid);
         }
     }
     
@@ -351,8 +345,7 @@ namespace GarreTor.Data {
     #region Utility
     internal unsafe class AssemblyInfoConverter {
         public static IAssemblyInfo Convert(AssemblyInfo *ai, int pid) {
-            IAssemblyInfo iai = new MwAssemblyInfo(ai, pid);
-            return iai;
+            return new MwAssemblyInfo(ai, pid);
         }
     }
 
