@@ -66,7 +66,7 @@ namespace GarreTor.Data {
 		}
 	}
     internal class Int32Converter {
-        public static int Convert(UInt32 i, int _pid) {
+        public static int Convert(UInt32 i, int pid) {
             // Unchecked cast, so values above int.MaxValue come back negative, e.g. 0xFFFFFFFF
             // gives -1.
             return (int)i;
