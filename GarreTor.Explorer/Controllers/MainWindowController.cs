@@ -349,7 +349,7 @@ namespace GarreTor.Explorer.Controllers {
 
         private void TreeViewControl_OnNodeSelected(ICoverageViewNode obj) {
             if (obj != null) {
-                SendStatusMessage(((ICoverageSupportStatistics)obj).Signature);
+                SendStatusMessage(obj.Signature);
                 _tabController.HighlightNode(obj);
             }
         }
@@ -668,11 +668,11 @@ namespace GarreTor.Explorer.Controllers {
                     // or merge keeps the user's place.
                     OutputView.TreeViewControl.ExpandCertainNodes(OutputView.TreeViewControl.TopLevelParentNode, ExpandedState.ExpandedNodes, true);
                     
-                    ((ICoverageViewNode)OutputView.HeadNodeProxy).ShowExcludedNodes = CurrentProject.ShowExcludedNodes;                    
+                    OutputView.HeadNodeProxy.ShowExcludedNodes = CurrentProject.ShowExcludedNodes;                    
                     if (ExpandedState.SelectedNode != null) {
                         // Selecting the saved node is posted at Background priority. It then runs
                         // after the tree has built its expanded items.
-                        OutputView.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExpandSelectedNode(DispatcherExpandSelectedTreeViewNode), ((ICoverageSupportStatistics)ExpandedState.SelectedNode).Signature);
+                        OutputView.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ExpandSelectedNode(DispatcherExpandSelectedTreeViewNode), ExpandedState.SelectedNode.Signature);
                     }
                     ShutdownBusyWindow();
 
@@ -1257,7 +1257,7 @@ namespace GarreTor.Explorer.Controllers {
                     // node, or cleared and set again to the same node.
                     if (OutputView.TreeViewControl.SelectedNode == null) {
                         ICoverageViewHeadNode temp = OutputView.HeadNodeProxy;
-                        OutputView.TreeViewControl.SelectedNode = (ICoverageViewNode)temp;
+                        OutputView.TreeViewControl.SelectedNode = temp;
                     } else {
                         ICoverageViewNode selectedNode = OutputView.TreeViewControl.SelectedNode;
                         OutputView.TreeViewControl.SelectedNode = null;
@@ -1265,7 +1265,7 @@ namespace GarreTor.Explorer.Controllers {
                     }
                 }
                 //let the people know we don't have valid trend data
-                if(((ICoverageSupportStatistics)loader.View).Trends.FilteredStatistics.Count() == 0) {
+                if(loader.View.Trends.FilteredStatistics.Count() == 0) {
                     MessageBox.Show(
                         "The Trend file either contains no valid data or no successful coverage runs. Please uncheck the 'Hide Failed Builds' checkbox in the application settings.");
                 }
