@@ -1256,8 +1256,7 @@ namespace GarreTor.Explorer.Controllers {
                     // Graphs only refresh on a selection change. The selection is set to the head
                     // node, or cleared and set again to the same node.
                     if (OutputView.TreeViewControl.SelectedNode == null) {
-                        ICoverageViewHeadNode temp = OutputView.HeadNodeProxy;
-                        OutputView.TreeViewControl.SelectedNode = temp;
+                        OutputView.TreeViewControl.SelectedNode = OutputView.HeadNodeProxy;
                     } else {
                         ICoverageViewNode selectedNode = OutputView.TreeViewControl.SelectedNode;
                         OutputView.TreeViewControl.SelectedNode = null;
