@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -130,11 +129,6 @@ namespace GarreTor.Explorer.Controllers {
         /// </value>
         public bool IsCoverageDataOpen {
             get {
-                StringBuilder sb = new StringBuilder();
-                sb.Append("IsProjectOpen:");
-                sb.Append(IsProjectOpen.ToString());
-                sb.Append(" | CurrentProject.MainView != null:");
-                sb.Append(CurrentProject != null && CurrentProject.MainView != null);
                 return IsProjectOpen && CurrentProject.IsMainViewLoaded;
             }
         }
