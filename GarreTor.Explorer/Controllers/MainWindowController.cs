@@ -200,7 +200,7 @@ namespace GarreTor.Explorer.Controllers {
             // Exit code 20000 is treated as a failure of the runner itself, so the coverage file
             // is not reloaded. Any other code, including a nonzero code from the covered process,
             // still reloads the results.
-            if (exitCode == 20000) {
+            if (exitCode == BackgroundGarreTorRunner.RunnerFailed) {
                 _runner_WriteMessageFromRunner("GarreTor encountered an error while executing");
                 _runner_WriteMessageFromRunner("Trend and coverage files will not be reloaded");
             } else {

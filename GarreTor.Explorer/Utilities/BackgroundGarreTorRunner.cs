@@ -20,7 +20,7 @@ namespace GarreTor.Explorer.Utilities
         /// <summary>
         /// The exit code GarreTorFinished gets when the runner itself failed.
         /// </summary>
-        private const int RunnerFailed = 20000;
+        public const int RunnerFailed = 20000;
 
         private const string BootstrapperFile = "AdminBootstrapper.exe";
 
