@@ -333,10 +333,10 @@ namespace GarreTor.Explorer.Controllers {
         /// <summary>
         /// Callback from the DisplaySearch class when searching is complete
         /// </summary>
-        /// <param name="loader">The search.</param>
-        private void SearchCompleted(BackgroundSearch loader) {
-            if (loader != null) {
-                OutputView.TreeViewControl.SearchResults = loader.Results;
+        /// <param name="search">The search.</param>
+        private void SearchCompleted(BackgroundSearch search) {
+            if (search != null) {
+                OutputView.TreeViewControl.SearchResults = search.Results;
             }
             ShutdownBusyWindow();            
         }
