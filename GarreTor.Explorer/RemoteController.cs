@@ -68,13 +68,13 @@ namespace GarreTor.Explorer
         /// <summary>
         /// Sends the specified message.
         /// </summary>
-        /// <param name="intPtr">The target window handle.</param>
+        /// <param name="windowHandle">The target window handle.</param>
         /// <param name="message">The message.</param>
         /// <returns></returns>
-        public static bool Send(IntPtr intPtr, string message)
+        public static bool Send(IntPtr windowHandle, string message)
         {
             // A zero handle sends nothing and reports failure; a null message throws instead.
-            if (intPtr != IntPtr.Zero)
+            if (windowHandle != IntPtr.Zero)
             {
                 var charArray = message.ToCharArray();
 
@@ -87,7 +87,7 @@ namespace GarreTor.Explorer
                 Marshal.Copy(charArray, 0, cDataStruct.Buffer, charArray.Length);
                 // SendMessage is synchronous, so the buffer stays valid until the receiver returns
                 // and can then be freed.
-                var result = SendMessage(intPtr, WM_COPYDATA, IntPtr.Zero, ref cDataStruct);
+                var result = SendMessage(windowHandle, WM_COPYDATA, IntPtr.Zero, ref cDataStruct);
                 Marshal.FreeHGlobal(cDataStruct.Buffer);
 
                 return result;
