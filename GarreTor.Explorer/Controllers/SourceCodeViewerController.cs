@@ -90,7 +90,7 @@ namespace GarreTor.Explorer.Controllers
                 if (docs.Where(d => !d.IsNoneDocument).NotEmpty()) 
                     return docs;
 
-            	var docsFromAllClassesInNamespace = docs; 
+            	var docsWithEnclosingClass = docs; 
 
                 //if a class doesn't have any source files, maybe one of its enclosing classes does 
                 var parent = node;
@@ -100,15 +100,15 @@ namespace GarreTor.Explorer.Controllers
                 while (parent.Parent is ICoverageViewClassNode)
                 {
 					parent = parent.Parent;
-					var classesDocsFromParentNamespace = (parent.Item as ICoverageViewClass).Documents;
-					if (classesDocsFromParentNamespace.Where(d => !d.IsNoneDocument).NotEmpty())
+					var enclosingClassDocs = (parent.Item as ICoverageViewClass).Documents;
+					if (enclosingClassDocs.Where(d => !d.IsNoneDocument).NotEmpty())
 					{
-						docsFromAllClassesInNamespace = FrameworkExtensions.DistinctAndSorted(docsFromAllClassesInNamespace.Concat(classesDocsFromParentNamespace));
+						docsWithEnclosingClass = FrameworkExtensions.DistinctAndSorted(docsWithEnclosingClass.Concat(enclosingClassDocs));
 						break; 
 					}
                 }
 
-                return docsFromAllClassesInNamespace; 
+                return docsWithEnclosingClass; 
             }
             if (node is ICoverageViewPropertyNode)
             {
