@@ -1463,8 +1463,8 @@ namespace GarreTor.Explorer.Controllers {
                 } catch (Exception ex) {
                     const string message = "Unable to save project";
                     string body = "There was an error saving your project: " + ex.Message;
-                    var masterModel = new AskToSubmitFogbugzViewModel(body,message,ex);                    
-                    var window = new GarreTor.Explorer.Windows.AskToSubmitFogbugzWindow(masterModel, OutputView);
+                    var viewModel = new AskToSubmitFogbugzViewModel(body,message,ex);                    
+                    var window = new GarreTor.Explorer.Windows.AskToSubmitFogbugzWindow(viewModel, OutputView);
                     window.ShowDialog();
                 } finally {
                     if (saveWasSuccessful) {
