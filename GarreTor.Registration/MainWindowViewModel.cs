@@ -202,10 +202,10 @@ namespace GarreTor.Registration
             if (CanRegister())
             {
                 // Copied to a local so a handler removed after the check cannot cause a null call.
-                var rra = RequestRegistrationAction;
-                if (rra != null)
+                var handler = RequestRegistrationAction;
+                if (handler != null)
                 {
-                    rra(sender, e);
+                    handler(sender, e);
                 }
             }
         }

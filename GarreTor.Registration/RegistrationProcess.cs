@@ -144,10 +144,10 @@ namespace GarreTor.Registration
         {
             // Copied to a local so a handler removed between the null check and the call cannot
             // cause a NullReferenceException.
-            var pc = ProgressChanged;
-            if (pc != null)
+            var handler = ProgressChanged;
+            if (handler != null)
             {
-                pc(percent, message);
+                handler(percent, message);
             }
         }
 

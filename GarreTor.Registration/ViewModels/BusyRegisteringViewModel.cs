@@ -21,11 +21,11 @@ namespace GarreTor.Registration.ViewModels
             {
                 // Copied to a local so a handler removed after CanUpdateMessage cannot cause a
                 // null call.
-                var um = UpdateMessage;
-                if (um != null)
+                var handler = UpdateMessage;
+                if (handler != null)
                 {
-                    var pea = new ParameterizedEventArgs<string>(message);
-                    um(this, pea);
+                    var args = new ParameterizedEventArgs<string>(message);
+                    handler(this, args);
                 }
             }
         }
