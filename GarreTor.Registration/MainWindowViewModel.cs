@@ -106,7 +106,7 @@ namespace GarreTor.Registration
             _proxyModel = pivm;
             // Declared before it is assigned so the lambda can remove itself from RequestClose.
             EventHandler saveToProxyModel = null;
-            saveToProxyModel = (e, n) =>
+            saveToProxyModel = (sender, e) =>
             {
                 //unchain so that the proxy settings are saved only once
                 _proxyModel.RequestClose -= saveToProxyModel;
