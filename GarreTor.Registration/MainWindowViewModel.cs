@@ -46,20 +46,20 @@ namespace GarreTor.Registration
             get
             {
                 // Stays empty when reading the key throws, so binding never fails on it.
-                var x = string.Empty;
+                var text = string.Empty;
                 try
                 {
-                    x = GarreTorKey.LicenseKey;
-                    if (!string.IsNullOrEmpty(x))
+                    text = GarreTorKey.LicenseKey;
+                    if (!string.IsNullOrEmpty(text))
                     {
-                        x = "Existing license key is: " + x;
+                        text = "Existing license key is: " + text;
                     }
                 }
                 catch (Exception ex)
                 {
                 }
 
-                return x;
+                return text;
             }
         }
 
