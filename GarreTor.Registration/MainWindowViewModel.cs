@@ -92,18 +92,18 @@ namespace GarreTor.Registration
             }
         }
 
-        public MainWindowViewModel(RegistrationDataViewModel rdvm, ProxyInfoViewModel pivm)
+        public MainWindowViewModel(RegistrationDataViewModel registrationModel, ProxyInfoViewModel proxyModel)
         {
-            if (rdvm == null)
+            if (registrationModel == null)
             {
-                throw new ArgumentNullException("rdvm");
+                throw new ArgumentNullException("registrationModel");
             }
-            if (pivm == null)
+            if (proxyModel == null)
             {
-                throw new ArgumentNullException("pivm");
+                throw new ArgumentNullException("proxyModel");
             }
-            _regModel = rdvm;
-            _proxyModel = pivm;
+            _regModel = registrationModel;
+            _proxyModel = proxyModel;
             // Declared before it is assigned so the lambda can remove itself from RequestClose.
             EventHandler saveToProxyModel = null;
             saveToProxyModel = (sender, e) =>
