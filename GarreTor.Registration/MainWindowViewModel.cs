@@ -236,8 +236,7 @@ namespace GarreTor.Registration
 
                 // The first non-null error wins. Registration errors hide proxy errors for the
                 // same name.
-                var error = ((IDataErrorInfo)_regModel)[columnName] ?? ((IDataErrorInfo)_proxyModel)[columnName];
-                return error;
+                return ((IDataErrorInfo)_regModel)[columnName] ?? ((IDataErrorInfo)_proxyModel)[columnName];
             }
         }
         #endregion

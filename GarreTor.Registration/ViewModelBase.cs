@@ -78,16 +78,14 @@ namespace GarreTor.Registration
 			}
 		    int left;
 		    int top;
-		    Point windowLocation = window.DesktopLocation;
 		    // For a window at X 100 and 800 wide with this form 400 wide, left is 100 + 400 - 200
 		    // = 300.
-		    left = windowLocation.X + (window.DesktopBounds.Width/2) - (_myForm.DesktopBounds.Width/2);
+		    left = window.DesktopLocation.X + (window.DesktopBounds.Width/2) - (_myForm.DesktopBounds.Width/2);
 		    top = window.DesktopLocation.Y + (window.DesktopBounds.Height/2) - (_myForm.DesktopBounds.Height/2);
 			// make sure it's viewable
 			if (left < SystemInformation.VirtualScreen.Left)
 			{
-                    Rectangle virtualScreen = SystemInformation.VirtualScreen;
-			        left = virtualScreen.Left;
+			        left = SystemInformation.VirtualScreen.Left;
 			}
 			if (top < SystemInformation.VirtualScreen.Top)
 			{
