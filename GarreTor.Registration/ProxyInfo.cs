@@ -53,8 +53,8 @@ namespace GarreTor.Registration
             {
                 using (Stream s = File.OpenRead(path))
                 {
-                    var xsr = new XmlSerializer(typeof(ProxyInfo));
-                    return xsr.Deserialize(s) as ProxyInfo;
+                    var serializer = new XmlSerializer(typeof(ProxyInfo));
+                    return serializer.Deserialize(s) as ProxyInfo;
                 }
             }
             catch (Exception ex)
@@ -85,8 +85,8 @@ namespace GarreTor.Registration
             // File.Create replaces any existing file completely.
             using (Stream s = File.Create(path))
             {
-                var xsr = new XmlSerializer(typeof(ProxyInfo));
-                xsr.Serialize(s, proxy);
+                var serializer = new XmlSerializer(typeof(ProxyInfo));
+                serializer.Serialize(s, proxy);
             }
         }
 
