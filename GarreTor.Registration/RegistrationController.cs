@@ -358,11 +358,11 @@ namespace GarreTor.Registration
                     const string bootstrapperFile = "adminbootstrapper.exe";
                     // Hardcoding this in case it changes. We want to know what file is going to be installed,
                     // not what the path to the reg exe might be later in life.
-                    string licensePath = System.IO.Path.Combine(
+                    string bootstrapperPath = System.IO.Path.Combine(
                         System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location),
                         bootstrapperFile);
                     errorDescription = "The registration program was unable to locate the bootstrapper program that installs the license key. " +
-                        "Make sure that '"+licensePath+"' exists, and email the GarreTor support team if it does not.";
+                        "Make sure that '"+bootstrapperPath+"' exists, and email the GarreTor support team if it does not.";
                     break;
                 case RegistrationResult.KeyIsSample:
                     errorDescription = "The license is a sample license and cannot be registered. Please register a purchased license.";
