@@ -97,14 +97,14 @@ namespace GarreTor.Registration
 
             this.busyWin = new BusyRegisteringViewModel();
 
-            // eh is declared before it is assigned so the lambda can unsubscribe itself. Closing
+            // cancelWorkerOnClose is declared before it is assigned so the lambda can unsubscribe itself. Closing
             // the busy window cancels a running worker once.
-            EventHandler eh = null;
-            eh = (sender, e) =>
+            EventHandler cancelWorkerOnClose = null;
+            cancelWorkerOnClose = (sender, e) =>
                                   {
                                       if (this.busyWin != null)
                                       {
-                                          this.busyWin.RequestClose -= eh;
+                                          this.busyWin.RequestClose -= cancelWorkerOnClose;
 
                                           if (worker != null && worker.IsBusy)
                                           {
@@ -112,7 +112,7 @@ namespace GarreTor.Registration
                                           }
                                       }
                                   };
-            this.busyWin.RequestClose += eh;
+            this.busyWin.RequestClose += cancelWorkerOnClose;
 
             worker.ProgressChanged += this.worker_ProgressChanged;
             // Process progress goes through the worker, so ProgressChanged reaches the busy window
