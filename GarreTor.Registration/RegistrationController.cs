@@ -21,7 +21,7 @@ namespace GarreTor.Registration
 
         private readonly MainWindowViewModel _view;
         private readonly System.Windows.Forms.Form _mainForm;
-        private BusyRegisteringViewModel busyWin;
+        private BusyRegisteringViewModel busyViewModel;
 
         public System.Windows.Forms.Form MainForm
         {
@@ -95,16 +95,16 @@ namespace GarreTor.Registration
             var webRegistrar = new WebServerRegistrar(_view.Proxy);
             var activeProcess = new RegistrationProcess(webRegistrar, _view.Registration);
 
-            this.busyWin = new BusyRegisteringViewModel();
+            this.busyViewModel = new BusyRegisteringViewModel();
 
             // cancelWorkerOnClose is declared before it is assigned so the lambda can unsubscribe itself. Closing
             // the busy window cancels a running worker once.
             EventHandler cancelWorkerOnClose = null;
             cancelWorkerOnClose = (sender, e) =>
                                   {
-                                      if (this.busyWin != null)
+                                      if (this.busyViewModel != null)
                                       {
-                                          this.busyWin.RequestClose -= cancelWorkerOnClose;
+                                          this.busyViewModel.RequestClose -= cancelWorkerOnClose;
 
                                           if (worker != null && worker.IsBusy)
                                           {
@@ -112,16 +112,16 @@ namespace GarreTor.Registration
                                           }
                                       }
                                   };
-            this.busyWin.RequestClose += cancelWorkerOnClose;
+            this.busyViewModel.RequestClose += cancelWorkerOnClose;
 
             worker.ProgressChanged += this.worker_ProgressChanged;
             // Process progress goes through the worker, so ProgressChanged reaches the busy window
             // on the UI thread.
             activeProcess.ProgressChanged += worker.ReportProgress;
 
-            var busyForm = new frmBusyRegistering(this.busyWin);
+            var busyForm = new frmBusyRegistering(this.busyViewModel);
             // The busy window is centred before it is shown.
-            this.busyWin.CenterOnForm(_mainForm);
+            this.busyViewModel.CenterOnForm(_mainForm);
 
             busyForm.Show(this._mainForm);
             // The process is passed as the worker argument, and DoWork reads it back from
@@ -167,12 +167,12 @@ namespace GarreTor.Registration
 
         private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            if (this.busyWin != null)
+            if (this.busyViewModel != null)
             {
                 var progress = e.UserState as string;
                 if (progress != null)
                 {
-                    this.busyWin.Execute_UpdateMessage(progress);
+                    this.busyViewModel.Execute_UpdateMessage(progress);
                 }
             }
         }
@@ -185,14 +185,14 @@ namespace GarreTor.Registration
         /// <param name="e"></param>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The busy window is closed before any dialog appears. busyWin is cleared so late
+            // The busy window is closed before any dialog appears. busyViewModel is cleared so late
             // progress reports are ignored.
-            BusyRegisteringViewModel bmodel = this.busyWin;
+            BusyRegisteringViewModel bmodel = this.busyViewModel;
 
             if (bmodel != null)
             {
                 bmodel.Execute_RequestClose(this, EventArgs.Empty);
-                this.busyWin = null;
+                this.busyViewModel = null;
             }
 
             // A cancelled run shows no message at all.
