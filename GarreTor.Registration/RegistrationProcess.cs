@@ -160,11 +160,11 @@ namespace GarreTor.Registration
                 var readLicenseResult = _provider.GetLicenseDataFromLicenseFile(_model.LicenseFileName);
                 if (readLicenseResult.Value1 == RegistrationResult.DataParsedSuccess)
                 {
-                    var ralr = ValidateAndInstallLicense(readLicenseResult.Value2);
+                    var installResult = ValidateAndInstallLicense(readLicenseResult.Value2);
                     // Reported only after ValidateAndInstallLicense has already returned, whatever
                     // its result.
                     UpdateProgress(95, "Installing license...");
-                    return ralr;
+                    return installResult;
                 }
                 else
                 {
@@ -180,17 +180,17 @@ namespace GarreTor.Registration
                 var getLicenseDataResult = _provider.GetLicenseDataFromServer(oldKey, _model.LicenseKey);
                 if (getLicenseDataResult.Value1 == RegistrationResult.DataParsedSuccess)
                 {
-                    var pr = ParseServerResponse(getLicenseDataResult.Value2);
-                    if (pr == RegistrationResult.DataParsedSuccess)
+                    var serverResult = ParseServerResponse(getLicenseDataResult.Value2);
+                    if (serverResult == RegistrationResult.DataParsedSuccess)
                     {
-                        var vr = ValidateAndInstallLicense(getLicenseDataResult.Value2);
+                        var installResult = ValidateAndInstallLicense(getLicenseDataResult.Value2);
                         UpdateProgress(95, "Installing license...");
-                        return vr;
+                        return installResult;
                     }
                     else
                     {
                         // Server errors carry no message text, only the mapped result.
-                        return new GarreTor.Interfaces.Tuple<RegistrationResult, string>(pr, string.Empty);
+                        return new GarreTor.Interfaces.Tuple<RegistrationResult, string>(serverResult, string.Empty);
                     }
                 }
                 else
