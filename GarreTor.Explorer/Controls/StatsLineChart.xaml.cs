@@ -139,7 +139,7 @@ namespace GarreTor.Explorer.Controls
             LeftMax = 100;
             HorizontalSegments = 5;
 
-            SizeChanged += Window1_SizeChanged;
+            SizeChanged += StatsLineChart_SizeChanged;
 
             leftBar = new Canvas();
             leftBar.Width = LEFT_BAR_WIDTH_DEFAULT;
@@ -203,7 +203,7 @@ namespace GarreTor.Explorer.Controls
             RenderGraph();
         }
 
-        void Window1_SizeChanged(object sender, SizeChangedEventArgs e)
+        void StatsLineChart_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Skips rendering in the designer, where Application resources may be absent.
             if (DesignerProperties.GetIsInDesignMode(this)) return;
