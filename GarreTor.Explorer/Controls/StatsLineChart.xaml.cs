@@ -127,7 +127,7 @@ namespace GarreTor.Explorer.Controls
         bool initialized;
         string _leftLegend;
         bool _showLegends;
-        TextBlock xAxisLabel;
+        TextBlock yAxisLabel;
 
         public StatsLineChart()
         {
@@ -163,9 +163,9 @@ namespace GarreTor.Explorer.Controls
             bottomLegend.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             bottomLegend.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
 
-            xAxisLabel = new TextBlock() { FontSize = 14, HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new Thickness(1), Text = LeftLegend };
-            xAxisLabel.RenderTransform = new RotateTransform(270);
-            area.Children.Add(xAxisLabel);
+            yAxisLabel = new TextBlock() { FontSize = 14, HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new Thickness(1), Text = LeftLegend };
+            yAxisLabel.RenderTransform = new RotateTransform(270);
+            area.Children.Add(yAxisLabel);
             initialized = true;
         }
 
@@ -231,22 +231,22 @@ namespace GarreTor.Explorer.Controls
 
             if (HideYAxisValues)
             {
-                xAxisLabel.Visibility = Visibility.Hidden;
+                yAxisLabel.Visibility = Visibility.Hidden;
                 leftBar.Width = 0;
             }
             else if (graph.ActualHeight <= 150 || string.IsNullOrEmpty(LeftLegend))
             {
-                xAxisLabel.Visibility = Visibility.Hidden;
+                yAxisLabel.Visibility = Visibility.Hidden;
                 leftBar.Width = LEFT_BAR_WIDTH_NO_LEGEND;
             }
             else
             {
-                xAxisLabel.Visibility = Visibility.Visible;
+                yAxisLabel.Visibility = Visibility.Visible;
                 leftBar.Width = LEFT_BAR_WIDTH_DEFAULT;
             }
 
             if (!string.IsNullOrEmpty(LeftLegend))
-                xAxisLabel.Text = LeftLegend;
+                yAxisLabel.Text = LeftLegend;
 
             // The margin is recomputed here because leftBar.Width may have just changed, and
             // LeftGridMargin reads it.
@@ -262,7 +262,7 @@ namespace GarreTor.Explorer.Controls
 
             // The label is rotated 270 degrees, so its ActualWidth is its on-screen height. This
             // offset centres it vertically above the bottom margin.
-            xAxisLabel.Margin = new Thickness(0, height / 2 + xAxisLabel.ActualWidth / 2 - bottomMargin / 2, 0, 0);
+            yAxisLabel.Margin = new Thickness(0, height / 2 + yAxisLabel.ActualWidth / 2 - bottomMargin / 2, 0, 0);
 
             // Each render adds fresh children, so the old ones must be removed first or the
             // drawings would pile up.
