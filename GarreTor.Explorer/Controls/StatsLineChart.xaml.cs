@@ -327,7 +327,7 @@ namespace GarreTor.Explorer.Controls
                 }
 
                 int count = 0;
-                double onesBefore = 0;
+                double previousValue = 0;
                 int maxCount = MaxItems() - 1;
 
                 foreach (float data in line.Values)
@@ -349,10 +349,10 @@ namespace GarreTor.Explorer.Controls
                     if ((count > 0))
                     {
                         double ox = width / maxCount * (count - 1);
-                        double oy = onesBefore / LeftMax * height;
+                        double oy = previousValue / LeftMax * height;
                         // A negative value on either end leaves a gap in the line. A negative
                         // value also gets no dot below, so negatives act as "no data".
-                        if (onesBefore >= 0 && value >= 0)
+                        if (previousValue >= 0 && value >= 0)
                             DrawLine(graph, path, ox, oy, x, y);
                     }
 
@@ -361,7 +361,7 @@ namespace GarreTor.Explorer.Controls
                         var e = new EllipseGeometry() { Center = new Point(x, height - y), RadiusX = pointSize, RadiusY = pointSize };
                         path.AddGeometry(e);
                     }
-                    onesBefore = value;
+                    previousValue = value;
                     count++;
                 }
             }
