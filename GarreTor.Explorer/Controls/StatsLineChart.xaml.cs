@@ -319,8 +319,8 @@ namespace GarreTor.Explorer.Controls
                 }
                 else
                 {
-                    var OrangeBrush = new SolidColorBrush(line.LineColor);
-                    green = CreatePath(OrangeBrush, line.LineThickness);
+                    var lineColorBrush = new SolidColorBrush(line.LineColor);
+                    green = CreatePath(lineColorBrush, line.LineThickness);
                     // A line without an acceptable value shares one path for both cases, so the
                     // whole line is drawn in its single LineColor.
                     red = green;
