@@ -135,7 +135,6 @@ namespace GarreTor.Explorer.Controls
 
             LeftLegend = "Coverage %";
 
-            new Rectangle();
             LeftMax = 100;
             HorizontalSegments = 5;
 
@@ -330,9 +329,8 @@ namespace GarreTor.Explorer.Controls
                 double previousValue = 0;
                 int maxCount = MaxItems() - 1;
 
-                foreach (float data in line.Values)
+                foreach (float value in line.Values)
                 {
-                    var value = (float)data;
                     // The colour comes from the segment's end point, so a segment that rises
                     // across the acceptable value is drawn in the acceptable colour.
                     var path = value >= line.AcceptableValue ? green : red;
