@@ -112,7 +112,7 @@ namespace GarreTor.Explorer.Controls
         }
 
         private UnvisitedNodeIterator _unvisitedNodeIter;
-        private Brush _originalBorderBrush;
+        private Brush _originalSearchBoxBackground;
 
         Action<string> _search;
         public event Action<string> Search
@@ -237,9 +237,9 @@ namespace GarreTor.Explorer.Controls
                 return;
             tcv.ToggleSearchResults(false);
             tcv.SearchResults = new List<ICoverageViewElement>();
-            if (tcv._originalBorderBrush != null)
+            if (tcv._originalSearchBoxBackground != null)
             {
-                tcv.searchBox.Background = tcv._originalBorderBrush;
+                tcv.searchBox.Background = tcv._originalSearchBoxBackground;
             }
         }
         
@@ -252,9 +252,9 @@ namespace GarreTor.Explorer.Controls
             // An empty result keeps the tree shown. The first time results arrive, the search
             // box's starting background is saved so it can be restored later.
             tcv.ToggleSearchResults(ienumerable.Count() > 0);
-            if (tcv._originalBorderBrush == null)
+            if (tcv._originalSearchBoxBackground == null)
             {
-                tcv._originalBorderBrush = tcv.searchBox.Background;
+                tcv._originalSearchBoxBackground = tcv.searchBox.Background;
             }
             // highlight the search box when nothing is found
             if (ienumerable.Count() == 0 && !string.IsNullOrEmpty(tcv.searchBox.Text))
@@ -267,7 +267,7 @@ namespace GarreTor.Explorer.Controls
             {
                 tcv.searchBox.ToolTip = "Enter a search term";
                 tcv.searchResultsControl.ItemsSource = ienumerable.OrderBy(i => i.DisplayName);
-                tcv.searchBox.Background = tcv._originalBorderBrush;
+                tcv.searchBox.Background = tcv._originalSearchBoxBackground;
             }
             // This raises the change again with null as the old value, so handlers see it as a
             // fresh assignment.
