@@ -246,27 +246,27 @@ namespace GarreTor.Explorer.Controls
         public static void OnSearchResultsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var tcv = d as TreeCoverageView;
-            var ienumerable = e.NewValue as IEnumerable<ICoverageViewElement>;
-            if (tcv == null || ienumerable == null)
+            var results = e.NewValue as IEnumerable<ICoverageViewElement>;
+            if (tcv == null || results == null)
                 return;
             // An empty result keeps the tree shown. The first time results arrive, the search
             // box's starting background is saved so it can be restored later.
-            tcv.ToggleSearchResults(ienumerable.Count() > 0);
+            tcv.ToggleSearchResults(results.Count() > 0);
             if (tcv._originalSearchBoxBackground == null)
             {
                 tcv._originalSearchBoxBackground = tcv.searchBox.Background;
             }
             // highlight the search box when nothing is found
-            if (ienumerable.Count() == 0 && !string.IsNullOrEmpty(tcv.searchBox.Text))
+            if (results.Count() == 0 && !string.IsNullOrEmpty(tcv.searchBox.Text))
             {
                 tcv.searchBox.ToolTip = "No Search Results Found";
-                tcv.searchResultsControl.ItemsSource = ienumerable;
+                tcv.searchResultsControl.ItemsSource = results;
                 tcv.searchBox.Background = Brushes.MistyRose;
             }
             else
             {
                 tcv.searchBox.ToolTip = "Enter a search term";
-                tcv.searchResultsControl.ItemsSource = ienumerable.OrderBy(i => i.DisplayName);
+                tcv.searchResultsControl.ItemsSource = results.OrderBy(i => i.DisplayName);
                 tcv.searchBox.Background = tcv._originalSearchBoxBackground;
             }
             // This raises the change again with null as the old value, so handlers see it as a
