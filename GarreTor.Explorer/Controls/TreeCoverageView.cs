@@ -697,7 +697,7 @@ namespace GarreTor.Explorer.Controls
             }
         }
 
-        public delegate void FilterNode(string signature, CoverageViewElementType type, bool yesno);
+        public delegate void FilterNode(string signature, CoverageViewElementType type, bool exclude);
 
         private void ToggleExcludeNode_Executed(object sender, ExecutedRoutedEventArgs e)
         {
