@@ -16,6 +16,7 @@ using GarreTor.Interfaces.View;
 using GarreTor.Interfaces.Exceptions;
 using GarreTor.Interfaces.IEventArgs;
 using GarreTor.Explorer.Controls.SourceCodeViewer.Languages;
+using GarreTor.Framework.Views;
 using System.Timers;
 using System.Reflection;
 
@@ -394,7 +395,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
                 this.VerticalMarkerPanel.FileLineCount = editor.Document.CurrentSnapshot.Lines.Count;
                 // Points whose start or end line has this marker value have no real source line,
                 // so they are left off the panel.
-                foreach (var p in this.Document.SequencePoints.Where(s => s.StartLine != 0xFEEFEE && s.EndLine != 0xFEEFEE))
+                foreach (var p in this.Document.SequencePoints.Where(s => s.StartLine != CoverageViewPoint.HiddenLine && s.EndLine != CoverageViewPoint.HiddenLine))
                 {
                     try
                     {
