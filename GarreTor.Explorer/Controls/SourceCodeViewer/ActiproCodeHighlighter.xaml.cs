@@ -310,14 +310,12 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             actualLine = Math.Max(actualLine, 0);
             actualLine = Math.Min(actualLine, count);
             var viewLine = editor.ActiveView.GetViewLine(new ActiproSoftware.Text.TextPosition(actualLine, 0));
-            var end = viewLine.EndPosition;
 
             // The caret is first sent to the end of the document and then brought back, so the
             // editor scrolls upward and leaves the target line near the top of the view with the
             // extra lines above it.
             editor.ActiveView.Selection.SelectRange(new ActiproSoftware.Text.TextPosition(count, 0), new ActiproSoftware.Text.TextPosition(count, 0));
             editor.ActiveView.Selection.SelectRange(new ActiproSoftware.Text.TextPosition(actualLine, 0), new ActiproSoftware.Text.TextPosition(actualLine, 0));
-            var selection = editor.ActiveView.Selection;
         }
 
         /// <summary>
