@@ -425,14 +425,14 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             {
                 // The method's line is moved up by one but never below 1. When only that earlier
                 // line is a code line, the count is stored on the next line instead.
-                int ordinate = Math.Max(method.CoverageStartLine - 1, 1);
-                if (_lines.ContainsKey(ordinate) && !_lines.ContainsKey(ordinate + 1))
+                int startLine = Math.Max(method.CoverageStartLine - 1, 1);
+                if (_lines.ContainsKey(startLine) && !_lines.ContainsKey(startLine + 1))
                 {
-                    _methodStartLines[ordinate + 1] = method.Statistics.VisitedCount;
+                    _methodStartLines[startLine + 1] = method.Statistics.VisitedCount;
                 }
                 else
                 {
-                    _methodStartLines[ordinate] = method.Statistics.VisitedCount;
+                    _methodStartLines[startLine] = method.Statistics.VisitedCount;
                 }
             }
 
