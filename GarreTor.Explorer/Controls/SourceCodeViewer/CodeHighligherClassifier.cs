@@ -22,8 +22,8 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 		private SyntaxEditor syntaxEditor;
 		private ICoverageViewDocument _document;
 
-		private static IClassificationType highlightCT1 = new ClassificationType("Highlight1");
-		private static IClassificationType highlightCT2 = new ClassificationType("Highlight2");
+		private static IClassificationType visitedClassificationType = new ClassificationType("Highlight1");
+		private static IClassificationType unvisitedClassificationType = new ClassificationType("Highlight2");
 		/// <summary>
 		/// The registry is static and shared by every instance, so each constructor re-registers
 		/// the two styles and the last theme given wins for all editors.
@@ -51,12 +51,12 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 			this.syntaxEditor = syntaxEditor;
 			if (theme != null)
 			{
-				CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.highlightCT1, new HighlightingStyle { Background = theme.HighlightVisitedCodeColor}, true);
-				CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.highlightCT2, new HighlightingStyle { Background = theme.HighlightUnvisitedCodeColor }, true);
+				CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.visitedClassificationType, new HighlightingStyle { Background = theme.HighlightVisitedCodeColor}, true);
+				CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.unvisitedClassificationType, new HighlightingStyle { Background = theme.HighlightUnvisitedCodeColor }, true);
 			} else
 			{
-                CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.highlightCT1, new HighlightingStyle { Background = System.Windows.Media.Brushes.LightBlue }, true);
-				CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.highlightCT2, new HighlightingStyle { Background = System.Windows.Media.Brushes.Pink }, true);
+                CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.visitedClassificationType, new HighlightingStyle { Background = System.Windows.Media.Brushes.LightBlue }, true);
+				CodeHighligherClassifier.styleRegistry.Register(CodeHighligherClassifier.unvisitedClassificationType, new HighlightingStyle { Background = System.Windows.Media.Brushes.Pink }, true);
 			}
 		}
 
@@ -111,10 +111,10 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 						            // constructor.
 						            if (segment.Visited)
 						            {
-						                ranges.Add(new ClassificationRange(range, CodeHighligherClassifier.highlightCT1));
+						                ranges.Add(new ClassificationRange(range, CodeHighligherClassifier.visitedClassificationType));
 						            } else
 						            {
-						                ranges.Add(new ClassificationRange(range, CodeHighligherClassifier.highlightCT2));
+						                ranges.Add(new ClassificationRange(range, CodeHighligherClassifier.unvisitedClassificationType));
                                     }
 						        }
 						    }
