@@ -40,7 +40,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 				_document = value;
 				// Reclassifying the whole current snapshot makes a new document repaint at once.
 				// This needs the editor to already have an active view.
-				ITextSnapshot currentSnapshot = ((ITextView)syntaxEditor.ActiveView).CurrentSnapshot;
+				ITextSnapshot currentSnapshot = syntaxEditor.ActiveView.CurrentSnapshot;
 				OnClassificationChanged(new ClassificationChangedEventArgs(new TextSnapshotRange(currentSnapshot, currentSnapshot.TextRange)));
 			}
 		}
@@ -167,7 +167,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 					return;
 				}
 				highlightDocumentationComments = value;
-				ITextSnapshot currentSnapshot = ((ITextView)syntaxEditor.ActiveView).CurrentSnapshot;
+				ITextSnapshot currentSnapshot = syntaxEditor.ActiveView.CurrentSnapshot;
 				OnClassificationChanged(new ClassificationChangedEventArgs(new TextSnapshotRange(currentSnapshot, currentSnapshot.TextRange)));
 			}
 		}
@@ -185,7 +185,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 					return;
 				}
 				highlightIdentifiers = value;
-				ITextSnapshot currentSnapshot = ((ITextView)syntaxEditor.ActiveView).CurrentSnapshot;
+				ITextSnapshot currentSnapshot = syntaxEditor.ActiveView.CurrentSnapshot;
 				OnClassificationChanged(new ClassificationChangedEventArgs(new TextSnapshotRange(currentSnapshot, currentSnapshot.TextRange)));
 			}
 		}

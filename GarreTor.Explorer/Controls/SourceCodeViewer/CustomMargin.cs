@@ -67,8 +67,8 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             IEditorViewLineCollection visibleViewLines = view.VisibleViewLines;
             foreach (IEditorViewLine editorViewLine in visibleViewLines)
             {
-                Rect rect = ((ITextView)view).TransformFromTextArea(editorViewLine.Bounds);
-                rect = ((ITextView)view).VisualElement.TransformToDescendant(customDrawElement).TransformBounds(rect);
+                Rect rect = view.TransformFromTextArea(editorViewLine.Bounds);
+                rect = view.VisualElement.TransformToDescendant(customDrawElement).TransformBounds(rect);
 
                 string text = string.Empty;
 
@@ -115,7 +115,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             {
                 // Width comes from the digit count of the snapshot length plus " chars". For
                 // example, 12345 characters measures "00000 chars".
-                int digitCount = ((ITextView)view).CurrentSnapshot.Length.ToString(CultureInfo.CurrentCulture).Length;
+                int digitCount = view.CurrentSnapshot.Length.ToString(CultureInfo.CurrentCulture).Length;
                 Typeface typeface = new Typeface(FontFamily, FontStyle, FontWeight, FontStretch);
                 double fontSize = FontSize;
                 FormattedText formattedText = new FormattedText(new string('0', digitCount) + " chars", CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, Foreground);
