@@ -148,7 +148,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             }
             // Detaching from the previous presenter first stops a re-applied template from drawing
             // twice.
-            customDrawElement = base.GetTemplateChild("PART_Presenter") as CustomDrawElement;
+            customDrawElement = base.GetTemplateChild(PresenterPartName) as CustomDrawElement;
             if (customDrawElement != null)
             {
                 customDrawElement.CustomDraw += new EventHandler<CustomDrawElementCustomDrawEventArgs>(OnCustomDraw);
