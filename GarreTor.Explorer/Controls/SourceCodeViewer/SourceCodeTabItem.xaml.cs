@@ -100,7 +100,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
                              VerticalContentAlignment = VerticalAlignment.Stretch,
                          };
             Content = Editor;
-            Editor.TabKeyPressed += _theTab_TabKeyPressed;
+            Editor.TabKeyPressed += Editor_TabKeyPressed;
             // Loads the file before the marker panel is subscribed; clicks only reach the editor
             // after this point.
             Editor.LoadSourceCodeFile(document);
@@ -117,7 +117,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
 
         #region event handlers
 
-        private void _theTab_TabKeyPressed(object sender, Interfaces.IEventArgs.TabKeyPressedEventArgs e)
+        private void Editor_TabKeyPressed(object sender, Interfaces.IEventArgs.TabKeyPressedEventArgs e)
         {
             if (TabKeyPressedInContent != null)
                 TabKeyPressedInContent();
