@@ -286,12 +286,12 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             // Copies the tab list before closing, so removing tabs does not disturb the loop.
             if (TabPages.NotEmpty() && SelectedTab != null)
             {
-                List<ITabItem> handlesToCheck = TabPages.ToList();
-                for (int i = 0; i < handlesToCheck.Count; i++)
+                List<ITabItem> tabs = TabPages.ToList();
+                for (int i = 0; i < tabs.Count; i++)
                 {
-                    if (handlesToCheck[i] != SelectedTab)
+                    if (tabs[i] != SelectedTab)
                     {
-                        CloseTab(handlesToCheck[i]);
+                        CloseTab(tabs[i]);
                     }
                 }
             }
