@@ -156,15 +156,15 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             Children.Clear();
             Background = new SolidColorBrush( Colors.White);
 
-            Brush hoverBrush = null;
+            Brush markBrush = null;
             if (Theme != null)
             {
                 Background = Theme.SourceCodeBackgroundColor;
-                hoverBrush = Theme.HighlightUnvisitedCodeColor;
+                markBrush = Theme.HighlightUnvisitedCodeColor;
             }
-            if (hoverBrush == null)
+            if (markBrush == null)
             {
-                hoverBrush = new SolidColorBrush(Colors.Red);
+                markBrush = new SolidColorBrush(Colors.Red);
             }
             foreach (int startLine in _linesToDraw.Keys)
             {
@@ -175,7 +175,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
                                    Height = 2,
                                    Width = Width,
                                    Margin = new Thickness(0, startLine, 0, 0),
-                                   Stroke = hoverBrush,
+                                   Stroke = markBrush,
                                    StrokeThickness = 2,
                                    ToolTip = _tooltip
                                };
