@@ -317,7 +317,7 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             int mousePosInt = (int)mousePos;
             if (_linesToDraw.ContainsKey(mousePosInt))
             {
-                _hoveredSequencePoint = _linesToDraw[(int)mousePos];
+                _hoveredSequencePoint = _linesToDraw[mousePosInt];
                 return true;
             }
             return false;
