@@ -57,8 +57,8 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             if (_backgroundColor != Brushes.Transparent)
             {
                 BrushConverter bc = new BrushConverter();
-                Color top = (Color)ColorConverter.ConvertFromString(bc.ConvertToString(_backgroundColor));
-                _borderColor = new SolidColorBrush(Color.FromArgb(top.A, top.R, top.G, top.B));
+                Color background = (Color)ColorConverter.ConvertFromString(bc.ConvertToString(_backgroundColor));
+                _borderColor = new SolidColorBrush(Color.FromArgb(background.A, background.R, background.G, background.B));
             }
         }
     }
