@@ -20,24 +20,24 @@ namespace GarreTor.Explorer.Converters
             // The delimiter is the trimmed parameter, or ";" when none is given. ConvertBack uses
             // the same rule so the two round-trip.
             var delimiter = string.IsNullOrEmpty(parameter as string) ? ";" : (parameter as string)!.Trim();
-            var seperated = value as string[];
+            var items = value as string[];
                 
             // A null or empty array yields null rather than an empty string.
-            if (seperated == null || seperated.Length == 0) 
+            if (items == null || items.Length == 0) 
                 return null;
 
-            return string.Join(delimiter, seperated);
+            return string.Join(delimiter, items);
         }
 
         public object? ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var delimiter = string.IsNullOrEmpty(parameter as string) ? ";" : (parameter as string)!.Trim();
-            var collection = value as string;
-            if (string.IsNullOrEmpty(collection))
+            var text = value as string;
+            if (string.IsNullOrEmpty(text))
                 return null;
 
             // Empty segments are dropped, so "a;;b" gives two items. Spaces around items are kept.
-            var split = collection!.Split(new[] {delimiter},
+            var split = text!.Split(new[] {delimiter},
                                           StringSplitOptions.RemoveEmptyEntries);
 
             if (split == null || split.Length == 0)
