@@ -117,8 +117,7 @@ namespace GarreTor.Framework.Reports
             var context = new Context
             {
                 Setting = view.ViewSetting,
-                ByMethods = type.StartsWith("Method", StringComparison.Ordinal),
-                Threshold = view.ViewSetting.SatisfactoryCoverageThreshold
+                ByMethods = type.StartsWith("Method", StringComparison.Ordinal)
             };
             string kind = report.ReportType == CoverageReportType.Summary || report.ReportType == CoverageReportType.Trends
                 || report.ReportType == CoverageReportType.Diff ? type
@@ -129,7 +128,7 @@ namespace GarreTor.Framework.Reports
                 new XAttribute("project", settings.ProjectName ?? string.Empty),
                 new XAttribute("buildId", view.BuildId ?? string.Empty),
                 new XAttribute("date", view.Date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)),
-                new XAttribute("threshold", Number(context.Threshold)));
+                new XAttribute("threshold", Number(view.ViewSetting.SatisfactoryCoverageThreshold)));
 
             switch (report.ReportType)
             {
@@ -356,7 +355,6 @@ namespace GarreTor.Framework.Reports
         {
             public IViewSetting Setting;
             public bool ByMethods;
-            public double Threshold;
 
             public bool Failed(ICoverageViewElement element)
             {
