@@ -283,7 +283,8 @@ namespace GarreTor.Framework.Reports
         private static double Value(ICoverageViewElement item, ICoverageTrendStatistic build, TrendCoverageMetric metric)
         {
             double value;
-            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => ((CoverageTrendStatistic)s).Build == ((CoverageTrendStatistic)build).Build);
+            TrendBuild record = ((CoverageTrendStatistic)build).Build;
+            ICoverageTrendStatistic own = item.Trends.FilteredStatistics.FirstOrDefault(s => ((CoverageTrendStatistic)s).Build == record);
             return own != null && own.Values.TryGetValue(metric.ToString(), out value) ? value : double.NaN;
         }
 
