@@ -89,9 +89,10 @@ namespace GarreTor.Framework.Views
             if (_children != null)
             {
                 var wanted = ArrangedChildren();
+                var kept = new HashSet<ICoverageViewNode>(wanted);
                 for (int i = _children.Count - 1; i >= 0; i--)
                 {
-                    if (!wanted.Contains(_children[i])) _children.RemoveAt(i);
+                    if (!kept.Contains(_children[i])) _children.RemoveAt(i);
                 }
                 for (int i = 0; i < wanted.Count; i++)
                 {
