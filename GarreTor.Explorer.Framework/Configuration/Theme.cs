@@ -66,7 +66,7 @@ namespace GarreTor.Explorer.Framework.Configuration
         {
             return BrushProperties()
                 .Select(p => ConversionHelper.GetLegacyColor((Brush)p.GetValue(this, null)))
-                .Select(c => c.R | (c.G << 8) | (c.B << 16))
+                .Select(System.Drawing.ColorTranslator.ToWin32)
                 .Distinct().Take(16).ToArray();
         }
 
