@@ -9,8 +9,6 @@ namespace GarreTor.Framework.Messaging
     /// </summary>
     public class GarreTorProxyLogPipeClient
     {
-        private const int ConnectTimeout = 5000;
-
         private readonly int _proxyProcessId;
 
         /// <param name="proxyProcessId">The proxy's process id, as elevate_garretor returns it.</param>
@@ -23,7 +21,7 @@ namespace GarreTor.Framework.Messaging
         {
             using (var pipe = new NamedPipeClientStream(".", GarreTorProxyLogPipeServer.PipeName(_proxyProcessId), PipeDirection.Out))
             {
-                pipe.Connect(ConnectTimeout);
+                pipe.Connect(GarreTorProxyLogPipeServer.ConnectTimeout);
                 using (var writer = new StreamWriter(pipe))
                 {
                     writer.WriteLine(GarreTorProxyLogPipeServer.ShutdownCommand);

@@ -16,7 +16,7 @@ namespace GarreTor.Framework.Messaging
     public class GarreTorProxyLogPipeServer
     {
         internal const string ShutdownCommand = "shutdown";
-        private const int ConnectTimeout = 5000;
+        internal const int ConnectTimeout = 5000;
 
         private readonly int _toolProcessId;
         private readonly string _name;
