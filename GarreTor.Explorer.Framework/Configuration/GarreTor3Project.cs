@@ -184,18 +184,10 @@ namespace GarreTor.Explorer.Framework.Configuration
         /// </summary>
         public void ReplaceRebasedPath(string original, string replacement)
         {
-            if (string.Equals(original, replacement, StringComparison.OrdinalIgnoreCase))
+            if (CoverageViewRebasedPath.Replace(_rebasedPaths, original, replacement))
             {
-                return;
+                OnPropertyChanged("RebasedPaths");
             }
-            var path = _rebasedPaths.FirstOrDefault(p => string.Equals(p.SourcePath, original, StringComparison.OrdinalIgnoreCase));
-            if (path == null)
-            {
-                AddRebasedPath(original, replacement);
-                return;
-            }
-            path.RebasedPath = replacement;
-            OnPropertyChanged("RebasedPaths");
         }
 
         /// <summary>

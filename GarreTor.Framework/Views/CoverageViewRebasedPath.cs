@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GarreTor.Framework.Views
 {
@@ -20,6 +21,28 @@ namespace GarreTor.Framework.Views
     {
         public string SourcePath { get; set; }
         public string RebasedPath { get; set; }
+
+        /// <summary>
+        /// Gives the source path (ignoring case) that rebased path in the list, or adds one; false
+        /// when the path is mapped to itself, which rebases nothing and is not kept.
+        /// </summary>
+        public static bool Replace(ICollection<CoverageViewRebasedPath> paths, string original, string replacement)
+        {
+            if (string.Equals(original, replacement, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            var path = paths.FirstOrDefault(p => string.Equals(p.SourcePath, original, StringComparison.OrdinalIgnoreCase));
+            if (path == null)
+            {
+                paths.Add(new CoverageViewRebasedPath { SourcePath = original, RebasedPath = replacement });
+            }
+            else
+            {
+                path.RebasedPath = replacement;
+            }
+            return true;
+        }
     }
 
     /// <summary>
