@@ -11,11 +11,6 @@ namespace GarreTor.Tests.Coverage
 {
     public class CoverageLoaderTests
     {
-        private static ICoverageView LoadSample()
-        {
-            return CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
-        }
-
         private static ICoverageViewMethod Method(ICoverageView view, string fullName)
         {
             return view.Methods.Single(m => m.FullName == fullName);
@@ -26,7 +21,7 @@ namespace GarreTor.Tests.Coverage
         [InlineData(GarreTorCoverageFileFormat.Compressed)]
         public void SavedViewLoadsBackWithTheSameElementsCountsAndDocuments(GarreTorCoverageFileFormat format)
         {
-            var view = LoadSample();
+            var view = TestFiles.SampleView();
             view.ViewSetting.AddFilter(CoverageFilterType.Class, "*Tests", false, false);
             string path = Path.Combine(TestFiles.NewFolder(), "saved.coverage.xml");
 
@@ -56,7 +51,7 @@ namespace GarreTor.Tests.Coverage
         public void FilesOfOneBuildMergeWithTheirVisitCountsAddedUp(MergeFilterMode mode, long testVisits, int filters, bool keepsFileExcludedMethod)
         {
             string folder = TestFiles.NewFolder();
-            var second = LoadSample();
+            var second = TestFiles.SampleView();
             second.ViewSetting.AddFilter(CoverageFilterType.Class, "*Tests", false, false);
             string secondPath = Path.Combine(folder, "second.coverage.xml");
             CoverageLoader.Save(second, secondPath, GarreTorCoverageFileFormat.Xml, false);
@@ -95,7 +90,7 @@ namespace GarreTor.Tests.Coverage
         [Fact]
         public void ARebaseOntoTheSamePathIsNotKeptAndTheLongestMatchingRuleWins()
         {
-            var view = (CoverageView)LoadSample();
+            var view = (CoverageView)TestFiles.SampleView();
             var same = FileUtilities.FindUncommonRootPath(@"C:\src\Sample\Calculator.cs", @"C:\src\Sample\Calculator.cs");
             view.ReplaceRebasedPath(same.Value1, same.Value2);
             Assert.Empty(view.RebasedPaths);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GarreTor.Framework.Utilities;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.View;
 using Xunit;
@@ -19,7 +18,7 @@ namespace GarreTor.Tests.Coverage
         public void AFilterExcludesWhatItNamesAndTheStatisticsFollow(CoverageFilterType type, string rule, bool regex, bool include,
             string excludedElement, int sequencePoints, int visitedSequencePoints, int methods)
         {
-            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            var view = TestFiles.SampleView();
             view.ViewSetting.AddFilter(type, rule, regex, include);
 
             var elements = view.Modules.Cast<ICoverageViewElement>().Concat(view.Namespaces).Concat(view.Classes).Concat(view.Methods);
@@ -38,7 +37,7 @@ namespace GarreTor.Tests.Coverage
         [Fact]
         public void DelayedFiltersApplyWhenReleasedAndTheTreeShowsExcludedNodesOnRequest()
         {
-            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            var view = TestFiles.SampleView();
             view.ViewSetting.DelayFilters = true;
             view.ViewSetting.AddFilter(CoverageFilterType.Class, "*Tests");
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using GarreTor.Explorer.Utilities;
-using GarreTor.Framework.Utilities;
 using Xunit;
 
 namespace GarreTor.Tests.Explorer
@@ -18,7 +17,7 @@ namespace GarreTor.Tests.Explorer
         [InlineData("generated", true, "Generated")]
         public async Task SearchFindsElementsByName(string term, bool showExcluded, string expected)
         {
-            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            var view = TestFiles.SampleView();
             var done = new TaskCompletionSource<BackgroundSearch>();
             BackgroundSearch.Search(view, term, showExcluded, done.SetResult, message => done.SetException(new Exception(message)));
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using GarreTor.Explorer.Utilities;
-using GarreTor.Framework.Utilities;
 using GarreTor.Interfaces.View;
 using Xunit;
 
@@ -15,7 +14,7 @@ namespace GarreTor.Tests.Explorer
         /// </summary>
         private static UnvisitedNodeIterator SampleCore()
         {
-            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            var view = TestFiles.SampleView();
             var ns = view.HeadNode.Children.Single().Children.Single(n => n.DisplayName.EndsWith("Core"));
             return new UnvisitedNodeIterator(ns);
         }

@@ -80,7 +80,7 @@ namespace GarreTor.Tests.ExplorerFramework
         public void AttachingCoverageLaysTheProjectsFiltersAndRebasedPathsOnTheViewOnlyWithForce(bool force)
         {
             var project = NewProject();
-            var view = CoverageLoader.Load(TestFiles.Data("sample.coverage.xml"))[0];
+            var view = TestFiles.SampleView();
             string changed = null;
             project.PropertyChanged += (s, e) => changed = e.PropertyName;
 
