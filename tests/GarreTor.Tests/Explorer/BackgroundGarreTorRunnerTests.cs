@@ -51,7 +51,7 @@ namespace GarreTor.Tests.Explorer
 
         [Theory]
         [InlineData("echo \"$@\" >&2; echo done; exit 3", 3)]
-        [InlineData(null, 20000)]
+        [InlineData(null, BackgroundGarreTorRunner.RunnerFailed)]
         public async Task TheToolRunsThroughAdminBootstrapperWithTheScriptWritersArguments(string script, int exitCode)
         {
             UseTool(script);
@@ -78,7 +78,7 @@ namespace GarreTor.Tests.Explorer
             // A sleep that ran to its end would exit with 0.
             int exitCode = await Within30s(_finished.Task);
             Assert.NotEqual(0, exitCode);
-            Assert.NotEqual(20000, exitCode);
+            Assert.NotEqual(BackgroundGarreTorRunner.RunnerFailed, exitCode);
             Assert.False(_runner.CancelExecution());
         }
     }

@@ -16,7 +16,7 @@ namespace GarreTor.Tests.ExplorerFramework
             project.GarreTorRunSettings.ExcludedAssemblies = new[] { "Tests", "Mocks" };
             project.GarreTorRunSettings.CoverageType = CoverageType.Symbol | CoverageType.Branch;
             project.DefaultViewSetting.AddFilter(CoverageFilterType.Class, "*Tests", false, false);
-            project.DefaultViewSetting.SortStyle = (ViewSortStyle)1;
+            project.DefaultViewSetting.SortStyle = ViewSortStyle.Name;
             project.AddRebasedPath(@"C:\src", "/home/me/src");
             return project;
         }
@@ -37,7 +37,7 @@ namespace GarreTor.Tests.ExplorerFramework
             Assert.Equal(new[] { "Tests", "Mocks" }, loaded.GarreTorRunSettings.ExcludedAssemblies);
             Assert.Equal(CoverageType.Symbol | CoverageType.Branch, loaded.GarreTorRunSettings.CoverageType);
             Assert.Equal("*Tests", loaded.DefaultViewSetting.Filters.Single().FilterRuleData);
-            Assert.Equal((ViewSortStyle)1, loaded.DefaultViewSetting.SortStyle);
+            Assert.Equal(ViewSortStyle.Name, loaded.DefaultViewSetting.SortStyle);
             Assert.Equal("/home/me/src", loaded.RebasedPaths.Single().RebasedPath);
         }
 
@@ -66,11 +66,11 @@ namespace GarreTor.Tests.ExplorerFramework
             project.DefaultViewSetting.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             project.GarreTorRunSettings.CommandLineExe = @"C:\app\run.exe";
-            project.DefaultViewSetting.SortStyle = (ViewSortStyle)1;
+            project.DefaultViewSetting.SortStyle = ViewSortStyle.Name;
             Assert.Empty(changed);
 
             project.GarreTorRunSettings.CommandLineExe = @"C:\app\other.exe";
-            project.DefaultViewSetting.SortStyle = (ViewSortStyle)0;
+            project.DefaultViewSetting.SortStyle = ViewSortStyle.None;
             Assert.Equal(new[] { "CommandLineExe", "SortStyle" }, changed);
         }
 
@@ -89,7 +89,7 @@ namespace GarreTor.Tests.ExplorerFramework
             Assert.Same(view, project.MainView);
             Assert.Equal("MainView", changed);
             Assert.Equal(force, view.ViewSetting.Filters.Any(f => f.FilterRuleData == "*Tests"));
-            Assert.Equal(force, view.ViewSetting.SortStyle == (ViewSortStyle)1);
+            Assert.Equal(force, view.ViewSetting.SortStyle == ViewSortStyle.Name);
             Assert.Equal(force, view.Documents.Any(d => d.Url.StartsWith("/home/me/src")));
         }
     }
