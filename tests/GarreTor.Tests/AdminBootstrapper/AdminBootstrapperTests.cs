@@ -73,7 +73,7 @@ namespace GarreTor.Tests.Bootstrapper
             var server = new GarreTorProxyLogPipeServer(id, 0);
             var listening = Task.Run(() => server.Listen(false));
             server.StopListening();
-            Assert.Same(listening, await Task.WhenAny(listening, Task.Delay(30000)));
+            await Waits.Within30s(listening);
             // The name is free again at once.
             new GarreTorProxyLogPipeServer(id, 0).StopListening();
         }
@@ -89,7 +89,7 @@ namespace GarreTor.Tests.Bootstrapper
                 {
                     Assert.False(proxy.HasExited);
                     new GarreTorProxyLogPipeClient(proxy.Id).SendShutdown();
-                    Assert.Same(received, await Task.WhenAny(received, Task.Delay(30000)));
+                    await Waits.Within30s(received);
                     Assert.True(proxy.WaitForExit(30000));
                     // A sleep that ran to its end would exit with 0: it was stopped early.
                     Assert.NotEqual(0, await received);

@@ -43,12 +43,6 @@ namespace GarreTor.Tests.Explorer
             }
         }
 
-        private static async Task<T> Within30s<T>(Task<T> task)
-        {
-            Assert.Same(task, await Task.WhenAny(task, Task.Delay(30000)));
-            return await task;
-        }
-
         [Theory]
         [InlineData("echo \"$@\" >&2; echo done; exit 3", 3)]
         [InlineData(null, BackgroundGarreTorRunner.RunnerFailed)]
@@ -59,7 +53,7 @@ namespace GarreTor.Tests.Explorer
             Assert.True(_runner.IsRunning);
             Assert.False(_runner.ExecuteAsync(_settings));
 
-            Assert.Equal(exitCode, await Within30s(_finished.Task));
+            Assert.Equal(exitCode, await Waits.Within30s(_finished.Task));
             Assert.False(_runner.IsRunning);
             if (script != null)
             {
@@ -73,10 +67,10 @@ namespace GarreTor.Tests.Explorer
         {
             UseTool("echo started; exec sleep 40");
             Assert.True(_runner.ExecuteAsync(_settings));
-            await Within30s(_started.Task);
+            await Waits.Within30s(_started.Task);
             Assert.True(_runner.CancelExecution());
             // A sleep that ran to its end would exit with 0.
-            int exitCode = await Within30s(_finished.Task);
+            int exitCode = await Waits.Within30s(_finished.Task);
             Assert.NotEqual(0, exitCode);
             Assert.NotEqual(BackgroundGarreTorRunner.RunnerFailed, exitCode);
             Assert.False(_runner.CancelExecution());
