@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using GarreTor.Explorer.Controllers;
+using GarreTor.Framework.Models.Trends;
 using GarreTor.Interfaces.Enumerations;
 using GarreTor.Interfaces.View;
 
@@ -47,7 +48,7 @@ namespace GarreTor.Explorer.Controls
                 return;
             }
             IViewSetting setting = project.MainView.ViewSetting;
-            string metric = MetricName(setting.ReportStyle);
+            string metric = Metric(setting.ReportStyle).ToString();
             var values = node.Trends.FilteredStatistics
                 .Where(s => s.Values.ContainsKey(metric))
                 .Select(s => (float)s.Values[metric])
@@ -56,18 +57,18 @@ namespace GarreTor.Explorer.Controls
         }
 
         /// <summary>
-        /// The trend file's name for the figure of a report style.
+        /// The trend file's figure for a report style.
         /// </summary>
-        private static string MetricName(ViewReportStyle style)
+        private static TrendCoverageMetric Metric(ViewReportStyle style)
         {
             switch (style)
             {
                 case ViewReportStyle.BranchPointCoverage:
-                    return "BranchCoverage";
+                    return TrendCoverageMetric.BranchCoverage;
                 case ViewReportStyle.MethodCoverage:
-                    return "MethodCoverage";
+                    return TrendCoverageMetric.MethodCoverage;
                 default:
-                    return "SymbolCoverage";
+                    return TrendCoverageMetric.SymbolCoverage;
             }
         }
     }
