@@ -56,11 +56,7 @@ namespace GarreTor.Explorer.Windows
         /// </summary>
         public ICoverageViewHeadNode HeadNodeProxy
         {
-            get
-            {
-                var project = Controller.CurrentProject;
-                return project != null && project.MainView != null ? project.MainView.HeadNode : null;
-            }
+            get { return Controller.IsCoverageDataOpen ? Controller.CurrentProject.MainView.HeadNode : null; }
         }
 
         /// <summary>
@@ -250,7 +246,7 @@ namespace GarreTor.Explorer.Windows
 
         private void IfCoverageDataOpen(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = Controller != null && Controller.IsCoverageDataOpen;
+            e.CanExecute = Controller != null && IfCoverage();
         }
 
         #endregion
