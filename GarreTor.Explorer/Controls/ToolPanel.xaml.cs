@@ -28,13 +28,13 @@ namespace GarreTor.Explorer.Controls
         public delegate void SortChanged(ViewSortStyle style);
         #endregion
 
-        private ContextMenu CoverageMenu
+        internal ContextMenu CoverageMenu
         {
             // The menus are resources of MainTab, not part of the visual tree, so they are looked
             // up by key each time; a missing key gives null.
             get { return MainTab.Resources["CoverageMenu"] as ContextMenu; }
         }
-        private ContextMenu ProjectMenu
+        internal ContextMenu ProjectMenu
         {
             get { return MainTab.Resources["ProjectMenu"] as ContextMenu; }
         }

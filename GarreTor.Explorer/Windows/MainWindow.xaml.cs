@@ -186,10 +186,8 @@ namespace GarreTor.Explorer.Windows
             toolPanel.FilterChangedEvent += Controller.ChangeFilterStyle;
             toolPanel.SortChangedEvent += Controller.ChangeSortStyle;
 
-            var coverageMenu = (ContextMenu)toolPanel.MainTab.Resources["CoverageMenu"];
-            coverageMenu.Opened += (sender, e) => coverageMenu.ItemsSource = Controller.AppSetting.RecentCoverageFiles.ToList();
-            var projectMenu = (ContextMenu)toolPanel.MainTab.Resources["ProjectMenu"];
-            projectMenu.Opened += (sender, e) => projectMenu.ItemsSource = Controller.AppSetting.RecentProjects.ToList();
+            toolPanel.CoverageMenu.Opened += (sender, e) => toolPanel.CoverageMenu.ItemsSource = Controller.AppSetting.RecentCoverageFiles.ToList();
+            toolPanel.ProjectMenu.Opened += (sender, e) => toolPanel.ProjectMenu.ItemsSource = Controller.AppSetting.RecentProjects.ToList();
 
             toolPanel.tbtnOutputPanel.Checked += (sender, e) => OutputPanelOpen = true;
             toolPanel.tbtnOutputPanel.Unchecked += (sender, e) => OutputPanelOpen = false;
