@@ -70,7 +70,6 @@ namespace GarreTor.Explorer.Windows
                 OutputPanel.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
                 toolPanel.tbtnOutputPanel.IsChecked = value;
                 PersistenceHelper.SetPropertyValue(PersistableName, OutputExpandedKey, value.ToString());
-                NotifyPropertyChanged("OutputPanelOpen");
             }
         }
 
@@ -87,7 +86,6 @@ namespace GarreTor.Explorer.Windows
                 toolPanel.FilterCombo.SelectedItem = setting.FilterStyle;
                 toolPanel.SortByCombo.SelectedItem = setting.SortStyle;
             }
-            NotifyPropertyChanged("HeadNodeProxy");
             trendsGraph.UpdateGraph();
         }
 
