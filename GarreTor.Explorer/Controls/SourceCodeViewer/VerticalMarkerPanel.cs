@@ -106,10 +106,12 @@ namespace GarreTor.Explorer.Controls.SourceCodeViewer
             set
             {
                 _fileLineCount = value;
-                // The stored mark rows are recomputed for the new scale; passing true redraws at
-                // once, but only if the panel already has a height.
-                _RecalculateLinesToDraw();
-                _UpdateScaleFactor(true);
+                // Stored mark rows are recomputed for the new scale and redrawn; with none, passing
+                // true redraws at once, but only if the panel already has a height.
+                if (_unvisitedLineSequencePoints.Count == 0)
+                    _UpdateScaleFactor(true);
+                else
+                    _RecalculateLinesToDraw();
             }
         }
 
