@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using GarreTor.Explorer.Framework.Configuration;
-using GarreTor.Explorer.Framework.Utilities;
 using GarreTor.Explorer.Utilities;
 using GarreTor.Interfaces.Enumerations;
 using Microsoft.Win32;
