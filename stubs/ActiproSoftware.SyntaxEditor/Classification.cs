@@ -11,7 +11,6 @@ namespace ActiproSoftware.Text.Classification
 {
     public interface IClassificationType
     {
-        string Key { get; }
     }
 
     public interface IClassifier
@@ -50,10 +49,7 @@ namespace ActiproSoftware.Text.Classification
     {
         public ClassificationChangedEventArgs(TextSnapshotRange snapshotRange)
         {
-            SnapshotRange = snapshotRange;
         }
-
-        internal TextSnapshotRange SnapshotRange { get; }
     }
 }
 
@@ -63,20 +59,14 @@ namespace ActiproSoftware.Text.Classification.Implementation
     {
         public ClassificationType(string key)
         {
-            Key = key;
         }
-
-        public string Key { get; }
     }
 
     public abstract class ClassifierBase : IClassifier
     {
         protected ClassifierBase(string key)
         {
-            Key = key;
         }
-
-        internal string Key { get; }
 
         public event EventHandler<ClassificationChangedEventArgs> ClassificationChanged;
 

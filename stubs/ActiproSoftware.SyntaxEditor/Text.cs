@@ -188,10 +188,7 @@ namespace ActiproSoftware.Text.Implementation
 
         public SyntaxLanguage(string key)
         {
-            Key = key;
         }
-
-        internal string Key { get; }
 
         public void RegisterService<T>(T service) where T : class
         {
