@@ -115,7 +115,7 @@ namespace ActiproSoftware.Text
         internal int PositionToOffset(TextPosition position)
         {
             TextSnapshotLine line = Line(position.Line);
-            return line.StartOffset + Math.Max(0, Math.Min(position.Character, line.Length));
+            return line.StartOffset + line.Clamp(position.Character);
         }
 
         public TextRange PositionRangeToTextRange(TextPositionRange positionRange)
@@ -144,6 +144,20 @@ namespace ActiproSoftware.Text
         internal int Length { get; }
 
         internal string Text { get { return _snapshot.Text.Substring(StartOffset, Length); } }
+
+        /// <summary>The character index moved into the line (0 to Length).</summary>
+        internal int Clamp(int character)
+        {
+            return Math.Max(0, Math.Min(character, Length));
+        }
+
+        /// <summary>The part of the range on this line, as character indexes; false when none is.</summary>
+        internal bool Clip(TextRange range, out int start, out int end)
+        {
+            start = Math.Max(range.StartOffset, StartOffset) - StartOffset;
+            end = Math.Min(range.EndOffset, StartOffset + Length) - StartOffset;
+            return end > start;
+        }
     }
 
     public class TextSnapshotRange
