@@ -9,22 +9,19 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using GarreTor.Stubs;
 
 namespace GarreTor.BugTracker
 {
-    public class BugTracker : IDisposable
+    public class BugTracker : StandInListener
     {
-        private readonly HttpListener _listener = new HttpListener();
         private readonly List<NameValueCollection> _reports = new List<NameValueCollection>();
 
         /// <summary>
         /// Listens on the folder of the submit address.
         /// </summary>
-        public BugTracker(string submitAddress)
+        public BugTracker(string submitAddress) : base(submitAddress.Substring(0, submitAddress.LastIndexOf('/') + 1))
         {
-            _listener.Prefixes.Add(submitAddress.Substring(0, submitAddress.LastIndexOf('/') + 1));
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
         public IList<NameValueCollection> Reports
@@ -32,46 +29,29 @@ namespace GarreTor.BugTracker
             get { lock (_reports) return _reports.ToArray(); }
         }
 
-        private void Serve()
+        protected override void Respond(HttpListenerContext context)
         {
-            while (_listener.IsListening)
+            string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+            var report = new NameValueCollection();
+            foreach (string field in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                var report = new NameValueCollection();
-                foreach (string field in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    string[] pair = field.Split('=');
-                    report.Add(Unescape(pair[0]), pair.Length > 1 ? Unescape(pair[1]) : string.Empty);
-                }
-                int number;
-                lock (_reports)
-                {
-                    _reports.Add(report);
-                    number = _reports.Count;
-                }
-                byte[] answer = Encoding.UTF8.GetBytes("Report " + number + " received. " + report["DefaultMsg"]);
-                context.Response.ContentType = "text/plain";
-                context.Response.Close(answer, false);
+                string[] pair = field.Split('=');
+                report.Add(Unescape(pair[0]), pair.Length > 1 ? Unescape(pair[1]) : string.Empty);
             }
+            int number;
+            lock (_reports)
+            {
+                _reports.Add(report);
+                number = _reports.Count;
+            }
+            byte[] answer = Encoding.UTF8.GetBytes("Report " + number + " received. " + report["DefaultMsg"]);
+            context.Response.ContentType = "text/plain";
+            context.Response.Close(answer, false);
         }
 
         private static string Unescape(string formText)
         {
             return Uri.UnescapeDataString(formText.Replace('+', ' '));
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
         }
 
         public static void Main(string[] args)

@@ -6,49 +6,28 @@ using System;
 using System.Net;
 using System.Text;
 using System.Threading;
+using GarreTor.Stubs;
 
 namespace GarreTor.RegistrationServer
 {
-    public class RegistrationServer : IDisposable
+    public class RegistrationServer : StandInListener
     {
-        private readonly HttpListener _listener = new HttpListener();
-
-        public RegistrationServer(string prefix)
+        public RegistrationServer(string prefix) : base(prefix)
         {
-            _listener.Prefixes.Add(prefix);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        private void Serve()
+        protected override void Respond(HttpListenerContext context)
         {
-            while (_listener.IsListening)
+            string key = context.Request.QueryString["key"];
+            if (string.IsNullOrEmpty(key))
             {
-                HttpListenerContext context;
-                try
-                {
-                    context = _listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                string key = context.Request.QueryString["key"];
-                if (string.IsNullOrEmpty(key))
-                {
-                    context.Response.StatusCode = 400;
-                    context.Response.Close();
-                    continue;
-                }
-                byte[] body = Encoding.ASCII.GetBytes("error:1");
-                context.Response.ContentType = "text/plain";
-                context.Response.Close(body, false);
+                context.Response.StatusCode = 400;
+                context.Response.Close();
+                return;
             }
-        }
-
-        public void Dispose()
-        {
-            _listener.Close();
+            byte[] body = Encoding.ASCII.GetBytes("error:1");
+            context.Response.ContentType = "text/plain";
+            context.Response.Close(body, false);
         }
 
         public static void Main(string[] args)
