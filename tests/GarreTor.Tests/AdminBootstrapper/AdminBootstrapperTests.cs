@@ -25,7 +25,7 @@ namespace GarreTor.Tests.Bootstrapper
         {
             string path = GarreTorKey.LicenseFilePath;
             var key = Enumerable.Range(200, 56).Select(i => (byte)i).ToArray();
-            LicenseFile.Keep(() =>
+            KeptFile.KeepLicense(() =>
             {
                 Assert.Equal(0, Main("registerkey", string.Concat(key.Select(b => b.ToString("X2")))));
                 Assert.Equal(key, File.ReadAllBytes(path));

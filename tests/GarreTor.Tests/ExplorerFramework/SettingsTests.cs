@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using GarreTor.Explorer.Framework.Configuration;
 using GarreTor.Explorer.Utilities;
@@ -12,9 +10,7 @@ namespace GarreTor.Tests.ExplorerFramework
         [Fact]
         public void SavedSettingsLoadBackWithRecentsAndPropertiesButNotTheRunsTDNETMode()
         {
-            string path = ApplicationSettings.SettingsFilePath;
-            byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
-            try
+            KeptFile.Keep(ApplicationSettings.SettingsFilePath, () =>
             {
                 var settings = new ApplicationSettings { TDNETMode = true, HideFailedBuildsInTrends = true };
                 for (int i = 0; i < ApplicationSettings.MaxRecentItems + 2; i++)
@@ -39,18 +35,7 @@ namespace GarreTor.Tests.ExplorerFramework
                 Assert.Equal(12.5, PersistenceHelper.GetPropertyAsDouble("MainWindow", "left"));
                 Assert.Equal("me@example.org", PersistenceHelper.GetUserPropertyValue("userEmail"));
                 Assert.Equal("Template", ((GarreTor3Project)loaded.DefaultProject.Clone()).ProjectName);
-            }
-            finally
-            {
-                if (before != null)
-                {
-                    File.WriteAllBytes(path, before);
-                }
-                else if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-            }
+            });
         }
     }
 }

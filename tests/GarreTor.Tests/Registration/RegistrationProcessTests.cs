@@ -78,7 +78,7 @@ namespace GarreTor.Tests.Registration
         public void UnregisterRunsAdminBootstrapperAndRemovesTheStoredKey()
         {
             string path = GarreTorKey.LicenseFilePath;
-            LicenseFile.Keep(() =>
+            KeptFile.KeepLicense(() =>
             {
                 FileUtilities.EnsureDirectoryExists(path);
                 File.WriteAllBytes(path, new byte[56]);

@@ -5,14 +5,13 @@ using GarreTor.Utilities;
 namespace GarreTor.Tests
 {
     /// <summary>
-    /// Runs a test that writes the machine-wide licence file, then puts back the file that was
-    /// there before (or removes the test's file when there was none) and reloads the key.
+    /// Runs a test that writes a machine- or user-wide file, then puts back the file that was there
+    /// before (or removes the test's file when there was none).
     /// </summary>
-    public static class LicenseFile
+    public static class KeptFile
     {
-        public static void Keep(Action test)
+        public static void Keep(string path, Action test)
         {
-            string path = GarreTorKey.LicenseFilePath;
             byte[] before = File.Exists(path) ? File.ReadAllBytes(path) : null;
             try
             {
@@ -28,6 +27,20 @@ namespace GarreTor.Tests
                 {
                     File.Delete(path);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Keeps the licence file, and reloads the key afterwards.
+        /// </summary>
+        public static void KeepLicense(Action test)
+        {
+            try
+            {
+                Keep(GarreTorKey.LicenseFilePath, test);
+            }
+            finally
+            {
                 GarreTorKey.Refresh();
             }
         }
